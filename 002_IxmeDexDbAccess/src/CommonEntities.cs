@@ -16,7 +16,12 @@ namespace IxmeDex.DbAccess
         /// <summary>
         /// Output.
         /// </summary>
-        Output = 1
+        Output = 1,
+
+        /// <summary>
+        /// Не определен.
+        /// </summary>
+        Undefine = 255
     }
 
     /// <summary>

@@ -963,7 +963,7 @@ namespace IxmeDex.DbAccess
         {
             // On dependent types, constant 1 is read-only. Any other property is read-only only
             // through its view attribute.
-            if (templProperty.Kind == EnumPropKind.TemplConst 
+            if (templProperty.Kind == EntityKinds.Constant 
                 && templProperty.Num == 1 
                 && CheckDependUnitType(templProperty.UnitType))
             {
@@ -976,7 +976,7 @@ namespace IxmeDex.DbAccess
         public bool CheckReadOnlyPropertyOnMacroTemplate(CustomTemplProperty templProperty)
         {
             // Constants 1 and 2 are the two that BuildMacroTemplateConstants creates.
-            return templProperty.Kind == EnumPropKind.TemplConst && (templProperty.Num == 1 || templProperty.Num == 2); //Номер задачи + такт обсчета
+            return templProperty.Kind == EntityKinds.Constant && (templProperty.Num == 1 || templProperty.Num == 2); //Номер задачи + такт обсчета
         }
         
         ///<summary>
@@ -1146,7 +1146,7 @@ namespace IxmeDex.DbAccess
         }
 
         public DataValue BuildDataValue(object value, ValueTypes valueType, LogicChain logicChain, GenericTag tag,
-                                        CustomTemplProperty templProperty, ILogService log)
+                                        CustomTemplProperty templProperty, ILogService log = null)
         {
             DataValue data_value = null;
             try
@@ -1200,7 +1200,7 @@ namespace IxmeDex.DbAccess
         }
 
         public DataValue CheckDataValue(object value, LogicChain logicChain, GenericTag tag,
-                                        CustomTemplProperty templProperty, ILogService log)
+                                        CustomTemplProperty templProperty, ILogService log = null)
         {
             ViewTypeRefCmdItem vw_ref = templDBSrvc.GetViewCtrl(templProperty)?.HasTypeRefCmdItem();
 
@@ -1359,7 +1359,7 @@ namespace IxmeDex.DbAccess
             foreach (var templ_cnst in customTempls)
             {
                 // Only constant 2 gets a default, stored as the text "1000".
-                if (templ_cnst.Kind == EnumPropKind.TemplConst && templ_cnst.Num == 2) //Такт обсчета
+                if (templ_cnst.Kind == EntityKinds.Constant && templ_cnst.Num == 2) //Такт обсчета
                 {
                     defaultItems.Add(templDBSrvc.BuildDefaultItem(templ_cnst, "1000"));
                 }

@@ -205,9 +205,9 @@ namespace IxmeDex.DbAccess
             TemplData.ViewCtrls.RemoveAll(a => (TemplParams.Contains<CommonEntity>(a.OwnerTempl)));
 
             // This step also removes items owned directly by the unit type itself.
-            TemplData.Defaults.RemoveAll(a => a.Equals(UnitType));
-            TemplData.Enums.RemoveAll(a => a.Equals(UnitType));
-            TemplData.ViewCtrls.RemoveAll(a => a.Equals(UnitType));
+            TemplData.Defaults.RemoveAll(a => UnitType.Equals(a.OwnerTempl));
+            TemplData.Enums.RemoveAll(a => UnitType.Equals(a.OwnerTempl));
+            TemplData.ViewCtrls.RemoveAll(a => UnitType.Equals(a.OwnerTempl));
 
             // The type is removed last, after everything that referenced its properties is already
             // gone. Removing a type that is not in the list does nothing.

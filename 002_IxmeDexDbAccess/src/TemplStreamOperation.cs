@@ -258,7 +258,7 @@ namespace IxmeDex.DbAccess
             }
 
 #pragma warning disable SA1101 // Prefix local calls with this
-            writer.Write(listEnums.Count);
+            writer.Write(listDefaults.Count);
 #pragma warning restore SA1101 // Prefix local calls with this
             listDefaults.ForEach(a => DefaultItemToStream(stream, a));
         }
