@@ -590,7 +590,7 @@ namespace Drawio
             if (CopyCanExecute)
             {
                 // Null when the fragment's deep list turns out empty.
-                var fragment = new PageFragment(selected, isCopy: false, paste: false);
+                var fragment = new PageFragment(selected, pasted: false, isStencil: false);
                 if (fragment.deepList.Any())
                 {
                     return fragment;
@@ -930,7 +930,10 @@ namespace Drawio
             // Shapes that do not fit entirely on the page give null, and nothing is pushed.
             if (OutOfPage(new Rect(x, y, width, height))) return null;
 
-            return new RectShape(activePage, x, y, width, height, activePen, activeFill, radiusX, radiusY);
+            return new RectShape(activePage, x, y, width, height, activePen, activeFill, radiusX, radiusY)
+            {
+                Selectable = selectable
+            };
         }
 
         public ElliShape? DrawEllipse(double x, double y, double width, double height, bool selectable = true)
@@ -946,7 +949,10 @@ namespace Drawio
         {
             if (OutOfPage(new Rect(x, y, width, height))) return null;
 
-            return new ElliShape(activePage, x, y, width, height, activePen, activeFill);
+            return new ElliShape(activePage, x, y, width, height, activePen, activeFill)
+            {
+                Selectable = selectable
+            };
         }
 
         public LineShape? DrawLine(params double[] values)
@@ -1036,7 +1042,7 @@ namespace Drawio
             if (y + size.Height > activePage.Height)
                 y = activePage.Height - size.Height;
 
-            var textShape = new TextShape(activePage, x, y, size.Width, size.Height)
+            var textShape = new TextShape(activePage, x, y, size.Width, size.Height, Margin.Empty)
             {
                 font = activeFont,
                 Pen = activePen,

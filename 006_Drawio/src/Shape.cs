@@ -226,7 +226,6 @@ namespace Drawio
 
 namespace Drawio
 {
-    using Utils;
     using System;
     using System.Collections.Generic;
     using System.Runtime.Serialization;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace Drawio.Shapes
@@ -21,6 +22,38 @@ namespace Drawio.Shapes
 		internal override object CreateUIElement(IElementFactory factory)
 		{
 			return factory.CreateUIElement(this);
+		}
+
+		public override Shape Copy(PageFragment frag, IEnumerable<Shape> selected)
+		{
+			ClonedShape = new ArcShape
+			{
+				X = X,
+				Y = Y,
+				Width = Width,
+				Height = Height,
+				Pen = Pen.Clone(),
+				Fill = Fill.Clone(),
+				Owner = null,
+				OriginalShape = this,
+				SavedIndex = Owner == null ? SavedIndex : _index,
+				Data = Data,
+				Angle = Angle,
+				PinHeadX = PinHeadX,
+				PinHeadY = PinHeadY,
+				PinX = PinX,
+				PinY = PinY,
+				BeginPoint = new _Point(BeginPoint),
+				EndPoint = new _Point(EndPoint),
+				IsLargeArc = IsLargeArc,
+				IsFilled = IsFilled,
+				IsClosed = IsClosed
+			};
+			frag.deepList.Add(ClonedShape);
+			frag.pastList.Add(ClonedShape);
+
+			Childs?.ForEach(c => ClonedShape.AddChild(c.Copy(frag, selected)));
+			return ClonedShape;
 		}
 	}
 }

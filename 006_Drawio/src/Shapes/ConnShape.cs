@@ -490,7 +490,7 @@ namespace Drawio.Shapes
 		}
 
 		/// <summary>
-		/// Equal heights give a straight two-point line. Normal routes the vertical at Arrange of
+		/// Equal heights give a straight two-point line. Middle routes the vertical at Arrange of
 		/// the midpoint. For example, (0,0) to (100,50) puts it at Arrange(50).
 		/// </summary>
 		public void BuildInitialRoute(_Point pSrc, _Point pDst)
@@ -504,7 +504,7 @@ namespace Drawio.Shapes
 				{
 					points.Insert(1, new _Point(pDst.x, pSrc.y));
 				}
-				else if (buildStrategy == BuildInitialStrategy.Normal)
+				else if (buildStrategy == BuildInitialStrategy.Middle)
 				{
 					double x = Arrange((pSrc.x + pDst.x) / 2);
 					points.Insert(1, new _Point(x, pSrc.y));

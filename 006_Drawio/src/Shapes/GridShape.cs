@@ -48,5 +48,52 @@ namespace Drawio.Shapes
 		{
 			return factory.CreateUIElement(this);
 		}
+
+		/// <summary>
+		/// Колонки, строки и ячейки копируются, содержимое ячеек - нет.
+		/// </summary>
+		public override Shape Copy(PageFragment frag, IEnumerable<Shape> selected)
+		{
+			var grid = new GridShape
+			{
+				X = X,
+				Y = Y,
+				Width = Width,
+				Height = Height,
+				Pen = Pen.Clone(),
+				Fill = Fill.Clone(),
+				Owner = null,
+				OriginalShape = this,
+				SavedIndex = Owner == null ? SavedIndex : _index,
+				Data = Data,
+				Angle = Angle,
+				PinHeadX = PinHeadX,
+				PinHeadY = PinHeadY,
+				PinX = PinX,
+				PinY = PinY,
+				Columns = new List<GridColumn>(),
+				Rows = new List<GridRow>(),
+				Cells = new GridCell[Cells.GetLength(0), Cells.GetLength(1)]
+			};
+			Columns.ForEach(c => grid.Columns.Add(new GridColumn(c.Width)));
+			Rows.ForEach(r => grid.Rows.Add(new GridRow(r.Height)));
+			for (int i = 0; i < Cells.GetLength(0); i++)
+				for (int j = 0; j < Cells.GetLength(1); j++)
+				{
+					grid.Cells[i, j] = new GridCell(grid)
+					{
+						Background = Cells[i, j].Background,
+						Padding = Cells[i, j].Padding,
+						VertAlignment = Cells[i, j].VertAlignment,
+						HorzAlignment = Cells[i, j].HorzAlignment
+					};
+				}
+			ClonedShape = grid;
+			frag.deepList.Add(ClonedShape);
+			frag.pastList.Add(ClonedShape);
+
+			Childs?.ForEach(c => ClonedShape.AddChild(c.Copy(frag, selected)));
+			return ClonedShape;
+		}
     }
 }

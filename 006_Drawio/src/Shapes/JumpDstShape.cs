@@ -103,7 +103,7 @@ namespace Drawio.Shapes
 			visitor.Visit(this, list);
 		}
 
-		internal override object CreateUIElement(FrameworkAdapters.IElementFactory factory)
+		internal override object CreateUIElement(IElementFactory factory)
 		{
 			return factory.CreateUIElement(this);
 		}
@@ -133,7 +133,7 @@ namespace Drawio.Shapes
 		/// Remainders against the grid step at the right edge, vertical middle; e.g. X=35,
 		/// Width=20, step=10 gives x=5.
 		/// </summary>
-		public override (double x, double y) GetSizePort(int id, int step)
+		public override (double dx, double dy) GetSizePort(int id, int step)
 		{
 			double
 				x = (X + Width) % step,

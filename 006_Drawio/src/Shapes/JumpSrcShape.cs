@@ -130,7 +130,7 @@ namespace Drawio.Shapes
 			visitor.Visit(this, list);
 		}
 
-		internal override object CreateUIElement(FrameworkAdapters.IElementFactory factory)
+		internal override object CreateUIElement(IElementFactory factory)
 		{
 			return factory.CreateUIElement(this);
 		}		
@@ -162,7 +162,7 @@ namespace Drawio.Shapes
 		/// Grid remainder for the left edge at mid-height, the side opposite the destination's
 		/// port.
 		/// </summary>
-		public override (double x, double y) GetSizePort(int id, int step)
+		public override (double dx, double dy) GetSizePort(int id, int step)
 		{
 			double
 				x = X % step,

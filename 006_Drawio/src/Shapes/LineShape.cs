@@ -53,7 +53,7 @@ namespace Drawio.Shapes
 			visitor.Visit(this, list);
 		}
 
-		internal override object CreateUIElement(FrameworkAdapters.IElementFactory factory)
+		internal override object CreateUIElement(IElementFactory factory)
 		{
 			return factory.CreateUIElement(this);
 		}
@@ -260,9 +260,10 @@ namespace Drawio.Shapes
 
 		public Rect CalculateSize(int id, double dx, double dy, out _Point center, out List<_Point> pts)
 		{
-			pts = new List<_Point>();
+			var copy = new List<_Point>();
+			pts = copy;
 			// чтобы получить точные точки, скопируем их так как при вычислении center они меняются
-			this.points.ForEach(p => pts.Add(new _Point(p)));
+			this.points.ForEach(p => copy.Add(new _Point(p)));
 			var ret = CalculateSize(id, dx, dy, out center, out _Point _, false);
 
 			this.SizeFromBound(ret, id, (ret.Width / this.Width), (ret.Height / this.Height), pts);
@@ -374,7 +375,7 @@ namespace Drawio.Shapes
 			InitPins();
 		}
 
-		public override (double x, double y) GetSizePort(int id, int step)
+		public override (double dx, double dy) GetSizePort(int id, int step)
 		{
 			// Ids outside the point list give (0, 0).
 			if (id < 0 || id >= points.Count) return (0, 0);

@@ -45,7 +45,7 @@ namespace Drawio.Shapes
 			visitor.Visit(this, list);
 		}
 
-		internal override object CreateUIElement(FrameworkAdapters.IElementFactory factory)
+		internal override object CreateUIElement(IElementFactory factory)
 		{
 			return factory.CreateUIElement(this);
 		}

@@ -1,4 +1,3 @@
-using Drawio.Utils;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;

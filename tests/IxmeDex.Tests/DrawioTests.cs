@@ -1,0 +1,276 @@
+using System;
+using System.Linq;
+using Drawio;
+using Drawio.Commands;
+using Drawio.Shapes;
+using Drawio.Stencils;
+using Xunit;
+
+namespace IxmeDex.Tests
+{
+    /// <summary>
+    /// Drawio's editing engine driven the way IxmeDex's Editor and the Drawbox driver drive it:
+    /// a drawing with one page, an editor over it, text measured and bounds taken by delegates
+    /// (the WPF renderer gives them in the program).
+    /// </summary>
+    public class DrawioTests
+    {
+        static DrawingEditor NewEditor(int capacity = 100)
+        {
+            var drawing = new Drawing(10);
+            drawing.Pages.Add(new Page(drawing, 1000, 800, "Page 1"));
+            return new DrawingEditor(drawing, capacity)
+            {
+                TextMeter = (text, font) => new Rect(0, 0, text.Length * 6, 12),
+                ActialBoundPosition = s => new Rect(s.X, s.Y, s.Width, s.Height)
+            };
+        }
+
+        [Fact]
+        public void Pages_AddRenamePropertiesDelete_UndoneInTurn()
+        {
+            var ed = NewEditor();
+            var first = ed.ActivePage;
+
+            var page = ed.AddPage(500, 400, "Page 2");
+            Assert.Same(page, ed.ActivePage);
+            ed.PushCommand(new RenamePageCommand(ed, page, "Inputs", null));
+            ed.ChangePageProperties("Inputs", 600, 300, 20);
+            Assert.Equal(("Inputs", 600, 300, 20), (page.Name, page.Width, page.Height, ed.drawing.GridStep));
+            Assert.True(ed.DeletePageCanExecute);
+            ed.DeletePage(page);
+            Assert.Equal(new[] { first }, ed.drawing.Pages);
+            Assert.Same(first, ed.ActivePage);
+
+            ed.Undo();
+            Assert.Same(page, ed.ActivePage);
+            ed.Undo();
+            Assert.Equal(("Inputs", 500, 400, 10), (page.Name, page.Width, page.Height, ed.drawing.GridStep));
+            ed.Undo();
+            Assert.Equal("Page 2", page.Name);
+            ed.Undo();
+            Assert.Equal(new[] { first }, ed.drawing.Pages);
+            Assert.False(ed.IsModified);
+            Assert.False(ed.DeletePageCanExecute);
+        }
+
+        [Fact]
+        public void Shapes_DrawMoveGroupAlignOrder_UndoAllThenRedoAll()
+        {
+            var ed = NewEditor();
+            var page = ed.ActivePage;
+            var a = ed.DrawRectangle(100, 100, 50, 30);
+            var b = ed.DrawEllipse(300, 200, 40, 40);
+            Assert.Equal(new Shape[] { a, b }, page.Shapes);
+
+            ed.SelectShape(a);
+            ed.MoveSelected(10, 20);
+            Assert.Equal((110.0, 120.0), (a.X, a.Y));
+
+            ed.SelectShapes(a, b);
+            ed.SetAlignment(Alignment.ToLeft);
+            Assert.Equal(110, b.X);
+
+            ed.SelectShape(b);
+            Assert.True(ed.SetOrderCanExecute(ZOrder.ToBack));
+            ed.SetOrder(ZOrder.ToBack);
+            Assert.Equal(new Shape[] { b, a }, page.Shapes);
+
+            ed.SelectShapes(a, b);
+            var group = ed.GroupSelected();
+            Assert.Contains(group, page.Shapes);
+            Assert.Same(group, a.Group);
+            Assert.Equal(new Shape[] { group }, ed.Selected);
+
+            var order = page.Shapes.ToList();
+            int done = ed.CommandStack.Size;
+            ed.Undo(done);
+            Assert.Empty(page.Shapes);
+            Assert.False(ed.IsModified);
+
+            ed.Redo(done);
+            Assert.Equal((110.0, 120.0, 110.0), (a.X, a.Y, b.X));
+            Assert.Equal(order, page.Shapes);
+            Assert.Same(group, b.Group);
+            Assert.True(ed.IsModified);
+        }
+
+        [Fact]
+        public void Clipboard_CopyPasteCutDelete_ThroughFragments()
+        {
+            var ed = NewEditor();
+            var page = ed.ActivePage;
+            var clipboard = new Drawio.Clipboard();
+            var a = ed.DrawRectangle(100, 100, 50, 30);
+            ed.SelectShape(a);
+
+            // Module.EditCopy / EditPaste: push the copy, pull a fresh clone shifted by one grid step.
+            clipboard.Push(ed.Copy());
+            var item = clipboard.Pull(ed.drawing.GridStep);
+            ed.PasteWithOffset(item, clipboard.Offset, clipboard.Offset);
+            ed.Paste(item);
+            var pasted = Assert.IsType<RectShape>(ed.Selected.Single());
+            Assert.NotSame(a, pasted);
+            Assert.Equal((110.0, 110.0, 50.0), (pasted.X, pasted.Y, pasted.Width));
+            Assert.Same(page, pasted.Owner);
+            Assert.Equal(2, page.Shapes.Count);
+
+            clipboard.Push(ed.Cut());
+            Assert.Equal(new Shape[] { a }, page.Shapes);
+            Assert.NotNull(clipboard.Pull(ed.drawing.GridStep));
+
+            ed.SelectAll();
+            ed.Delete();
+            Assert.Empty(page.Shapes);
+
+            ed.Undo(2);
+            Assert.Equal(new Shape[] { a, pasted }, page.Shapes);
+        }
+
+        [Fact]
+        public void Pins_ConnectorBetweenBlocks_GoesWithDeletedBlock()
+        {
+            var ed = NewEditor();
+            var page = ed.ActivePage;
+            var src = ed.DrawRectangle(100, 100, 60, 60);
+            var dst = ed.DrawRectangle(400, 100, 60, 60);
+
+            ed.SelectShape(src);
+            var output = ed.AddOutput("Q", "out-data");
+            ed.SelectShape(dst);
+            var input = ed.AddInput("X", "in-data");
+            Assert.Equal((JackSide.Output, 160.0), (output.side, output.X));
+            Assert.Equal((JackSide.Input, 390.0), (input.side, input.X));
+            Assert.Same(dst, input.Parent);
+
+            Assert.Null(ed.DrawConnector(input, input, null));
+            var conn = ed.DrawConnector(output, input, null);
+            Assert.Same(output, conn.srcJack);
+            Assert.Contains(conn, output.conns);
+            Assert.Contains(conn, page.Shapes);
+
+            ed.SelectShape(dst);
+            ed.Delete();
+            Assert.DoesNotContain(conn, page.Shapes);
+            Assert.DoesNotContain(input, page.Shapes);
+            Assert.Null(output.conns);
+            Assert.Contains(src, page.Shapes);
+
+            ed.Undo();
+            Assert.Contains(conn, page.Shapes);
+            Assert.Contains(conn, output.conns);
+        }
+
+        [Fact]
+        public void Stencil_FromSelection_AddedToPageAndUndone()
+        {
+            var ed = NewEditor();
+            var page = ed.ActivePage;
+            var a = ed.DrawRectangle(200, 100, 50, 30);
+            var b = ed.DrawEllipse(300, 150, 20, 20);
+            ed.SelectShapes(a, b);
+
+            var book = new Book(new Drawing(10) { Name = "Book" });
+            var stencil = new Stencil(book, "Pair", ed.Copy());
+            book.AddStencil(stencil);
+            Assert.Equal((140, 90), (stencil.ContentWidth, stencil.ContentHeight));
+            Assert.Equal(10, stencil.Selected.Min(s => s.X));
+            Assert.Same(stencil.Page, book.drawing.Pages.Single());
+
+            ed.AddStencil(stencil, new _Point(500, 500));
+            Assert.Equal(4, page.Shapes.Count);
+            var added = ed.Selected.ToList();
+            Assert.Equal(2, added.Count);
+            Assert.Equal((500.0, 500.0), (added.Min(s => s.X), added.Min(s => s.Y)));
+            Assert.All(added, s => Assert.Same(page, s.Owner));
+
+            ed.Undo();
+            Assert.Equal(new Shape[] { a, b }, page.Shapes);
+        }
+
+        [Fact]
+        public void Copy_GridAndArc_GetTheirOwnParts()
+        {
+            var ed = NewEditor();
+            var grid = ed.DrawGrid(10, 10, 200, 100, 2, 3);
+            grid.Cells[1, 2].Background = Drawio.Media.Colors.Red;
+            var arc = ed.DrawArc(300, 10, 50, 50, 300, 35, 350, 35);
+            ed.SelectShapes(grid, arc);
+
+            var frag = ed.Copy();
+            var gridCopy = Assert.IsType<GridShape>(frag.selList[0]);
+            var arcCopy = Assert.IsType<ArcShape>(frag.selList[1]);
+            Assert.NotSame(grid.Columns, gridCopy.Columns);
+            Assert.Equal((2, 3, 3), (gridCopy.Cells.GetLength(0), gridCopy.Cells.GetLength(1), gridCopy.Rows.Count));
+            Assert.Same(gridCopy, gridCopy.Cells[1, 2].Grid);
+            Assert.Equal(Drawio.Media.Colors.Red, gridCopy.Cells[1, 2].Background);
+            Assert.NotSame(arc.EndPoint, arcCopy.EndPoint);
+            Assert.Equal((350.0, true), (arcCopy.EndPoint.x, arcCopy.IsLargeArc));
+        }
+
+        [Fact]
+        public void Rect_NormalizeAndInside()
+        {
+            Assert.Equal(new Rect(10, 5, 30, 20), Rect.Normalize(40, 25, 10, 5, false));
+            Assert.Equal(new Rect(10, 20, 30, 30), Rect.Normalize(10, 20, 40, 30, true));
+            Assert.Equal(new Rect(10, -10, 30, 30), Rect.Normalize(40, 20, 10, 10, true));
+
+            var page = new Rect(0, 0, 100, 100);
+            Assert.True(Rect.Inside(page, new Rect(0, 0, 100, 100)));
+            Assert.False(Rect.Inside(page, new Rect(90, 10, 20, 10)));
+            Assert.True(Rect.NullRect == new Rect());
+            Assert.True(Rect.NullRect != new Rect(0, 0, 1, 0));
+        }
+
+        [Fact]
+        public void Editor_RefusesShapesOutsidePageAndGroupsOfOne()
+        {
+            var ed = NewEditor();
+            Assert.Null(ed.DrawRectangle(980, 10, 50, 30));
+            Assert.Empty(ed.ActivePage.Shapes);
+            Assert.False(ed.UndoCanExecute);
+
+            ed.SelectShape(ed.DrawRectangle(10, 10, 50, 30));
+            Assert.Throws<Exception>(() => ed.GroupSelected());
+            Assert.False(ed.SetOrderCanExecute(ZOrder.ToFront));
+            Assert.False(ed.CanSelectedAligments());
+        }
+
+        sealed class Step : Command
+        {
+            readonly System.Collections.Generic.List<string> log;
+            readonly string name;
+            public Step(DrawingEditor ed, System.Collections.Generic.List<string> log, string name) : base(ed)
+            {
+                this.log = log;
+                this.name = name;
+            }
+            public override string Title => name;
+            protected override void Execute() => log.Add("+" + name);
+            protected override void Cancel() => log.Add("-" + name);
+        }
+
+        [Fact]
+        public void CommandStack_CapacityOrderAndRedoTail()
+        {
+            var ex = Assert.Throws<Exception>(() => new CommandStack(0));
+            Assert.Equal("Stack capacity must be greater than zero.", ex.Message);
+
+            var ed = NewEditor(capacity: 2);
+            var log = new System.Collections.Generic.List<string>();
+            var first = new Step(ed, log, "a");
+            ed.PushCommand(first);
+            ed.PushCommand(new Step(ed, log, "b"));
+            ed.PushCommand(new Step(ed, log, "c"));
+            Assert.Equal(new[] { "b", "c" }, ed.CommandStack.Commands.Select(c => c.Title));
+            Assert.Throws<ArgumentException>(() => ed.PushCommand(ed.CommandStack.Commands[0]));
+
+            ed.Undo(5);
+            ed.Redo();
+            ed.PushCommand(new Step(ed, log, "d"));
+            Assert.Equal(new[] { "b", "d" }, ed.CommandStack.Commands.Select(c => c.Title));
+            Assert.False(ed.RedoCanExecute);
+            Assert.Equal("+a +b +c -c -b +b +d", string.Join(" ", log));
+        }
+    }
+}
