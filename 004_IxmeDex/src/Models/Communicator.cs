@@ -109,17 +109,17 @@ namespace IxmeDex.Models
         {
             switch (traceModeType)
             {
-                case TraceModeType.RealTime:
+                case TraceModeType.Realtime:
                     {
                         SetTraceRealtime();
                         break;
                     }
-                case TraceModeType.ByTag:
+                case TraceModeType.StepByTag:
                     {
                         SetTraceByTag(traceInterval);
                         break;
                     }
-                case TraceModeType.ByTime:
+                case TraceModeType.StepByTime:
                     {
                         SetTraceByTime(traceInterval);
                         break;

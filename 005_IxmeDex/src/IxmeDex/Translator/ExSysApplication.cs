@@ -83,14 +83,16 @@ namespace IxmeDex.Translator
                 {
                     break;
                 }
-                // The second byte is the frame length, counting the bytes after it. If fewer bytes
-                // have arrived than it announces, the frame is split across network reads.
-                if (reader.ReadByte() > packetStream.Length - packetStream.Position)
+                // The second byte is the frame length, counting the bytes after it. If it has not
+                // arrived yet, or fewer bytes have arrived than it announces, the frame is split
+                // across network reads.
+                long frameStart = packetStream.Position - 1;
+                if (packetStream.Position == packetStream.Length || reader.ReadByte() > packetStream.Length - packetStream.Position)
                 {
-                    // Step back over the marker and length bytes so the saved remainder starts
-                    // with a whole header. The next call puts it in front of the new bytes and
-                    // parses the frame again from its start.
-                    packetStream.Position -= 2;
+                    // Step back to the marker so the saved remainder starts with the frame's
+                    // header. The next call puts it in front of the new bytes and parses the frame
+                    // again from its start.
+                    packetStream.Position = frameStart;
                     deferredStream = new MemoryStream(reader.ReadBytes((int)(packetStream.Length - packetStream.Position)));
                     return;
                 }

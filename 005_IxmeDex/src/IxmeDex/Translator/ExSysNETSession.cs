@@ -73,6 +73,9 @@ namespace IxmeDex.Translator
                 }
                 else
                 {
+                    // EndConnect completes the failed attempt and throws its error, which the
+                    // retry below answers.
+                    try { client.EndConnect(ar); } catch (SocketException) { }
                     // Failed attempt: retry after one second, off the lock, and only while a
                     // connection is still wanted; Disconnect clears reqConnect to stop the loop.
                     Task.Factory.StartNew(() =>

@@ -73,7 +73,7 @@ public class ProcessValueInteger : ProcessValueAbstract<int>
     /// <summary>
     /// Конструктор класса типового параметра "Целое"
     /// </summary>
-    public ProcessValueInteger() { DataType = ValueTypes.ValInteger; }
+    public ProcessValueInteger() { DataType = ValueTypes.Integer; }
 
     /// <summary>
     /// Reinterprets the 32 raw bits as a signed int with no range check. For example, SourceValue
@@ -107,7 +107,7 @@ public class ProcessValueFloat : ProcessValueAbstract<float>
     /// <summary>
     /// Конструктор класса типового параметра "Дробное"
     /// </summary>
-    public ProcessValueFloat() { DataType = ValueTypes.ValFloat; }
+    public ProcessValueFloat() { DataType = ValueTypes.Float; }
 
     /// <summary>
     /// Reinterprets the raw bits as an IEEE 754 single, not a numeric conversion. For example,
@@ -145,7 +145,7 @@ public class ProcessValueUnsigned : ProcessValueAbstract<UInt32>
     /// <summary>
     /// Конструктор класса типового параметра "Беззнаковое"
     /// </summary>
-    public ProcessValueUnsigned() { DataType = ValueTypes.ValUnsigned; }
+    public ProcessValueUnsigned() { DataType = ValueTypes.Unsigned; }
 
     protected override uint GetValue()
     {
@@ -171,7 +171,7 @@ public class ProcessValueDiscret : ProcessValueAbstract<bool>
     /// <summary>
     /// Конструктор класса типового параметра "Дискретное"
     /// </summary>
-    public ProcessValueDiscret() { DataType = ValueTypes.ValDiscret; }
+    public ProcessValueDiscret() { DataType = ValueTypes.Discret; }
 
     /// <summary>
     /// BitConverter.ToBoolean looks only at the first byte of the array. On a little-endian host
@@ -213,13 +213,13 @@ public static class ProcessValueFactory
         ProcessValue value;
         switch (typeValue)
         {
-            case ValueTypes.ValDiscret:
+            case ValueTypes.Discret:
                 value = new ProcessValueDiscret { DataType = typeValue };
                 break;
-            case ValueTypes.ValFloat:
+            case ValueTypes.Float:
                 value = new ProcessValueFloat { DataType = typeValue };
                 break;
-            case ValueTypes.ValInteger:
+            case ValueTypes.Integer:
                 value = new ProcessValueInteger { DataType = typeValue };
                 break;
             default:
@@ -239,17 +239,17 @@ public static class ProcessValueFactory
         ProcessValue value;
         switch (dataValue.DataType)
         {
-            case ValueTypes.ValDiscret:
-                value = new ProcessValueDiscret { DataType = ValueTypes.ValDiscret, Value = Convert.ToBoolean(dataValue) };
+            case ValueTypes.Discret:
+                value = new ProcessValueDiscret { DataType = ValueTypes.Discret, Value = Convert.ToBoolean(dataValue) };
                 break;
-            case ValueTypes.ValFloat:
-                value = new ProcessValueFloat { DataType = ValueTypes.ValFloat, Value = Convert.ToSingle(dataValue) };
+            case ValueTypes.Float:
+                value = new ProcessValueFloat { DataType = ValueTypes.Float, Value = Convert.ToSingle(dataValue) };
                 break;
-            case ValueTypes.ValInteger:
-                value = new ProcessValueInteger { DataType = ValueTypes.ValInteger, Value = Convert.ToInt32(dataValue) };
+            case ValueTypes.Integer:
+                value = new ProcessValueInteger { DataType = ValueTypes.Integer, Value = Convert.ToInt32(dataValue) };
                 break;
             default:
-                value = new ProcessValueUnsigned { DataType = ValueTypes.ValUnsigned, Value = Convert.ToUInt32(dataValue) };
+                value = new ProcessValueUnsigned { DataType = ValueTypes.Unsigned, Value = Convert.ToUInt32(dataValue) };
                 break;
         }
         return value;

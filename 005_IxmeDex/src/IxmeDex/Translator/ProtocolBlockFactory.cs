@@ -154,12 +154,13 @@ namespace IxmeDex.Translator
 					((ProjectInfo)retValue).ProjectName = string.Empty;
 					if (ProjectSize > 0)
 					{
-						// The name is read as one character fewer than the declared length, so the
-						// final unit counted by the length stays unread in the stream.
+						// The declared length counts the name and its terminator: the name is read
+						// as one character fewer, then the terminator is read and dropped.
 						ProjectSize--;
 						char[] bytes = new char[ProjectSize];
 						bytes = reader.ReadChars(ProjectSize);
 						((ProjectInfo)retValue).ProjectName = new String(bytes);
+						reader.ReadChar();
 					}
 					break;
 

@@ -425,13 +425,13 @@ static public class TraceLinkerFactory
         TraceLinker traceInfo;
         switch (typeValue)
         {
-            case ValueTypes.ValDiscret:
+            case ValueTypes.Discret:
                 traceInfo = new TraceLinkerDiscret { TypeValue = typeValue };
                 break;
-            case ValueTypes.ValFloat:
+            case ValueTypes.Float:
                 traceInfo = new TraceLinkerFloat { TypeValue = typeValue };
                 break;
-            case ValueTypes.ValInteger:
+            case ValueTypes.Integer:
                 traceInfo = new TraceLinkerInteger { TypeValue = typeValue };
                 break;
             default:

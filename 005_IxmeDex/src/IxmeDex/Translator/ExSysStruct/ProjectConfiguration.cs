@@ -23,19 +23,19 @@ namespace IxmeDex.Translator.ExSysStruct
             // Sorting by constant size only affects this sum; the writer re-sorts by property
             // number before writing, so the size and the write order may differ without changing
             // the total.
-            tag.UnitType.TemplConstants.Sort((a, b) => a.ConstantType.Size.CompareTo(b.ConstantType.Size));
+            tag.UnitType.TemplConstants.Sort((a, b) => a.ConstantType.Num.CompareTo(b.ConstantType.Num));
             foreach (TemplConstant tc in tag.UnitType.TemplConstants)
             {
                 switch (tc.ConstantType.ConstantType)
                 {
-                    case ConstantTypes.char8: res++; break;
-                    case ConstantTypes.float32: res += 4; break;
-                    case ConstantTypes.int32: res += 4; break;
-                    case ConstantTypes.uint32: res += 4; break;
-                    case ConstantTypes.uint16: res += 2; break;
-                    case ConstantTypes.int16: res += 2; break;
-                    case ConstantTypes.uint8: res++; break;
-                    case ConstantTypes.string_t:
+                    case ConstantTypes.Bool: res++; break;
+                    case ConstantTypes.Float: res += 4; break;
+                    case ConstantTypes.Int32: res += 4; break;
+                    case ConstantTypes.UInt32: res += 4; break;
+                    case ConstantTypes.UInt16: res += 2; break;
+                    case ConstantTypes.Int16: res += 2; break;
+                    case ConstantTypes.Byte: res++; break;
+                    case ConstantTypes.String:
                         Constant c = chain.Constants.Find(p => p.Tag.Equals(tag) && p.TemplProperty.Equals(tc));
                         if(c != null)
                         {
@@ -70,7 +70,7 @@ namespace IxmeDex.Translator.ExSysStruct
                         // Every string constant has a ushort length prefix, even when no value
                         // exists and a zero length is written.
                         res += 2; break;
-                    case ConstantTypes.byte_active: res++; break;
+                    case ConstantTypes.ValueType: res++; break;
                 }
             }
             return res;
@@ -176,7 +176,7 @@ namespace IxmeDex.Translator.ExSysStruct
             BinaryWriter bw = new BinaryWriter(stream);
             CommonPartBinWrite(dbService, bw, tag, chain);
             // Write order is by property number, which is the order the device reads constants in.
-            tag.UnitType.TemplConstants.Sort((a, b) => a.PropType.Num.CompareTo(b.PropType.Num));
+            tag.UnitType.TemplConstants.Sort((a, b) => a.Num.CompareTo(b.Num));
             foreach (TemplConstant tc in tag.UnitType.TemplConstants)
             {
                 // Skips the structure number and instance count already written by
@@ -186,16 +186,16 @@ namespace IxmeDex.Translator.ExSysStruct
                     Constant cnst = chain.Constants.Find(x => x.Tag.Equals(tag) && x.TemplProperty.Equals(tc));
                     switch (tc.ConstantType.ConstantType)
                     {
-                        case ConstantTypes.uint8: if (cnst != null) bw.Write(Convert.ToByte(cnst.Value)); else bw.Write((byte)0); break;
-                        case ConstantTypes.float32: if (cnst != null) bw.Write(Convert.ToSingle(cnst.Value)); else bw.Write((float)0); break;
-                        case ConstantTypes.int32:   if (cnst != null) bw.Write(Convert.ToInt32(cnst.Value)); else bw.Write((int)0); break;
+                        case ConstantTypes.Byte: if (cnst != null) bw.Write(Convert.ToByte(cnst.Value)); else bw.Write((byte)0); break;
+                        case ConstantTypes.Float: if (cnst != null) bw.Write(Convert.ToSingle(cnst.Value)); else bw.Write((float)0); break;
+                        case ConstantTypes.Int32:   if (cnst != null) bw.Write(Convert.ToInt32(cnst.Value)); else bw.Write((int)0); break;
                         // A missing uint32 writes an int zero, which has the same four-byte width.
-                        case ConstantTypes.uint32:  if (cnst != null) bw.Write(Convert.ToUInt32(cnst.Value)); else bw.Write((int)0); break;
-                        case ConstantTypes.uint16:  if (cnst != null) bw.Write(Convert.ToUInt16(cnst.Value)); else bw.Write((ushort)0); break;
-                        case ConstantTypes.int16:   if (cnst != null) bw.Write(Convert.ToInt16(cnst.Value)); else bw.Write((short)0); break;
-                        case ConstantTypes.byte_active: if (cnst != null) bw.Write(Convert.ToByte(cnst.Value)); else bw.Write((byte)0); break;
-                        case ConstantTypes.char8: if (cnst != null) bw.Write(Convert.ToByte(cnst.Value)); else bw.Write((byte)0); break;
-                        case ConstantTypes.string_t:
+                        case ConstantTypes.UInt32:  if (cnst != null) bw.Write(Convert.ToUInt32(cnst.Value)); else bw.Write((int)0); break;
+                        case ConstantTypes.UInt16:  if (cnst != null) bw.Write(Convert.ToUInt16(cnst.Value)); else bw.Write((ushort)0); break;
+                        case ConstantTypes.Int16:   if (cnst != null) bw.Write(Convert.ToInt16(cnst.Value)); else bw.Write((short)0); break;
+                        case ConstantTypes.ValueType: if (cnst != null) bw.Write(Convert.ToByte(cnst.Value)); else bw.Write((byte)0); break;
+                        case ConstantTypes.Bool: if (cnst != null) bw.Write(Convert.ToByte(cnst.Value)); else bw.Write((byte)0); break;
+                        case ConstantTypes.String:
                             if (cnst != null)
                             {
                                 ViewCtrlItem vci = dbService.GetPropertyViewCtrl(cnst.TemplProperty);
@@ -277,8 +277,8 @@ namespace IxmeDex.Translator.ExSysStruct
             bw.Write((byte)parm.Value.DataType);
             switch(parm.Value.DataType)
             {
-                case ValueTypes.VT_float: bw.Write(Convert.ToSingle(parm.Value)); break;
-                case ValueTypes.VT_int32: bw.Write(Convert.ToInt32(parm.Value)); break;
+                case ValueTypes.Float: bw.Write(Convert.ToSingle(parm.Value)); break;
+                case ValueTypes.Integer: bw.Write(Convert.ToInt32(parm.Value)); break;
                 default: bw.Write(Convert.ToUInt32(parm.Value)); break;
             }
         }
@@ -356,9 +356,8 @@ namespace IxmeDex.Translator.ExSysStruct
             }
             // Must mirror the header fields written above: 16 bytes of Guid, version uint, name
             // length ushort, name bytes plus terminator, device version, type length ushort, type
-            // bytes plus terminator. An empty name still adds 1 here although no terminator is
-            // written.
-            int HeaderSize = UniqueId.ToByteArray().Length + sizeof(uint) + sizeof(ushort) + strLen + 1 +
+            // bytes plus terminator. An empty name is written without a terminator.
+            int HeaderSize = UniqueId.ToByteArray().Length + sizeof(uint) + sizeof(ushort) + strLen + (strLen == 0 ? 0 : 1) +
                             sizeof(uint) + sizeof(ushort) + typeLen + 1;
             //запись макрошаблонов
             if (repository.MacroGroups.Any())
