@@ -17,9 +17,9 @@ namespace Drawio
         /// <summary>
         /// Two units of padding on the left and right only.
         /// </summary>
-        public Thickness TvPadding = new Thickness(2, 0, 2, 0);
+        public System.Windows.Thickness TvPadding = new System.Windows.Thickness(2, 0, 2, 0);
         public Brush TvBackground = Brushes.Red;
-        public Thickness TvBorderThickness = new Thickness(0);
+        public System.Windows.Thickness TvBorderThickness = new System.Windows.Thickness(0);
         public Brush TvBorderBrush = Brushes.Transparent;
     }
 }

@@ -40,14 +40,14 @@ namespace Drawio
         public static double TvFontSizeActive = 10;
         public static double TvFontSizeInactive = 10;
         
-        public static Thickness TvPaddingActive = new Thickness(2,0,2,0);
-        public static Thickness TvPaddingInactive = new Thickness(2,0,2,0);
+        public static System.Windows.Thickness TvPaddingActive = new System.Windows.Thickness(2,0,2,0);
+        public static System.Windows.Thickness TvPaddingInactive = new System.Windows.Thickness(2,0,2,0);
         
         public static Brush TvBackgroundActive = Brushes.Red;
         public static Brush TvBackgroundInactive = Brushes.Gainsboro;
         
-        public static Thickness TvBorderThicknessActive = new Thickness(0);
-        public static Thickness TvBorderThicknessInactive = new Thickness(0);
+        public static System.Windows.Thickness TvBorderThicknessActive = new System.Windows.Thickness(0);
+        public static System.Windows.Thickness TvBorderThicknessInactive = new System.Windows.Thickness(0);
         
         public static Brush TvBorderBrushActive = Brushes.Transparent;
         public static Brush TvBorderBrushInactive = Brushes.Gray;

@@ -85,9 +85,9 @@ namespace Drawio
 				// attached; a later call with another debugger keeps the existing one.
 				_drawDriver.PrepareDebug();
 				toolTipBorder.BorderBrush = options.BorderBrush;
-				toolTipBorder.BorderThickness = new Thickness( options.BorderThickness );
+				toolTipBorder.BorderThickness = new System.Windows.Thickness( options.BorderThickness );
 				toolTipBorder.Background = options.BorderBackground;
-				toolTipBorder.Padding = new Thickness( options.Padding );
+				toolTipBorder.Padding = new System.Windows.Thickness( options.Padding );
 				toolTipText.Foreground = options.TextForeground;
 				toolTipText.FontSize = options.TextSize;
 				toolTipText.FontWeight = options.TextWeight;
@@ -243,7 +243,7 @@ namespace Drawio
 			var m = ScrollViewer.Margin;
 			// Margin is changed and restored around a forced layout pass to make the scroll viewer
 			// recompute its layout.
-			ScrollViewer.Margin = new Thickness( 20 );
+			ScrollViewer.Margin = new System.Windows.Thickness( 20 );
 			ScrollViewer.UpdateLayout();
 			ScrollViewer.Margin = m;
 

@@ -228,7 +228,7 @@ namespace Drawio
         {
             // Hub positions are recomputed before rendering, so the connector and its hubs are
             // drawn at the new layout.
-            e.srcJack.SetHubsPositions(false);
+            ShapeTools.SetHubsPositions(e.srcJack, false);
             render.Update(e);
             // обновить детей
             e.Childs?.ForEach(c => render.Update(c));
@@ -239,7 +239,7 @@ namespace Drawio
         private void OnConnDeleted(object sender, ConnShape e)
         {
             // Once a connector is gone, the hubs of its source jack are repositioned and redrawn.
-            e.srcJack.SetHubsPositions(false);
+            ShapeTools.SetHubsPositions(e.srcJack, false);
             render.HubsUpdate(e.srcJack);
 
         }
@@ -1000,7 +1000,7 @@ namespace Drawio
         void DrawBackground()
         {
             gridCanvas.Children.Clear();
-            var border = new Rectangle() { Stroke = new SolidColorBrush(Colors.Silver), Fill = new SolidColorBrush(Helper.ToSys(editor.ActivePage.Color)) };
+            var border = new Rectangle() { Stroke = new SolidColorBrush(System.Windows.Media.Colors.Silver), Fill = new SolidColorBrush(Helper.ToSys(editor.ActivePage.Color)) };
 
             Canvas.SetLeft(border, 0);
             Canvas.SetTop(border, 0);
@@ -1013,7 +1013,7 @@ namespace Drawio
             {
                 if (this.GridStyle == GridStyle.Dot)
                 {
-                    var brush = new SolidColorBrush(Colors.Blue);
+                    var brush = new SolidColorBrush(System.Windows.Media.Colors.Blue);
                     int step = editor.drawing.GridStep;
                     // Dot style draws vertical dashed lines whose dash is 1 on and step - 1 off.
                     // With thickness 1, dash units equal pixels, so each line shows a dot every
@@ -1080,7 +1080,7 @@ namespace Drawio
                 }
             }
 
-            border = new Rectangle() { Stroke = new SolidColorBrush(Colors.Silver) };
+            border = new Rectangle() { Stroke = new SolidColorBrush(System.Windows.Media.Colors.Silver) };
 
             gridCanvas.Children.Add(border);
         }

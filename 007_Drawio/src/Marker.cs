@@ -351,7 +351,7 @@ namespace Drawio
             // are drawn with the disabled fill.
             AddAnchor(new MarkerAnchor(master, 1, point.x, point.y, this.anchorSize,
                 DefineCursor(master.Angle, 1), MarkerStyle.Circle, 
-                MarkerAction.Size, rect.Width > this.anchorSize * 2));
+                MarkerAction.Size, isEnabled: rect.Width > this.anchorSize * 2));
 
             point = Visitor.GetPoint(2, rect, master);
             AddAnchor(new MarkerAnchor(master, 2, point.x, point.y, this.anchorSize,
@@ -361,7 +361,7 @@ namespace Drawio
             point = Visitor.GetPoint(3, rect, master);
             AddAnchor(new MarkerAnchor(master, 3, point.x, point.y, this.anchorSize,
                 DefineCursor(master.Angle,3),
-                MarkerStyle.Circle, MarkerAction.Size, rect.Height > this.anchorSize * 2));
+                MarkerStyle.Circle, MarkerAction.Size, isEnabled: rect.Height > this.anchorSize * 2));
 
             point = Visitor.GetPoint(4, rect, master);
             AddAnchor(new MarkerAnchor(master, 4, point.x, point.y, this.anchorSize,
@@ -371,7 +371,7 @@ namespace Drawio
             point = Visitor.GetPoint(5, rect, master);
             AddAnchor(new MarkerAnchor(master, 5, point.x, point.y, this.anchorSize,
                 DefineCursor(master.Angle,5),
-                MarkerStyle.Circle, MarkerAction.Size, rect.Width > this.anchorSize * 2));
+                MarkerStyle.Circle, MarkerAction.Size, isEnabled: rect.Width > this.anchorSize * 2));
 
             point = Visitor.GetPoint(6, rect, master);
             AddAnchor(new MarkerAnchor(master, 6, point.x, point.y, this.anchorSize,
@@ -381,7 +381,7 @@ namespace Drawio
             point = Visitor.GetPoint(7, rect, master);
             AddAnchor(new MarkerAnchor(master, 7, point.x, point.y, this.anchorSize,
                 DefineCursor(master.Angle,7),
-                MarkerStyle.Circle, MarkerAction.Size, rect.Height > this.anchorSize * 2));
+                MarkerStyle.Circle, MarkerAction.Size, isEnabled: rect.Height > this.anchorSize * 2));
 
             if (Policy.Shape.RoateShapes(master))
             {
@@ -617,7 +617,7 @@ namespace Drawio
                     // When the jack is on the right side, the frame extends to the left of X.
                     // Example: X=100, Width=10 on the right side gives a frame running from 90 to
                     // 110.
-                    Canvas.SetLeft(rect, shape.side == JackSide.Right ? shape.X - shape.Width : shape.X);
+                    Canvas.SetLeft(rect, shape.side == JackSide.Output ? shape.X - shape.Width : shape.X);
                     Canvas.SetTop(rect, shape.Y - shape.Height / 2);
                     rect.Width = shape.Width * 2;
                     rect.Height = shape.Height;
@@ -632,7 +632,7 @@ namespace Drawio
                     var el = this.marker.FrameFromShape(shape);
                     if (el == null) return;
                     // Move keeps the same layout as Select, offset by the delta p.
-                    Canvas.SetLeft(el, shape.side == JackSide.Right ? shape.X - shape.Width + p.X : shape.X + p.X);
+                    Canvas.SetLeft(el, shape.side == JackSide.Output ? shape.X - shape.Width + p.X : shape.X + p.X);
                     Canvas.SetTop(el, shape.Y + p.Y - shape.Height / 2);
 
                 }

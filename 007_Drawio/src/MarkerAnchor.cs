@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Input;
 
 namespace Drawio
@@ -20,7 +21,7 @@ namespace Drawio
         public MarkerAnchor(Shape master, int id, 
             double x, double y, int size, 
             Cursor cursor,
-            MarkerStyle mstyle, MarkerAction mtype, bool isVisible, bool isEnabled = true) {
+            MarkerStyle mstyle, MarkerAction mtype, bool isVisible = true, bool isEnabled = true) {
             Master = master;
             Id = id;
             X = x;
@@ -45,6 +46,6 @@ namespace Drawio
         /// <summary>
         /// Not set by the constructor, so it stays null until a visual is attached.
         /// </summary>
-        public object GuiShape { get; set; }
+        public FrameworkElement GuiShape { get; set; }
     }
 }

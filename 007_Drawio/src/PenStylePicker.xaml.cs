@@ -155,19 +155,19 @@ namespace Drawio
 
         /// <summary>
         /// Hands out the shared instances from styles rather than copies, so LineToLineStyle can
-        /// recognise them. None and any unlisted value give null, drawn solid.
+        /// recognise them. Solid and any unlisted value give null, drawn solid.
         /// </summary>
         private DoubleCollection LineStyleToCollection(LineType style)
         {
             switch(style)
             {
-                case LineType.None:
+                case LineType.Solid:
                     return null;
-                case LineType.Long5x5:
-                    return styles[2];
-                case LineType.Dash3x3:
+                case LineType.Dash5x5:
                     return styles[1];
-                case LineType.Dash3x1x1x1:
+                case LineType.Dash3x3:
+                    return styles[2];
+                case LineType.DashDot:
                     return styles[3];
             }
 
@@ -181,22 +181,22 @@ namespace Drawio
         {
             if(line.StrokeDashArray == null)
             {
-                return LineType.None;
-            }
-
-            if(line.StrokeDashArray == styles[2])
-            {
-                return LineType.Long5x5;
+                return LineType.Solid;
             }
 
             if(line.StrokeDashArray == styles[1])
+            {
+                return LineType.Dash5x5;
+            }
+
+            if(line.StrokeDashArray == styles[2])
             {
                 return LineType.Dash3x3;
             }
 
             if(line.StrokeDashArray == styles[3])
             {
-                return LineType.Dash3x1x1x1;
+                return LineType.DashDot;
             }
             throw new Exception();
         }

@@ -104,7 +104,7 @@ namespace Drawio.Dialogs
             // Measuring and arranging at the canvas's own size lays it out for rendering apart
             // from where it sits on screen.
             canvas.Measure(new Size((int)canvas.Width, (int)canvas.Height));
-            canvas.Arrange(new Rect(new Size((int)canvas.Width, (int)canvas.Height)));
+            canvas.Arrange(new System.Windows.Rect(new Size((int)canvas.Width, (int)canvas.Height)));
             bmp.Render(canvas);
 
             BitmapEncoder encoder;
@@ -133,7 +133,7 @@ namespace Drawio.Dialogs
 
             // add scroll viewer margin to refresh width and height values
             var margin = _drawbox.ScrollViewer.Margin;
-            _drawbox.ScrollViewer.Margin = new Thickness(20);
+            _drawbox.ScrollViewer.Margin = new System.Windows.Thickness(20);
             _drawbox.ScrollViewer.UpdateLayout();
             _drawbox.ScrollViewer.Margin = margin;
         }

@@ -181,7 +181,7 @@ namespace Drawio.Tools {
                                     // source becomes the new source. Otherwise beginJack is the
                                     // source, unless it already is that connector's source, in
                                     // which case nothing is drawn.
-                                    if (beginJack.side == JackSide.left) {
+                                    if (beginJack.side == JackSide.Input) {
                                         editor.DrawConnector(endConn.Conn.srcJack, beginJack, endConn);
                                     } else if (beginJack != endConn.Conn.srcJack) {
                                         editor.DrawConnector(beginJack, endConn.Conn.srcJack, endConn);
@@ -194,7 +194,7 @@ namespace Drawio.Tools {
                             canCreateJump = false;
                             // Jump sources are only added from right-side jacks. A drop from a
                             // left-side jack on empty canvas does nothing.
-                            if (beginJack.side == JackSide.right) {
+                            if (beginJack.side == JackSide.Output) {
                                 editor.AddJumpSource(x, y, beginJack);
                             }
                         }
@@ -395,7 +395,7 @@ namespace Drawio.Tools {
                 case DrawState.Resume:
                     // For a right-side jack, the attach point is the jack's right edge, so the
                     // jack size is added to X.
-                    if (jack.side == JackSide.right)
+                    if (jack.side == JackSide.Output)
                         bound.X += jack.size;
 
                     conn.Calculate(jack, bound.X, bound.Y);
@@ -428,7 +428,7 @@ namespace Drawio.Tools {
             if (!canvas.Children.Contains(aim)) canvas.Children.Add(aim);
             // A left-side jack's aim is aligned to the jack's right edge, and a right-side jack's
             // aim to its left edge. Vertically, it is centred on jack.Y.
-            Canvas.SetLeft(aim, jack.side == JackSide.left ? jack.X + jack.Width - aim.Width + 0.5 : jack.X);
+            Canvas.SetLeft(aim, jack.side == JackSide.Input ? jack.X + jack.Width - aim.Width + 0.5 : jack.X);
             Canvas.SetTop(aim, jack.Y       - aim.Height / 2 + 0.5);
         }
 

@@ -41,12 +41,12 @@ namespace Drawio.Tools
         {
             charact = new TextBox
             {
-                BorderThickness = new Thickness(2),
+                BorderThickness = new System.Windows.Thickness(2),
                 Cursor = Cursors.Hand,
                 TextWrapping = TextWrapping.Wrap,
                 AcceptsReturn = true,
                 VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
-                Background = new SolidColorBrush(Colors.White),
+                Background = new SolidColorBrush(System.Windows.Media.Colors.White),
                 Width = editor.GridStep * 20,
                 Height = editor.GridStep * 5
             };
@@ -104,14 +104,14 @@ namespace Drawio.Tools
                     {
                         if (charact.TextDecorations == null)
                             charact.TextDecorations = new TextDecorationCollection();
-                        charact.TextDecorations.Add(TextDecorations.Underline);
+                        charact.TextDecorations.Add(System.Windows.TextDecorations.Underline);
                     }
 
-                    if (shape.font.Style.HasFlag(Drawio.Media.FontStyles.Strikethrough))
+                    if (shape.font.Style.HasFlag(Drawio.Media.FontStyles.Strike))
                     {
                         if (charact.TextDecorations == null)
                             charact.TextDecorations = new TextDecorationCollection();
-                        charact.TextDecorations.Add(TextDecorations.Strikethrough);
+                        charact.TextDecorations.Add(System.Windows.TextDecorations.Strikethrough);
                     }
 
                     if (shape.font.Style.HasFlag(Drawio.Media.FontStyles.Bold))
@@ -173,14 +173,14 @@ namespace Drawio.Tools
                 {
                     if (charact.TextDecorations == null)
                         charact.TextDecorations = new TextDecorationCollection();
-                    charact.TextDecorations.Add(TextDecorations.Underline);
+                    charact.TextDecorations.Add(System.Windows.TextDecorations.Underline);
                 }
 
-                if (font.Style.HasFlag(Drawio.Media.FontStyles.Strikethrough))
+                if (font.Style.HasFlag(Drawio.Media.FontStyles.Strike))
                 {
                     if (charact.TextDecorations == null)
                         charact.TextDecorations = new TextDecorationCollection();
-                    charact.TextDecorations.Add(TextDecorations.Strikethrough);
+                    charact.TextDecorations.Add(System.Windows.TextDecorations.Strikethrough);
                 }
 
                 canvas.Children.Add(charact);
