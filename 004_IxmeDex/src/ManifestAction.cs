@@ -140,12 +140,12 @@ namespace IxmeDex
 
         private void LoadRepository(TemplDatabaseService databaseService, DeviceInfoCfg DevCfg)
         {
-            JsonStorage.LoadRepository(databaseService, Path.GetDirectoryName(filename), DevCfg);
+            JsonStorage.LoadRepository(databaseService, Path.GetDirectoryName(filename), DevCfg, Path.DirectorySeparatorChar.ToString());
         }
 
         private TemplDataLanguage LoadEnglishDictionary(DeviceInfoCfg DevCfg)
         {
-            return JsonStorage.LoadEnglishDictionary(DevCfg, Path.GetDirectoryName(filename));
+            return JsonStorage.LoadEnglishDictionary(DevCfg, Path.GetDirectoryName(filename), Path.DirectorySeparatorChar.ToString());
         }
 
         private string TranslateLangName(string Name, TemplDataLanguage dataLanguage)

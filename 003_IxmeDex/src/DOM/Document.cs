@@ -1,4 +1,3 @@
-using IxmeDex.Core.Logic;
 using IxmeDex.DbAccess;
 using Drawio;
 using Drawio.Shapes;

@@ -193,7 +193,7 @@ namespace IxmeDex.Files
             if (!newHash.Equals(document.Data.DeviceInfo.Hash))
             {
                 string hashCorrupt = Strings.FileHashCorrupt;
-                this.dialogService.ShowMessage(hashCorrupt, ShowBoxButton.OK,ShowBoxImage.Stop);
+                this.dialogService?.ShowMessage(hashCorrupt, ShowBoxButton.OK,ShowBoxImage.Stop);
                 throw new Exception(hashCorrupt);
             }
 

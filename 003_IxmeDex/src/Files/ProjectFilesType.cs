@@ -7,6 +7,7 @@ namespace IxmeDex.Files
     {
         Unknown,
         IxmeDex,
-        IxmeDexBak
+        IxmeDexBak,
+        MACRO_FILE
     }
 }

@@ -7,6 +7,7 @@ namespace IxmeDex.Files
     {
         public static string DIADEM_EXTENSION = ".dlgx";
         public static string DIADEM_BAK_EXTENSION = ".~dlgx";
+        public static string DIADEM_FILE_TEMPLATE = "*" + DIADEM_EXTENSION;
 
         /// <summary>
         /// Extension comparison ignores case, so ".DLGX" is also recognised.

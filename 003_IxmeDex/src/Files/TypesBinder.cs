@@ -5,6 +5,7 @@ using IxmeDex.DbAccess;
 using IxmeDex.DOM.Culture;
 using IxmeDex.DOM;
 using Drawio.Shapes;
+using Drawio.Widgets;
 using Newtonsoft.Json.Serialization;
 
 namespace IxmeDex.Files
@@ -34,6 +35,7 @@ namespace IxmeDex.Files
             typeof(LineShape),
             typeof(RectShape),
             typeof(TextShape),
+            typeof(ButtonWidget),
             typeof(ConnectionPoint),
             typeof(TemplMacroTagType),
             typeof(JmpAssociation),

@@ -9,7 +9,6 @@ using IxmeDex.DbAccess;
 using IxmeDex.Files;
 using IxmeDex.Culture;
 using IxmeDex.Core;
-using IxmeDex.Types;
 
 namespace IxmeDex.ViewModels
 {
@@ -270,7 +269,7 @@ namespace IxmeDex.ViewModels
                       }
                       catch (Exception ex)
                       {
-                          dialogService.ShowMessage(ex.Message, ShowBoxButton.ОК, ShowBoxImage.Error);
+                          dialogService.ShowMessage(ex.Message, ShowBoxButton.OK, ShowBoxImage.Error);
                           return;
                       }
 
@@ -367,14 +366,5 @@ namespace IxmeDex.ViewModels
             }
         }
     }
-    public class FileNewOptions
-    {
-        public DataRepository Data { get; set; }
-        public int GridStep { get; set; }
-        public int PageWidth { get; set; }
-        public int PageHeight { get; set; }
-        public string Filename { get; set; }
-        public string Author { get; set; }
-        public string Comment { get; set; }
-    }
+    // FileNewOptions: built in 003_IxmeDex/src/Files/FileNewOptions.cs (IxmeDex.Files).
 }
