@@ -108,7 +108,7 @@ namespace IxmeDex
         /// </summary>
         public ShowMessageResult ShowMessage(string message, ShowBoxButton button, ShowBoxImage icon)
         {
-            return MessageBox.Show(Owner as Window, message, _appName, button, icon);
+            return (ShowMessageResult)MessageBox.Show(Owner as Window, message, _appName, (MessageBoxButton)button, (MessageBoxImage)icon);
         }
     }
 }

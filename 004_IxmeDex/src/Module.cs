@@ -952,10 +952,10 @@ namespace IxmeDex
                 if (Editor.IsModified)
                 {
                     ShowMessageResult result = Shell.DialogService.ShowMessage(string.Format(Culture.Strings.SaveFileQuestion, storage.Title),
-                        ShowBoxButton.YESNOCANCEL, ShowBoxImage.QUESTION);
-                    if (result == ShowMessageResult.YES)
+                        ShowBoxButton.YesNoCancel, ShowBoxImage.Question);
+                    if (result == ShowMessageResult.Yes)
                         FileSave();
-                    if (result == ShowMessageResult.CANCEL)
+                    if (result == ShowMessageResult.Cancel)
                         return false;
                 }
                 // Only the main module releases the storage, the device connection and the
@@ -1058,8 +1058,8 @@ namespace IxmeDex
                     {
                         if (File.Exists(s))
                         {
-                            if (ShowMessageResult.YES == Shell.DialogService.ShowMessage(string.Format(Culture.Strings.FileExistsQuestion, s),
-                                ShowBoxButton.YESNO, ShowBoxImage.QUESTION))
+                            if (ShowMessageResult.Yes == Shell.DialogService.ShowMessage(string.Format(Culture.Strings.FileExistsQuestion, s),
+                                ShowBoxButton.YesNo, ShowBoxImage.Question))
                             {
                                 try
                                 {
@@ -1067,7 +1067,7 @@ namespace IxmeDex
                                 }
                                 catch (Exception exception)
                                 {
-                                    Shell.DialogService.ShowMessage(exception.Message, ShowBoxButton.OK, ShowBoxImage.ERROR);
+                                    Shell.DialogService.ShowMessage(exception.Message, ShowBoxButton.OK, ShowBoxImage.Error);
                                     return false;
                                 }
                             }
@@ -1102,7 +1102,7 @@ namespace IxmeDex
                 }
                 catch (Exception ex)
                 {
-                    Shell.DialogService.ShowMessage(ex.Message, ShowBoxButton.OK, ShowBoxImage.ERROR);
+                    Shell.DialogService.ShowMessage(ex.Message, ShowBoxButton.OK, ShowBoxImage.Error);
                     return false;
                 }
                 document.UniqueId = uniqueId;
@@ -1160,8 +1160,8 @@ namespace IxmeDex
             {
                 if (File.Exists(s))
                 {
-                    if (ShowMessageResult.YES == Shell.DialogService.ShowMessage(string.Format(Culture.Strings.FileExistsQuestion, s),
-                                ShowBoxButton.YESNO, ShowBoxImage.QUESTION))
+                    if (ShowMessageResult.Yes == Shell.DialogService.ShowMessage(string.Format(Culture.Strings.FileExistsQuestion, s),
+                                ShowBoxButton.YesNo, ShowBoxImage.Question))
                     {
                         try
                         {
@@ -1169,7 +1169,7 @@ namespace IxmeDex
                         }
                         catch (Exception exception)
                         {
-                            Shell.DialogService.ShowMessage(exception.Message, ShowBoxButton.OK, ShowBoxImage.ERROR);
+                            Shell.DialogService.ShowMessage(exception.Message, ShowBoxButton.OK, ShowBoxImage.Error);
                             return false;
                         }
                     }
@@ -1221,7 +1221,7 @@ namespace IxmeDex
             }
             catch (Exception ex)
             {
-                Shell.DialogService.ShowMessage(ex.Message, ShowBoxButton.OK, ShowBoxImage.ERROR);
+                Shell.DialogService.ShowMessage(ex.Message, ShowBoxButton.OK, ShowBoxImage.Error);
                 return;
             }
         }
@@ -1520,7 +1520,7 @@ namespace IxmeDex
                 Shell.DialogService, LogService);
 
 
-            VersionConverter converterWindow = new()
+            Views.VersionConverter converterWindow = new()
             {
                 Owner = Application.Current.MainWindow,
                 DataContext = converter
@@ -1608,7 +1608,7 @@ namespace IxmeDex
         private void DoCommunicatorEvent(object sender, CommunicatorEventArgs e)
         {
             // A lost connection ends debugging, so the editor is not left locked waiting for data.
-            if (e.Action == CommunicatorMessage.T_CONNECT_ERROR)
+            if (e.Action == EventCommExsys.Disconnecting)
             {
                 StopDebuging();
             }
@@ -1634,7 +1634,7 @@ namespace IxmeDex
             // Captures the version number N from the file name. A name that does not match exactly
             // once, or whose number does not parse, stays out of the list, so unrecognised files
             // are never deleted.
-            Regex regex = new(string.Format(@"^\S*.[vV](?<ver>\d+){0}", ext));
+            Regex regex = new(string.Format(@"^.*.[vV](?<ver>\d+){0}", ext));
             // The index advances only when the current item is kept, because RemoveAt shifts the
             // following items down.
             for (int i = 0; i < files.Count;)
@@ -1966,8 +1966,8 @@ namespace IxmeDex
         /// </summary>
         public void ResetLockPassword()
         {
-            if (ShowMessageResult.YES == Shell.DialogService.ShowMessage(Culture.Strings.MessageWarningResetLockPassword,
-                ShowBoxButton.YESNO, ShowBoxImage.QUESTION))
+            if (ShowMessageResult.Yes == Shell.DialogService.ShowMessage(Culture.Strings.MessageWarningResetLockPassword,
+                ShowBoxButton.YesNo, ShowBoxImage.Question))
             {
                 editor.SetDocumentLockPassword(string.Empty);
             }
@@ -2004,7 +2004,7 @@ namespace IxmeDex
                 if (!psw.Equals(macroDoc.LockPassword))
                 {
                     Shell.DialogService.ShowMessage(Culture.Strings.MacroDocPasswordError,
-                        ShowBoxButton.OK, ShowBoxImage.ERROR);
+                        ShowBoxButton.OK, ShowBoxImage.Error);
                     return false;
                 }
             }

@@ -1,17 +1,9 @@
-using System.ComponentModel;
-
 namespace IxmeDex
 {
     /// <summary>
-    /// Базовый класс моделей представления: уведомляет привязки об изменении свойств.
+    /// Базовый класс моделей представления программы: уведомление привязок берется из Drawio.ViewModel.
     /// </summary>
-    public abstract class ViewModel : INotifyPropertyChanged
+    public abstract class ViewModel : Drawio.ViewModel
     {
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        protected void OnPropertyChanged(string propName)
-        {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propName));
-        }
     }
 }

@@ -15,7 +15,7 @@ namespace IxmeDex.DbAccess
       private SavePrepFlags save_prep_flags = new SavePrepFlags();
 
       public ChangePrepFlagsCommand(DrawingEditor editor, DatabaseService databaseService, LogicChain logicChain, string cmdTittle,
-         Association association, byte prepFlags, EventHandler<CommandAssociationEventArgs> handler) :
+         Association association, byte prepFlags, EventHandler<CommandAssociationEventArgs> handler = null) :
          base(editor, databaseService, logicChain, cmdTittle)
       {
          this.association = association ?? throw new ArgumentNullException(nameof(association));

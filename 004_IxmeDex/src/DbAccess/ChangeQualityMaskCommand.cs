@@ -16,7 +16,7 @@ namespace IxmeDex.DbAccess
         private SaveQualityMask save_quality_mask = new SaveQualityMask();
 
         public ChangeQualityMaskCommand(DrawingEditor editor, DatabaseService databaseService, LogicChain logicChain, string cmdTittle,
-           Association association, ushort qualityMask, EventHandler<CommandAssociationEventArgs> handler) :
+           Association association, ushort qualityMask, EventHandler<CommandAssociationEventArgs> handler = null) :
            base(editor, databaseService, logicChain, cmdTittle)
         {
             this.association = association ?? throw new ArgumentNullException(nameof(association));

@@ -17,7 +17,7 @@ namespace IxmeDex.DbAccess
       private Character newCharacter;
 
       public CreateCharacterCommand(DrawingEditor editor, DatabaseService databaseService, LogicChain logicChain, string cmdTittle,
-         GenericTag tag, TemplCharacter templCharacter, string value, EventHandler<CommandPropertyEventArgs> handler) :
+         GenericTag tag, TemplCharacter templCharacter, string value, EventHandler<CommandPropertyEventArgs> handler = null) :
          base(editor, databaseService, logicChain, cmdTittle)
       {
          this.tag = tag ?? throw new ArgumentNullException(nameof(tag));

@@ -16,7 +16,7 @@ namespace IxmeDex.DbAccess
       private Constant newConstant;
 
       public CreateConstantCommand(DrawingEditor editor, DatabaseService databaseService, LogicChain logicChain, string cmdTittle,
-         GenericTag tag, TemplConstant templConstant, ConstantValue value, EventHandler<CommandPropertyEventArgs> handler) :
+         GenericTag tag, TemplConstant templConstant, ConstantValue value, EventHandler<CommandPropertyEventArgs> handler = null) :
          base(editor, databaseService, logicChain, cmdTittle)
       {
          this.tag = tag ?? throw new ArgumentNullException(nameof(tag));

@@ -16,7 +16,7 @@ namespace IxmeDex.DbAccess
       private Parameter newParameter;
 
       public CreateParameterCommand(DrawingEditor editor, DatabaseService databaseService, LogicChain logicChain, string cmdTittle,
-         GenericTag tag, TemplParam templParameter, DataValue value, EventHandler<CommandPropertyEventArgs> handler) :
+         GenericTag tag, TemplParam templParameter, DataValue value, EventHandler<CommandPropertyEventArgs> handler = null) :
          base(editor, databaseService, logicChain, cmdTittle)
       {
          this.tag = tag ?? throw new ArgumentNullException(nameof(tag));

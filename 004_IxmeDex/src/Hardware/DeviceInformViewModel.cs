@@ -240,7 +240,7 @@ namespace IxmeDex.Hardware
         /// <summary>
         /// Команда устройству на отключение
         /// </summary>
-        public bool ShutdownCommandEnabled => commDev.DeviceState != StateDeviceExsys.NotConfig;
+        public bool ShutdownCommandEnabled => commDev.DeviceState != StateDeviceExsys.Unknown;
 
         /// <summary>
         /// Команда устройству на отключение

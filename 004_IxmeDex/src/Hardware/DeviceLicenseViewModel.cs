@@ -79,11 +79,10 @@ namespace IxmeDex.Hardware
         /// </summary>
         private void DeviceLinkDispatch(CommunicatorEventArgs e)
         {
-            // On the UI thread only the Connected action refreshes; Connecting is passed in but
-            // leads to no update.
+            // On the UI thread the Connecting action (raised when the link opens) refreshes.
             if (Application.Current.Dispatcher.CheckAccess())
             {
-                if (e.Action == EventCommExsys.Connected)
+                if (e.Action == EventCommExsys.Connecting)
                 {
                     UpdateProperties();
                     return;
@@ -102,7 +101,7 @@ namespace IxmeDex.Hardware
         {
             // Other communicator actions are ignored, so a disconnect does not reset the blocking
             // flag until the next refresh.
-            if (e.Action == EventCommExsys.Connecting || e.Action == EventCommExsys.Connected)
+            if (e.Action == EventCommExsys.Connecting)
                 DeviceLinkDispatch(e);
         }
         
@@ -178,7 +177,7 @@ namespace IxmeDex.Hardware
         /// <summary>
         /// Команда загрузки ключа с устройства
         /// </summary>
-        public bool DownloadKeyCommandEnabled => !hasLicenseBlocking && commDev.DeviceState != StateDeviceExsys.NotConfig;
+        public bool DownloadKeyCommandEnabled => !hasLicenseBlocking && commDev.DeviceState != StateDeviceExsys.Unknown;
 
         /// <summary>
         /// Команда загрузки ключа с устройства
@@ -256,7 +255,7 @@ namespace IxmeDex.Hardware
         /// <summary>
         /// Команда загрузки лицензии на устройство
         /// </summary>
-        public bool UploadLicCommandEnabled => !hasLicenseBlocking && commDev.DeviceState != StateDeviceExsys.NotConfig;
+        public bool UploadLicCommandEnabled => !hasLicenseBlocking && commDev.DeviceState != StateDeviceExsys.Unknown;
 
         /// <summary>
         /// Команда загрузки лицензии на устройство

@@ -144,7 +144,7 @@ namespace IxmeDex.Hardware
         {
             if (Application.Current.Dispatcher.CheckAccess())
             {
-                if (e.Action == EventCommExsys.Connected)
+                if (e.Action == EventCommExsys.Connecting)
                 {
                     UpdateProperties();
                     return;
@@ -161,7 +161,7 @@ namespace IxmeDex.Hardware
         /// </summary>
         void DoCommunicatorAction(object sender, CommunicatorEventArgs e)
         {
-            if (e.Action == EventCommExsys.Connecting || e.Action == EventCommExsys.Connected)
+            if (e.Action == EventCommExsys.Connecting)
                 DeviceLinkDispatch(e);
         }
 
@@ -261,7 +261,7 @@ namespace IxmeDex.Hardware
         /// <summary>
         /// Возможность приема проекта
         /// </summary>
-        public bool LoadCommandEnabled => !hasLoadBlocking && commDev.DeviceState != StateDeviceExsys.NotConfig;
+        public bool LoadCommandEnabled => !hasLoadBlocking && commDev.DeviceState != StateDeviceExsys.Unknown;
 
         /// <summary>
         /// Команда загрузки проекта в устройство

@@ -155,7 +155,7 @@ namespace IxmeDex.Models
                 return;
 
             ResetPingTimer();
-            ResponseObject responseObject = commApp.TraceByTagOnSync(traceInterval);
+            ResponseObject responseObject = commApp.TraceByTagOnSync(timeInterval);
             if (responseObject is CompleteOperation)
             {
                 LogService?.Info(this, Strings.TraceByTagOn, null);

@@ -15,7 +15,7 @@ namespace IxmeDex.Models
         /// Passes the editor's own DBService to the command, so every command from this class works
         /// on the same database service as the editor.
         /// </summary>
-        public static CreateTagCommand CreateTag(Editor editor, LogicChain logicChain, string cmdTittle, Shape shape, TemplTagType tagType, ushort order, EventHandler<CommandTagEventArgs> handler)
+        public static CreateTagCommand CreateTag(Editor editor, LogicChain logicChain, string cmdTittle, Shape shape, TemplTagType tagType, ushort order, EventHandler<CommandTagEventArgs> handler = null)
         {
             return new CreateTagCommand(editor, editor.DBService, logicChain, cmdTittle, shape, tagType, order, handler);
         }
@@ -30,7 +30,7 @@ namespace IxmeDex.Models
             return new DeleteAssociationCommand(editor, editor.DBService, logicChain, cmdTittle, shape, handler);
         }
 
-        public static Command CreateConstant(Editor editor, LogicChain logicChain, string cmdTittle, GenericTag tag, TemplConstant templConstant, ConstantValue cnstValue, EventHandler<CommandPropertyEventArgs> handler)
+        public static Command CreateConstant(Editor editor, LogicChain logicChain, string cmdTittle, GenericTag tag, TemplConstant templConstant, ConstantValue cnstValue, EventHandler<CommandPropertyEventArgs> handler = null)
         {
             return new CreateConstantCommand(editor, editor.DBService, logicChain, cmdTittle, tag, templConstant, cnstValue, handler);
         }
@@ -44,7 +44,7 @@ namespace IxmeDex.Models
             return new CreateCharacterCommand(editor, editor.DBService, logicChain, cmdTittle, tag, templCharacter, Convert.ToString(value), handler);
         }
 
-        public static Command CreateParameter(Editor editor, LogicChain logicChain, string cmdTittle, GenericTag tag, TemplParam templParam, DataValue prmtValue, EventHandler<CommandPropertyEventArgs> handler)
+        public static Command CreateParameter(Editor editor, LogicChain logicChain, string cmdTittle, GenericTag tag, TemplParam templParam, DataValue prmtValue, EventHandler<CommandPropertyEventArgs> handler = null)
         {
             return new CreateParameterCommand(editor, editor.DBService, logicChain, cmdTittle, tag, templParam, prmtValue, handler);
         }
@@ -77,7 +77,7 @@ namespace IxmeDex.Models
             return new DeleteCharacterCommand(editor, editor.DBService, logicChain, cmdTittle, character, handler);
         }
 
-        public static Command DeleteParameter(Editor editor, LogicChain logicChain, string cmdTittle, Parameter parameter, EventHandler<CommandPropertyEventArgs> handler)
+        public static Command DeleteParameter(Editor editor, LogicChain logicChain, string cmdTittle, Parameter parameter, EventHandler<CommandPropertyEventArgs> handler = null)
         {
             return new DeleteParameterCommand(editor, editor.DBService, logicChain, cmdTittle, parameter, handler);
         }
@@ -160,7 +160,7 @@ namespace IxmeDex.Models
         /// <summary>
         /// The link runs from an output of the source tag to an input of the destination tag.
         /// </summary>
-        public static CreateAssociationCommand CreateAssociation(Editor editor, LogicChain logicChain, string cmdTittle, GenericTag sourceTag, TemplOutput templOutput, GenericTag destinationTag, TemplInput templInput, EventHandler<CommandAssociationEventArgs> handler)
+        public static CreateAssociationCommand CreateAssociation(Editor editor, LogicChain logicChain, string cmdTittle, GenericTag sourceTag, TemplOutput templOutput, GenericTag destinationTag, TemplInput templInput, EventHandler<CommandAssociationEventArgs> handler = null)
         {
             return new CreateAssociationCommand(editor, editor.DBService, logicChain, cmdTittle, sourceTag, templOutput, destinationTag, templInput, handler);
         }

@@ -20,7 +20,7 @@ namespace IxmeDex.Models
         /// <param name="comment">Комментарий</param>
         /// <param name="handler">Обработчик, вызываемый после выполнения команды</param>
         /// <returns>Команда "Обновить комментарий документа"</returns>
-        public static UpdateCommentCommand UpdateComment(Editor editor, string cmdTittle, string author, string comment, EventHandler<CommandDocumentEventArgs> handler)
+        public static UpdateCommentCommand UpdateComment(Editor editor, string cmdTittle, string author, string comment, EventHandler<CommandDocumentEventArgs> handler = null)
         {
             // Each call builds a new command object. The handler is passed through unchanged and
             // the command calls it after it runs, so the caller learns the outcome through that

@@ -1553,11 +1553,11 @@ public class Editor : DrawingEditor
         }
         else if (!this.DBService.IsGroupConnectionPoint(src_cp))
         {
-            return Drawio.Shapes.ConnectorType.Default;
+            return Drawio.Shapes.ConnectorType.Standard;
         }
         else
         {
-            return Drawio.Shapes.ConnectorType.Round;
+            return Drawio.Shapes.ConnectorType.Dash;
         }
     }
 

@@ -4,7 +4,6 @@ using IxmeDex.DbAccess;
 using IxmeDex.DOM;
 using Drawio;
 using Drawio.Shapes;
-using Drawio.Controls;
 using IxmeDex.Translator;
 
 namespace IxmeDex.Models

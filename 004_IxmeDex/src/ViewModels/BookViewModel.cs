@@ -6,7 +6,6 @@ using Drawio;
 using IxmeDex.Debug;
 using IxmeDex.DOM;
 using IxmeDex.Models;
-using IxmeDex.UI;
 using Drawio.Commands;
 using Drawio.Stencils;
 using System.Windows;

@@ -98,10 +98,10 @@ namespace IxmeDex.ViewModels
                         // is used. The stored value is each type's byte code.
                         list = new List<EnumItem>
                         {
-                            new EnumItem { OwnerTempl = templProperty, Descrition= Convert.ToString(ValueTypes.Char), Value=Convert.ToString((byte) ValueTypes.Char) },
-                            new EnumItem { OwnerTempl = templProperty, Descrition= Convert.ToString(ValueTypes.UChar), Value=Convert.ToString((byte)ValueTypes.UChar) },
-                            new EnumItem { OwnerTempl = templProperty, Descrition= Convert.ToString(ValueTypes.Int), Value=Convert.ToString((byte)ValueTypes.Int) },
-                            new EnumItem { OwnerTempl = templProperty, Descrition= Convert.ToString(ValueTypes.UInt), Value=Convert.ToString((byte)ValueTypes.UInt) }
+                            new EnumItem { OwnerTempl = templProperty, Descrition= Convert.ToString(ValueTypes.Discret), Value=Convert.ToString((byte) ValueTypes.Discret) },
+                            new EnumItem { OwnerTempl = templProperty, Descrition= Convert.ToString(ValueTypes.Float), Value=Convert.ToString((byte)ValueTypes.Float) },
+                            new EnumItem { OwnerTempl = templProperty, Descrition= Convert.ToString(ValueTypes.Integer), Value=Convert.ToString((byte)ValueTypes.Integer) },
+                            new EnumItem { OwnerTempl = templProperty, Descrition= Convert.ToString(ValueTypes.Unsigned), Value=Convert.ToString((byte)ValueTypes.Unsigned) }
                         };
                     }
                 }
@@ -217,9 +217,9 @@ namespace IxmeDex.ViewModels
                     // если выставлен флаг hexView_ for_prop то выводить параметр в шестнадцатиричном формате
                     if (editor.IsHexViewConstant((TemplConstant)TemplProperty))
                     {
-                        // Only ShortType uses the 16-bit form, which shows four hex digits. All
+                        // Only UInt16 uses the 16-bit form, which shows four hex digits. All
                         // other types use eight.
-                        if (((TemplConstant)TemplProperty).ConstantType.ConstantType == ConstantTypes.ShortType)
+                        if (((TemplConstant)TemplProperty).ConstantType.ConstantType == ConstantTypes.UInt16)
                         {
                             prop_value = new ViewDynamicUIValue(Convert.ToUInt16((this.ConnProperty as Constant).Value), true).StrValue;
                         }

@@ -10,7 +10,6 @@ using IxmeDex.Debug;
 using IxmeDex.DOM;
 using IxmeDex.Models;
 using IxmeDex.Culture;
-using Drawio.Platform;
 
 namespace IxmeDex.ViewModels
 {
@@ -135,7 +134,7 @@ namespace IxmeDex.ViewModels
                         // Debugging forces the pointer tool; the editing tool is saved here and
                         // restored when the debugger is cleared.
                         edtDrawTool = driver.DrawTool;
-                        driver.DrawTool = DrawTool.Pointer;
+                        driver.DrawTool = DrawTool.Select;
                     }
                     else
                         driver.DrawTool = edtDrawTool;                      
@@ -385,7 +384,7 @@ namespace IxmeDex.ViewModels
         bool allowDebugMode;
         private void DoCommunicatorEvent(object sender, CommunicatorEventArgs e)
         {
-            if(e.Action == CommunicatorAction.Stoped) // 设备通讯退出
+            if(e.Action == EventCommExsys.Deactivate) // 设备通讯退出
             {
                 allowDebugMode = false;
                 UpdateDebugControlState();
@@ -459,7 +458,7 @@ namespace IxmeDex.ViewModels
         {
             // A realtime session is ended by stopping the communicator; other sessions are stopped
             // through the module.
-            if (Debuger.Type == DebugerType.Realtime)
+            if (Debuger.Mode == DebugerMode.Realtime)
             {
                 this.commDevice.Stop();
             }

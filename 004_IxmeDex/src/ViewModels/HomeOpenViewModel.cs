@@ -133,7 +133,7 @@ namespace IxmeDex.ViewModels
                       {
                           dialogService.ShowMessage(
                             string.Format(Strings.MessageErrorDocumentOpen, ex.Message),
-                            ShowBoxButton.ОК,
+                            ShowBoxButton.OK,
                             ShowBoxImage.Error);
                       }
                   }));
@@ -163,7 +163,7 @@ namespace IxmeDex.ViewModels
                               {
                                   dialogService.ShowMessage(
                                       string.Format(Strings.MessageErrorDocumentOpen, ex.Message),
-                                      ShowBoxButton.ОК,
+                                      ShowBoxButton.OK,
                                       ShowBoxImage.Error);
                               }
                           }
@@ -181,7 +181,7 @@ namespace IxmeDex.ViewModels
                           {
                               dialogService.ShowMessage(
                                   string.Format(Strings.MessageErrorDocumentOpen, ex.Message),
-                                  ShowBoxButton.ОК,
+                                  ShowBoxButton.OK,
                                   ShowBoxImage.Error);
                           }
                       }

@@ -1,5 +1,4 @@
 using IxmeDex.Culture;
-using IxmeDex.Util;
 
 namespace IxmeDex.ViewModels
 {

@@ -12,7 +12,6 @@ using Drawio.Commands;
 using IxmeDex.DOM;
 using IxmeDex.Models;
 using IxmeDex.Files;
-using IxmeDex.Staff;
 using IxmeDex.Views;
 using IxmeDex.DbAccess;
 

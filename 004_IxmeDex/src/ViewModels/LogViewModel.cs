@@ -1,5 +1,4 @@
 using System;
-using Drawio.Util;
 using System.Windows;
 using IxmeDex.Core;
 using System.Collections.Generic;

@@ -532,7 +532,7 @@ namespace IxmeDex.ViewModels
                 private void DoCheckedConnectionPoint(object sender, CheckStateEventArgs e)
                 {
                         ConnectionPointViewModel cpViewModel = (ConnectionPointViewModel)sender;
-                        if (cpViewModel.connectionPoint.PointType == ConnectionPointType.INPUT)
+                        if (cpViewModel.connectionPoint.PointType == ConnectionPointType.Input)
                         {
                                 if (e.Check)
                                         editor.AddInput(cpViewModel.connectionPoint);
@@ -540,7 +540,7 @@ namespace IxmeDex.ViewModels
                                         editor.DeleteJackForConnectionPoint(cpViewModel.connectionPoint);
                         }
 
-                        if (cpViewModel.connectionPoint.PointType == ConnectionPointType.OUTPUT)
+                        if (cpViewModel.connectionPoint.PointType == ConnectionPointType.Output)
                         {
                                 if (e.Check)
                                         editor.AddOutput(cpViewModel.connectionPoint);
@@ -761,12 +761,12 @@ namespace IxmeDex.ViewModels
 
                         ConnectionPoint cp = e.Jack.Data as ConnectionPoint;
                         ConnectionPointViewModel cpViewModel = null;
-                        if (cp.PointType == ConnectionPointType.INPUT)
+                        if (cp.PointType == ConnectionPointType.Input)
                         {
                                 cpViewModel = Inputs.FirstOrDefault(a => a.connectionPoint.Equals(cp));
                         }
 
-                        if (cp.PointType == ConnectionPointType.OUTPUT)
+                        if (cp.PointType == ConnectionPointType.Output)
                         {
                                 cpViewModel = Outputs.FirstOrDefault(a => a.connectionPoint.Equals(cp));
                         }
@@ -784,12 +784,12 @@ namespace IxmeDex.ViewModels
                 {
                         ConnectionPoint cp = e.Jack.Data as ConnectionPoint;
                         ConnectionPointViewModel cpViewModel = null;
-                        if (cp.PointType == ConnectionPointType.INPUT)
+                        if (cp.PointType == ConnectionPointType.Input)
                         {
                                 cpViewModel = Inputs.FirstOrDefault(a => a.connectionPoint.Equals(cp));
                         }
 
-                        if (cp.PointType == ConnectionPointType.OUTPUT)
+                        if (cp.PointType == ConnectionPointType.Output)
                         {
                                 cpViewModel = Outputs.FirstOrDefault(a => a.connectionPoint.Equals(cp));
                         }
