@@ -623,9 +623,6 @@ namespace IxmeDex.ViewModels
                 // New modules start on the first entry of `TypeCommunicationList`, which the
                 // constructor fills with the simulator first.
                 this.Current.Module.TypeCommunication = this.TypeCommunicationList[0];
-				this.Current.Module.EventCommunicatorRegistry(this.DoCommunicatorAction);
-				this.Current.Module.EventLogVisibleRegistry(this.DoLogShowAction);
-				this.Current.Module.EventPanelVisibleRegistry(this.DoTabPanelVisible);
                 this.UpdateCommunicationControls();
                
 			}
