@@ -1938,10 +1938,10 @@ public class Editor : DrawingEditor
     {
         bool result = true;
 
-        // Redo is refused when a tag creation among the checked commands could not be created now.
-        if (base.CommandStack.Size > 0 && base.CommandStack.Current >= count)
+        // Redo is refused when a tag creation among the next count commands could not be created now.
+        if (base.CommandStack.Size > 0)
         {
-            for (int i = 0; i < count; i++)
+            for (int i = base.CommandStack.Current + 1; i <= base.CommandStack.Current + count && i < base.CommandStack.Size; i++)
             {
                 if (base.CommandStack.Commands[i] is DatabaseCompositeCommand)
                 {
