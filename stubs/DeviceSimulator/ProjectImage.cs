@@ -107,7 +107,7 @@ namespace DeviceSimulator
                 }
                 return r.BaseStream.Position == image.Length ? p : null;
             }
-            catch (EndOfStreamException)
+            catch (Exception e) when (e is EndOfStreamException || e is ArgumentException)
             {
                 return null;
             }

@@ -129,6 +129,10 @@ namespace DeviceSimulator
                             lock (sync)
                                 reply = Handle(frame[0], frame[1], new BinaryReader(new MemoryStream(frame, 2, frame.Length - 2)));
                             Send(client, reply);
+                            // A restart reboots the controller: its links drop once the reply is out.
+                            if (frame[0] == 8)
+                                lock (sync)
+                                    clients.ForEach(c => c.Close());
                         }
                     }
                 }
@@ -416,7 +420,8 @@ namespace DeviceSimulator
 
         /// <summary>
         /// Builds one trace step: in step by tag the next tag (TraceStepTag) and the links it
-        /// drives, otherwise all links. A forced link carries its forced value, any other link 0.
+        /// drives, otherwise all links. A forced link carries its forced value and the quality bit
+        /// 0x08 (value forced), any other link 0 and good quality.
         /// </summary>
         private void OnTraceTimer()
         {
@@ -436,7 +441,7 @@ namespace DeviceSimulator
                 foreach (Link link in links)
                 {
                     RawValue value = link.Forced ?? new RawValue { Type = 3 };
-                    frames.Add(Frame(TraceStep, 0, w => { w.Write(link.ID); w.Write(traceMode); w.Write(value.Type); w.Write((ushort)0); w.Write(value.Raw); }));
+                    frames.Add(Frame(TraceStep, 0, w => { w.Write(link.ID); w.Write(traceMode); w.Write(value.Type); w.Write((ushort)(link.Forced != null ? 0x08 : 0)); w.Write(value.Raw); }));
                 }
             }
             Broadcast(frames);

@@ -113,6 +113,8 @@ namespace IxmeDex.Hardware
         {
             try
             {
+                // .NET knows code page 1251 only once the code pages provider is registered.
+                Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
                 Encoding encodingForCheck = Encoding.GetEncoding("windows-1251");
                 using (StreamWriter sw = new StreamWriter(log_filename, false, encodingForCheck))
                 {

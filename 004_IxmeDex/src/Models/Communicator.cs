@@ -266,18 +266,9 @@ namespace IxmeDex.Models
                 LogService?.Error(this, string.Format(Strings.CommunicationPortError, ex.Message), null);
                 return false;
             }
-            try
-            {
-                commApp.ConnectByAddess(this.ipAddress, this.tcpPort);
-            }
-            catch (Exception ex)
-            {
-                LogService?.Error(this, string.Format(Strings.CommunicationInitError, ex.Message), null);
-                return false;
-            }
-            // Cached details are blanked before Activate is raised, so listeners never see values
-            // from an earlier device. The state stays Disconnected until the protocol layer
-            // reports the connection open.
+            // Cached details are blanked before connecting, so listeners never see values from an
+            // earlier device. The state stays Disconnected until the protocol layer reports the
+            // connection open, which it does on its own thread as soon as the connect completes.
             deviceTime = new DateTime(1, 1, 1);
             commState = StateCommExsys.Disconnected;
             deviceStateStr = string.Empty;
@@ -291,6 +282,15 @@ namespace IxmeDex.Models
             licenseReq = string.Empty;
             licenseAct = string.Empty;
             deviceUniqID = string.Empty;
+            try
+            {
+                commApp.ConnectByAddess(this.ipAddress, this.tcpPort);
+            }
+            catch (Exception ex)
+            {
+                LogService?.Error(this, string.Format(Strings.CommunicationInitError, ex.Message), null);
+                return false;
+            }
             OnCommunicatorEvent?.Invoke(this, new CommunicatorEventArgs(this, EventCommExsys.Activate));
             return true;
         }
