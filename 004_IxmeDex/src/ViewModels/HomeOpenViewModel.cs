@@ -116,6 +116,7 @@ namespace IxmeDex.ViewModels
                       try
                       {
                           var module = Module.FileOpen(fn);
+                          if (module == null) return;
                           // Exact-string match here, unlike the case-insensitive check on the New
                           // page.
                           if (!Module.Settings.OpenLastFiles.Contains(fn))
