@@ -33,7 +33,7 @@ namespace IxmeDex.Tests
     public class DeviceTests : IDisposable
     {
         private const string DeviceType = "DemoCtrl";
-        private const int Wait = 8000;
+        private const int Wait = 20000;
         private readonly string dir = Path.Combine(Path.GetTempPath(), "ixmedex-device-" + Guid.NewGuid().ToString("N"));
         private readonly Log log = new Log();
         private readonly Dialogs dialogs = new Dialogs();

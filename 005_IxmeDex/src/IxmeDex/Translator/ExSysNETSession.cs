@@ -219,10 +219,11 @@ namespace IxmeDex.Translator
 
         private void DoReconnect()
         {
-            StartConnect();
-            // This close report is raised even when no connection was up, and it comes after the
-            // new attempt has already begun.
+            // This close report is raised even when no connection was up. It goes out before the
+            // new attempt begins: a connect that completes at once reports itself from within
+            // StartConnect, and a close reported after it would end the new link's session.
             MessageInvoke(new MessageEventArgs(MessageCategory.mcInformation, InformConsts.SESSION_CONNECTION_CLOSE, string.Format(IxmeDex.Translator.Culture.Strings.ConnectionClose, GetServerAddress(), tcpState.tcpPort)));
+            StartConnect();
         }
 
         public override void ConnectByAddess(string address, int port)
