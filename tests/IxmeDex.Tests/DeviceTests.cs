@@ -168,16 +168,7 @@ namespace IxmeDex.Tests
             }
 
             /// <summary>The first collected block of type T that matches, within 5 s.</summary>
-            public T Next<T>(Func<T, bool> match) where T : ResponseObject
-            {
-                DateTime deadline = DateTime.UtcNow.AddSeconds(5);
-                while (Blocks.TryTake(out ResponseObject block, (int)Math.Max(0, (deadline - DateTime.UtcNow).TotalMilliseconds)))
-                {
-                    if (block is T t && match(t))
-                        return t;
-                }
-                return null;
-            }
+            public T Next<T>(Func<T, bool> match) where T : ResponseObject => TranslatorTests.NextBlock(Blocks, match);
 
             public void Dispose()
             {

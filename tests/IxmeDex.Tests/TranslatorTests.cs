@@ -50,16 +50,7 @@ namespace IxmeDex.Tests
             }
 
             /// <summary>The first collected block of type T that matches, waiting up to 5 s.</summary>
-            public T Next<T>(Func<T, bool> match) where T : ResponseObject
-            {
-                DateTime deadline = DateTime.UtcNow.AddSeconds(5);
-                while (Blocks.TryTake(out ResponseObject block, (int)Math.Max(0, (deadline - DateTime.UtcNow).TotalMilliseconds)))
-                {
-                    if (block is T t && match(t))
-                        return t;
-                }
-                return null;
-            }
+            public T Next<T>(Func<T, bool> match) where T : ResponseObject => NextBlock(Blocks, match);
 
             public void Dispose() => App.Dispose();
         }
@@ -68,6 +59,18 @@ namespace IxmeDex.Tests
         /// Two units of one type (constants 1 structure number, 2 instance count, 3 float gain; a
         /// parameter 4) and a link from unit 1 to unit 2.
         /// </summary>
+        /// <summary>The first block of type T in blocks that matches, waiting up to 5 s.</summary>
+        internal static T NextBlock<T>(BlockingCollection<ResponseObject> blocks, Func<T, bool> match) where T : ResponseObject
+        {
+            DateTime deadline = DateTime.UtcNow.AddSeconds(5);
+            while (blocks.TryTake(out ResponseObject block, (int)Math.Max(0, (deadline - DateTime.UtcNow).TotalMilliseconds)))
+            {
+                if (block is T t && match(t))
+                    return t;
+            }
+            return null;
+        }
+
         private static DataRepository SmallProject()
         {
             DataRepository repo = DatabaseService.CreateRepository();
