@@ -66,6 +66,7 @@ namespace Drawio
                     }
 
                     this.ActiveLineStyle = LineStyleToCollection(_editor.ActivePen.LineType);
+                    this.SelectedLine = Lines[(int)_editor.ActivePen.LineType];
                     
                     _editor.OnSelected += _editor_OnSelected;
                     _editor.OnActivePenChanged += _editor_OnActivePenChange;
@@ -95,8 +96,8 @@ namespace Drawio
         }
 
         /// <summary>
-        /// The list binds this one-way. It is set when the popup opens and by Bd_MouseDown, and
-        /// CurrentCommand reapplies this row's style.
+        /// The list binds this one-way. It is set to the active pen's row with the editor, when the
+        /// popup opens and by Bd_MouseDown, and CurrentCommand reapplies this row's style.
         /// </summary>
         public Line SelectedLine {
             get {

@@ -96,6 +96,35 @@ namespace IxmeDex.Tests
         }
 
         [Fact]
+        public void Font_ChangesSelectedTextUndoably_ElseTheActiveFont()
+        {
+            var ed = NewEditor();
+            var text = ed.DrawText(100, 100, "Label");
+            var before = text.font;
+            ed.SelectShape(text);
+
+            ed.ChangeFontFamily("Courier New");
+            ed.ChangeFontSize(20);
+            ed.ChangeFontStyle(Drawio.Media.FontStyles.Bold, true);
+            ed.ChangeFontForeground(Drawio.Media.Colors.Red);
+            Assert.Equal(("Courier New", 20.0, Drawio.Media.FontStyles.Bold), (text.font.Face, text.font.Size, text.font.Style));
+            Assert.Equal(Drawio.Media.Colors.Red, text.font.Foreground);
+            Assert.Equal(before.Size, ed.ActiveFont.Size);
+
+            ed.Undo(4);
+            Assert.True(before.Eq(text.font));
+
+            ed.Unselect();
+            int done = ed.CommandStack.Size;
+            ed.ChangeFontStyle(Drawio.Media.FontStyles.Italic, true);
+            ed.ChangeFontStyle(Drawio.Media.FontStyles.Italic, false);
+            ed.ChangeFontSize(30);
+            Assert.Equal((30.0, before.Style), (ed.ActiveFont.Size, ed.ActiveFont.Style));
+            Assert.Equal(done, ed.CommandStack.Size);
+            Assert.True(before.Eq(text.font));
+        }
+
+        [Fact]
         public void Clipboard_CopyPasteCutDelete_ThroughFragments()
         {
             var ed = NewEditor();

@@ -23,6 +23,8 @@ namespace IxmeDex.Views
         /// </summary>
         public DocViewModel ViewModel { get; private set; }
 
+        private DrawingEditor editor;
+
         /// <summary>
         /// Модуль документа: отдает редактор полю рисования и палитрам и создает модель представления
         /// </summary>
@@ -30,6 +32,7 @@ namespace IxmeDex.Views
         {
             set
             {
+                editor = value.Editor;
                 drawbox.Editor = value.Editor;
                 fillPicker.Editor = value.Editor;
                 penPicker.Editor = value.Editor;
@@ -79,6 +82,42 @@ namespace IxmeDex.Views
             {
                 ((TextBox)sender).GetBindingExpression(TextBox.TextProperty).UpdateSource();
                 ViewModel.RenamePage();
+            }
+        }
+
+        /// <summary>
+        /// Кнопка шрифта: диалог шрифта с цветом; каждое измененное свойство передается редактору
+        /// (выделенному тексту командой с отменой, иначе активному шрифту)
+        /// </summary>
+        private void FontButton_Click(object sender, RoutedEventArgs e)
+        {
+            var font = editor.GetActualFont();
+            var fg = font.Foreground;
+            using (var dialog = new System.Windows.Forms.FontDialog
+            {
+                ShowColor = true,
+                Font = new System.Drawing.Font(font.Face, (float)font.Size, (System.Drawing.FontStyle)font.Style),
+                Color = System.Drawing.Color.FromArgb(fg.A, fg.R, fg.G, fg.B)
+            })
+            {
+                if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                    return;
+
+                if (dialog.Font.Name != font.Face)
+                    editor.ChangeFontFamily(dialog.Font.Name);
+                if (dialog.Font.Size != (float)font.Size)
+                    editor.ChangeFontSize(dialog.Font.Size);
+                // Значения FontStyle и Drawio.Media.FontStyles совпадают (Bold 1, Italic 2, Underline 4, Strike 8)
+                var style = (Drawio.Media.FontStyles)dialog.Font.Style;
+                foreach (var flag in new[] { Drawio.Media.FontStyles.Bold, Drawio.Media.FontStyles.Italic,
+                                             Drawio.Media.FontStyles.Underline, Drawio.Media.FontStyles.Strike })
+                {
+                    if ((style & flag) != (font.Style & flag))
+                        editor.ChangeFontStyle(flag, (style & flag) != 0);
+                }
+                var color = new Drawio.Media.Color(dialog.Color.A, dialog.Color.R, dialog.Color.G, dialog.Color.B);
+                if (color != fg)
+                    editor.ChangeFontForeground(color);
             }
         }
 
