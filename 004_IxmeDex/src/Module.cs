@@ -1608,9 +1608,10 @@ namespace IxmeDex
         private void DoCommunicatorEvent(object sender, CommunicatorEventArgs e)
         {
             // A lost connection ends debugging, so the editor is not left locked waiting for data.
+            // The event comes on the link's thread; the views are touched on the UI thread.
             if (e.Action == EventCommExsys.Disconnecting)
             {
-                StopDebuging();
+                Application.Current.Dispatcher.BeginInvoke(new Action(StopDebuging));
             }
         }
 

@@ -277,6 +277,27 @@ namespace IxmeDex.Tests
         }
 
         [Fact]
+        public void J15_ConnectAfterAWrongPortAndDisconnect_ConnectsOnceAndStays()
+        {
+            using SimulatedDevice device = new SimulatedDevice(DeviceType, 0x00010000);
+            device.Start(0);
+            using Communicator comm = new Communicator { LogService = log };
+            int connects = 0;
+            comm.OnCommunicatorEvent += (s, e) => { if (e.Action == EventCommExsys.Connecting) Interlocked.Increment(ref connects); };
+
+            // DeviceViewModel: a port where nothing listens (the session retries each second),
+            // disconnect, then the device's port.
+            Assert.True(comm.Start(TypeCommExsys.Device, "127.0.0.1", Communicator.FreeTcpPort().ToString()));
+            Thread.Sleep(500);
+            comm.Stop();
+            Assert.True(comm.Start(TypeCommExsys.Device, "127.0.0.1", device.Port.ToString()));
+            Until(() => connects > 0, "the connect");
+            Thread.Sleep(2000);
+            Assert.Equal((1, StateCommExsys.Connected), (connects, comm.CommState));
+            comm.Stop();
+        }
+
+        [Fact]
         public void J16_UploadUndoApplyRestart_DeviceReportsTheProjectsGuidAndVersion()
         {
             Project p = NewProject();

@@ -14,11 +14,11 @@ namespace IxmeDex.ViewModels
         public string ApplicationVersion { get; set; }
 
         /// <summary>
-        /// Строка версии
+        /// Текст "О программе" с версией и авторскими правами
         /// </summary>
-        public string VersionTitle
+        public string AboutText
         {
-            get { return AppStrings.VersionTitle.Replace("%version%", ApplicationVersion); }
+            get { return AppStrings.AboutText1.Replace("%version%", ApplicationVersion).Replace("%copyright%", Copyright); }
         }
 
         /// <summary>

@@ -77,12 +77,14 @@ namespace IxmeDex.Translator
                     // retry below answers.
                     try { client.EndConnect(ar); } catch (SocketException) { }
                     // Failed attempt: retry after one second, off the lock, and only while a
-                    // connection is still wanted; Disconnect clears reqConnect to stop the loop.
+                    // connection is still wanted and this client is still the session's; Disconnect
+                    // clears reqConnect and a new connect replaces the client, either ends the loop.
                     Task.Factory.StartNew(() =>
                     {
                         Thread.Sleep(1000);
-                        if(reqConnect)
-                            StartConnect();
+                        lock(rcTimer)
+                            if(reqConnect && this.tcpClient == client)
+                                StartConnect();
                     }, TaskCreationOptions.AttachedToParent);
                 }
             }
