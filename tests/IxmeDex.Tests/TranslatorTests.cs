@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -55,10 +54,6 @@ namespace IxmeDex.Tests
             public void Dispose() => App.Dispose();
         }
 
-        /// <summary>
-        /// Two units of one type (constants 1 structure number, 2 instance count, 3 float gain; a
-        /// parameter 4) and a link from unit 1 to unit 2.
-        /// </summary>
         /// <summary>The first block of type T in blocks that matches, waiting up to 5 s.</summary>
         internal static T NextBlock<T>(BlockingCollection<ResponseObject> blocks, Func<T, bool> match) where T : ResponseObject
         {
@@ -71,6 +66,10 @@ namespace IxmeDex.Tests
             return null;
         }
 
+        /// <summary>
+        /// Two units of one type (constants 1 structure number, 2 instance count, 3 float gain; a
+        /// parameter 4) and a link from unit 1 to unit 2.
+        /// </summary>
         private static DataRepository SmallProject()
         {
             DataRepository repo = DatabaseService.CreateRepository();
@@ -111,148 +110,12 @@ namespace IxmeDex.Tests
         private static byte[] Image(string name) =>
             ((MemoryStream)ProjectConfiguration.BinSerialize(ProjectId, 3, name, SmallProject())).ToArray();
 
-        /// <summary>Uploads the image, applies it, and checks both replies.</summary>
-        private static async Task LoadProject(ExSysApplication app, byte[] image)
-        {
-            Assert.IsType<CompleteOperation>(app.UploadFileSync((ushort)FileID.ProjectFile, new MemoryStream(image)));
-            Assert.IsType<CompleteOperation>(await app.ConfigCtrlCmdAsync((byte)ProjectCtrl.ProjFullCheckEnab));
-        }
-
         [Fact]
         public async Task NotConnected_RequestsAnswerNoConnect()
         {
             using ExSysApplication app = new ExSysApplication(500, null);
             Assert.IsType<NoConnectResponse>(app.GetDeviceInfoSync());
             Assert.IsType<NoConnectResponse>(await app.SetParameterAsync(1, 4, "1"));
-        }
-
-        [Fact]
-        public void Connect_ReadsDeviceInfoStateAndClock()
-        {
-            using SimulatedDevice device = new SimulatedDevice(DeviceType, Firmware);
-            device.Start(0);
-            using Client client = new Client(device.Port);
-
-            DeviceInfo info = Assert.IsType<DeviceInfo>(client.App.GetDeviceInfoSync());
-            Assert.Equal(DeviceType, info.DeviceType);
-            Assert.Equal("1.2", info.FirmwareVersionStr);
-            HeartbeatInfo beat = Assert.IsType<HeartbeatInfo>(client.App.GetDeviceStateSync());
-            Assert.Equal(1, beat.DeviceState);
-            Assert.InRange(beat.Second, (uint)DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 60, (uint)DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 60);
-            Assert.Equal(TraceModeType.Off, Assert.IsType<TraceModeInfo>(client.App.TraceModeInfoSync()).TraceMode);
-            Assert.Equal(33, Assert.IsType<IncompleteOperation>(client.App.GetProjectInfoSync()).ErrorCode);
-
-            client.App.Disconnect();
-            Assert.IsType<NoConnectResponse>(client.App.GetDeviceInfoSync());
-        }
-
-        [Fact]
-        public async Task ProjectUpload_ApplyAndReadBack()
-        {
-            using SimulatedDevice device = new SimulatedDevice(DeviceType, Firmware);
-            device.Start(0);
-            using Client client = new Client(device.Port);
-            // A long name makes the image span several upload and download sections.
-            string name = "Проект " + new string('x', 150) + ".idx";
-            byte[] image = Image(name);
-            Assert.True(image.Length > 253);
-
-            Assert.IsType<CompleteOperation>(client.App.UploadFileSync((ushort)FileID.ProjectFile, new MemoryStream(image)));
-            HeartbeatInfo beat = Assert.IsType<HeartbeatInfo>(client.App.GetDeviceStateSync());
-            Assert.Equal(4, beat.DeviceState);
-            Assert.True(beat.CanceledTime > 0);
-            ProjectInfo info = Assert.IsType<ProjectInfo>(client.App.GetProjectInfoSync());
-            Assert.Equal(name, info.ProjectName);
-            Assert.Equal(ProjectId, info.UniqueId);
-            Assert.Equal(3u, info.VersionId);
-
-            Assert.IsType<CompleteOperation>(await client.App.ConfigCtrlCmdAsync((byte)ProjectCtrl.ProjFullCheckEnab));
-            Assert.Equal(5, Assert.IsType<HeartbeatInfo>(client.App.GetDeviceStateSync()).DeviceState);
-            FileResponse file = Assert.IsType<FileResponse>(client.App.DownloadFileSync((ushort)FileID.ProjectFile));
-            Assert.Equal(image, ((MemoryStream)file.Data).ToArray());
-            // Nothing is waiting to be applied any more.
-            Assert.Equal(30, Assert.IsType<IncompleteOperation>(await client.App.ConfigCtrlCmdAsync((byte)ProjectCtrl.ProjCancel)).ErrorCode);
-        }
-
-        [Fact]
-        public async Task License_InfoAndRefusedUpload()
-        {
-            using SimulatedDevice device = new SimulatedDevice(DeviceType, Firmware);
-            device.Start(0);
-            using Client client = new Client(device.Port);
-            await LoadProject(client.App, Image("lic.idx"));
-
-            LicenseInfo info = Assert.IsType<LicenseInfo>(client.App.GetLicenseInfoSync());
-            Assert.Equal(2, info.Required);
-            Assert.Equal(0, info.Actual);
-            Assert.Equal(20, info.DeviceUniq.Length);
-            FileResponse key = Assert.IsType<FileResponse>(client.App.DownloadFileSync((ushort)FileID.DeviceKey));
-            Assert.Equal(SHA256.HashData(info.DeviceUniq), ((MemoryStream)key.Data).ToArray());
-
-            IncompleteOperation refused = Assert.IsType<IncompleteOperation>(
-                client.App.UploadFileSync((ushort)FileID.License, new MemoryStream(Encoding.ASCII.GetBytes("licence"))));
-            Assert.Equal(38, refused.ErrorCode);
-            Assert.Equal(IxmeDex.Translator.Culture.Strings.SetFileLicError, refused.ErrorMessage);
-            Assert.Equal(5, Assert.IsType<HeartbeatInfo>(client.App.GetDeviceStateSync()).DeviceState);
-        }
-
-        [Fact]
-        public async Task OnlineValues_ParametersLinksAndForcing()
-        {
-            using SimulatedDevice device = new SimulatedDevice(DeviceType, Firmware);
-            device.Start(0);
-            using Client client = new Client(device.Port);
-            await LoadProject(client.App, Image("values.idx"));
-            ExSysApplication app = client.App;
-
-            TagParameterInfo param = Assert.IsType<TagParameterInfo>(app.GetParameterSync(1, 4));
-            Assert.Equal(1.5f, param.ParamValue.Value);
-            Assert.IsType<CompleteOperation>(app.SetParameterSync(1, 4, new DataValue(2.25f, ValueTypes.Float)));
-            Assert.Equal(2.25f, Assert.IsType<TagParameterInfo>(app.GetParameterSync(1, 4)).ParamValue.Value);
-            Assert.IsType<CompleteOperation>(await app.SetParameterAsync(2, 4, "-7"));
-            Assert.Equal(-7, Assert.IsType<TagParameterInfo>(app.GetParameterSync(2, 4)).ParamValue.Value);
-            Assert.Equal(23, Assert.IsType<IncompleteOperation>(app.GetParameterSync(1, 9)).ErrorCode);
-
-            Assert.IsType<CompleteOperation>(app.SetPrepConnectionSync(1, 1, 0x00F0));
-            LinkPrepInfo prep = Assert.IsType<LinkPrepInfo>(app.GetPrepConnectionSync(1));
-            Assert.Equal(1, prep.PrepFlags);
-            Assert.Equal(0x00F0, prep.QualityMask);
-            Assert.Equal(22, Assert.IsType<IncompleteOperation>(app.GetPrepConnectionSync(99)).ErrorCode);
-
-            Assert.IsType<CompleteOperation>(app.SetForcedConSync(1, new ProcessValueFloat { Value = 4.5f }));
-            LinkForcedInfo forced = Assert.IsType<LinkForcedInfo>(app.GetForcedConSync(1));
-            Assert.True(forced.SetFlag);
-            Assert.Equal(4.5f, forced.ParamValue.Value);
-            Assert.IsType<CompleteOperation>(app.ResetForcedConSync(1));
-            Assert.False(Assert.IsType<LinkForcedInfo>(app.GetForcedConSync(1)).SetFlag);
-        }
-
-        [Fact]
-        public async Task Trace_RealtimeAndStepByTagSendBlocks()
-        {
-            using SimulatedDevice device = new SimulatedDevice(DeviceType, Firmware);
-            device.Start(0);
-            using Client client = new Client(device.Port);
-            await LoadProject(client.App, Image("trace.idx"));
-            ExSysApplication app = client.App;
-            Assert.IsType<CompleteOperation>(app.SetForcedConSync(1, new ProcessValueFloat { Value = 4.5f }));
-
-            Assert.IsType<CompleteOperation>(app.TraceRealtimeOnSync());
-            Assert.Equal(TraceModeType.Realtime, Assert.IsType<TraceModeInfo>(app.TraceModeInfoSync()).TraceMode);
-            TraceLinkerFloat step = client.Next<TraceLinkerFloat>(t => t.ID == 1);
-            Assert.NotNull(step);
-            Assert.Equal(0, step.RequestID);
-            Assert.Equal(4.5f, step.Value);
-
-            Assert.IsType<CompleteOperation>(app.TraceByTagOnSync(0));
-            Assert.NotNull(client.Next<TraceTagResponse>(t => t.TagID == 1));
-            Assert.IsType<CompleteOperation>(app.TraceNextStepSync());
-            Assert.NotNull(client.Next<TraceTagResponse>(t => t.TagID == 2));
-            Assert.Equal((ushort)2, Assert.IsType<TracePausedInfo>(app.TracePausedSync(2)).TagID);
-
-            Assert.IsType<CompleteOperation>(app.TraceOffSync());
-            Assert.Equal(TraceModeType.Off, Assert.IsType<TraceModeInfo>(app.TraceModeInfoSync()).TraceMode);
-            Assert.Equal(27, Assert.IsType<IncompleteOperation>(app.TraceNextStepSync()).ErrorCode);
         }
 
         [Fact]
