@@ -47,6 +47,8 @@ namespace DeviceSimulator
         private ProjectImage applied, pending;
         private long pendingSince;
         private bool licenseRefused;
+        // An applied project waits for a restart before the device runs it.
+        private bool waitRestart;
         private byte traceMode = Off;
         private int stepIndex = -1;
         private ushort uploadFile, downloadFile;
@@ -184,7 +186,8 @@ namespace DeviceSimulator
 
         private static byte[] Done(byte id) => Frame(Complete, id, w => w.Write((byte)0));
 
-        /// <summary>1 no project, 4 loaded and waiting to be applied, 5 licence missing.</summary>
+        /// <summary>1 no project, 3 applied and waiting for a restart, 4 loaded and waiting to be
+        /// applied, 5 licence missing.</summary>
         private byte State(out ushort canceledTime)
         {
             canceledTime = 0;
@@ -198,6 +201,8 @@ namespace DeviceSimulator
                 }
                 pending = null;
             }
+            if (waitRestart)
+                return 3;
             return applied != null || licenseRefused ? (byte)5 : (byte)1;
         }
 
@@ -237,6 +242,7 @@ namespace DeviceSimulator
                         w.Write(canceledTime);
                     });
                 case 8:
+                    waitRestart = false;
                     SetTraceMode(Off, 0);
                     applied?.Links.Values.ToList().ForEach(l => l.Forced = null);
                     return Done(id);
@@ -250,6 +256,7 @@ namespace DeviceSimulator
                     {
                         applied = pending;
                         stepIndex = -1;
+                        waitRestart = true;
                     }
                     pending = null;
                     return Done(id);
@@ -405,15 +412,14 @@ namespace DeviceSimulator
 
         /// <summary>
         /// Real time and step by time send every link's value periodically; step by tag sends one
-        /// step right after the reply.
+        /// step right after the reply, then one each time it is asked.
         /// </summary>
         private void SetTraceMode(byte mode, uint period)
         {
             traceMode = mode;
+            traceTimer.Change(period == 0 ? Timeout.Infinite : 20, period == 0 ? Timeout.Infinite : period);
             if (mode == StepByTag)
                 ScheduleStep();
-            else
-                traceTimer.Change(period == 0 ? Timeout.Infinite : 20, period == 0 ? Timeout.Infinite : period);
         }
 
         private void ScheduleStep() => ThreadPool.QueueUserWorkItem(_ => { Thread.Sleep(20); OnTraceTimer(); });

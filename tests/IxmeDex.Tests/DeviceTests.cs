@@ -178,14 +178,21 @@ namespace IxmeDex.Tests
             }
         }
 
-        /// <summary>DeviceLoaderViewModel.LoadCommand, then DeviceInformViewModel.ApplyCommand once the state allows it.</summary>
+        /// <summary>
+        /// DeviceLoaderViewModel.LoadCommand, DeviceInformViewModel.ApplyCommand once the state allows
+        /// it, then its ShutdownCommand: the device waits for the restart, drops the link, and runs the
+        /// project once the program has reconnected.
+        /// </summary>
         private static void LoadAndApply(Link link, Document doc)
         {
             int beats = link.Beats, applies = link.Applies;
             Upload(link, doc);
             link.Comm.ApplyDeviceProject();
             Until(() => link.Applies > applies && link.Beats >= beats + 2, "the apply and its state");
-            Assert.Equal(StateDeviceExsys.WaitLicense, link.Comm.DeviceState);
+            Assert.Equal((StateDeviceExsys.WaitRestart, S.DeviceStateWaitRestart), (link.Comm.DeviceState, link.Comm.DeviceStateStr));
+            link.Comm.ShutdownDevice();
+            Until(() => link.Comm.DeviceState == StateDeviceExsys.WaitLicense, "the heartbeat after the restart");
+            Assert.Equal(StateCommExsys.Connected, link.Comm.CommState);
         }
 
         private static void Upload(Link link, Document doc)
@@ -194,17 +201,21 @@ namespace IxmeDex.Tests
             Assert.True(link.Comm.DeviceState == StateDeviceExsys.WaitApply, "the device's reply: " + link.Log.Lines.Last());
         }
 
-        /// <summary>Another client loads and applies the project before the program connects.</summary>
+        /// <summary>Another client loads and applies the project and restarts the device before the program connects.</summary>
         private static void Preload(int port, Document doc)
         {
             using var connected = new ManualResetEventSlim();
-            using var app = new ExSysApplication(2000, (s, e) => { if (e is ConnectionEventArgs c && c.IsOpen) connected.Set(); });
+            using var closed = new ManualResetEventSlim();
+            using var app = new ExSysApplication(2000, (s, e) => { if (e is ConnectionEventArgs c) (c.IsOpen ? connected : closed).Set(); });
             app.ConnectByAddess("127.0.0.1", port);
             Assert.True(connected.Wait(Wait));
             Stream image = ProjectConfiguration.BinSerialize(doc.UniqueId, doc.VersionId, Path.GetFileName(doc.FullName), doc.Data);
             image.Position = 0;
             Assert.IsType<CompleteOperation>(app.UploadFileSync((ushort)FileID.ProjectFile, image));
             Assert.IsType<CompleteOperation>(app.ConfigCtrlCmdAsync((byte)ProjectCtrl.ProjFullCheckEnab).Result);
+            // The restart drops the link as its reply goes out.
+            app.DeviceRestartAsync();
+            Assert.True(closed.Wait(Wait));
         }
 
         [Fact]
@@ -318,14 +329,10 @@ namespace IxmeDex.Tests
             Until(() => link.Log.Count("I " + Failed(30)) == 1, "the refused apply");
             Assert.Equal(applies, link.Applies);
 
+            // Apply, then restart: the device drops the link; the program reconnects and reads the
+            // project it runs (DocViewModel allows device debugging once this id is the document's).
             LoadAndApply(link, p.Doc);
-            // Restart: the device drops the link; the program reconnects and reads the project it runs
-            // (DocViewModel allows device debugging once this id is the document's).
-            int infos = link.Infos, beats = link.Beats;
-            comm.ShutdownDevice();
-            Until(() => link.Infos > infos && link.Beats > beats, "the heartbeat after the restart");
             Assert.Contains(EventCommExsys.Disconnecting, link.Events);
-            Assert.Equal((StateCommExsys.Connected, StateDeviceExsys.WaitLicense), (comm.CommState, comm.DeviceState));
             Assert.Equal((p.Doc.UniqueId.ToString(), p.Doc.VersionId.ToString(), Path.GetFileName(p.Doc.FullName)),
                 (comm.ProjectUniqueID, comm.ProjectVersion, comm.ProjectName));
         }
