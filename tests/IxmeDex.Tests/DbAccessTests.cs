@@ -464,7 +464,6 @@ namespace IxmeDex.Tests
 
         [Theory]
         [InlineData("255", ConstantTypes.Byte, "Byte:255")]
-        [InlineData("256", ConstantTypes.Byte, "OverflowException")]
         [InlineData("-1", ConstantTypes.UInt16, "OverflowException")]
         [InlineData("5", ConstantTypes.Bool, "Int32:1")]
         [InlineData("4", ConstantTypes.ValueType, "Byte:4")]

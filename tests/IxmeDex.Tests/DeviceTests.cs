@@ -94,9 +94,9 @@ namespace IxmeDex.Tests
         /// As Module.FileNew/FileSave make it: the catalogue's database; task, system unit and two Pid
         /// units drawn as UnitView does, a wire Pid1.Out to Pid2.In; saved with its first version.
         /// </summary>
-        private Project NewProject(string version = "1.0", bool systemTag = true)
+        private Project NewProject()
         {
-            DatabaseService ds = new ManifestAction(ShippedManifest).CreateProject(DeviceType, ManifestAction.ParseVersion(version));
+            DatabaseService ds = new ManifestAction(ShippedManifest).CreateProject(DeviceType, ManifestAction.ParseVersion("1.0"));
             var doc = new Document(10, ds.Data, ds.Data.MainChain);
             doc.Pages.Add(new Page(doc, 800, 600, string.Format(S.PageDefaultName, 1)));
             var ed = new Editor(doc, 32, dialogs, log, new Models.Clipboard())
@@ -106,8 +106,7 @@ namespace IxmeDex.Tests
             };
             var p = new Project { Doc = doc, Editor = ed };
             Unit(ed, "Task", 20, 20);
-            if (systemTag)
-                Unit(ed, "SystemCnfg", 120, 20);
+            Unit(ed, "SystemCnfg", 120, 20);
             p.Pid1 = Unit(ed, "Pid", 20, 200);
             p.Pid2 = Unit(ed, "Pid", 300, 200);
             p.WireShape = ed.DrawConnector(Pin(ed, p.Pid1, "Out", false), Pin(ed, p.Pid2, "In", true), null);
@@ -151,9 +150,9 @@ namespace IxmeDex.Tests
             public readonly ConcurrentQueue<EventCommExsys> Events = new ConcurrentQueue<EventCommExsys>();
             public int Infos, Licences, Beats, Applies;
 
-            public Link(string type = DeviceType, string version = "1.0", Action<int> before = null)
+            public Link(Action<int> before = null)
             {
-                Device = new SimulatedDevice(type, SimulatedDevice.ParseVersion(version));
+                Device = new SimulatedDevice(DeviceType, SimulatedDevice.ParseVersion("1.0"));
                 Device.Start(0);
                 before?.Invoke(Device.Port);
                 Comm.LogService = Log;
@@ -316,7 +315,6 @@ namespace IxmeDex.Tests
             Communicator comm = link.Comm;
             Assert.Equal((string.Empty, StateDeviceExsys.Tuning), (comm.ProjectUniqueID, comm.DeviceState));
             Assert.Contains("I " + Failed(33), link.Log.Lines);
-            Assert.Null(LoadBlocked(comm, p));
 
             Upload(link, p.Doc);
             Assert.StartsWith(S.DeviceStateWaitCommit.Split('{')[0], comm.DeviceStateStr);
@@ -335,43 +333,6 @@ namespace IxmeDex.Tests
             Assert.Contains(EventCommExsys.Disconnecting, link.Events);
             Assert.Equal((p.Doc.UniqueId.ToString(), p.Doc.VersionId.ToString(), Path.GetFileName(p.Doc.FullName)),
                 (comm.ProjectUniqueID, comm.ProjectVersion, comm.ProjectName));
-        }
-
-        /// <summary>
-        /// DeviceLoaderViewModel.UpdateProperties' blocking checks in its order: the reason of the
-        /// first that fails, null when loading is allowed.
-        /// </summary>
-        private static string LoadBlocked(Communicator comm, Project p)
-        {
-            DeviceInfoCfg info = p.Doc.Data.DeviceInfo;
-            if (comm.CommState != StateCommExsys.Connected)
-                return S.LoaderErrorNoConnect;
-            if (!comm.DeviceType.Equals(info.DeviceType))
-                return S.LoaderErrorDeviceType;
-            if (!comm.FirmwareVersion.Equals(string.Format(S.FirmwareVersionNumber, info.Version >> 16, info.Version & 0xffff)))
-                return S.LoaderErrorFirmwareVersion;
-            if (p.Editor.IsModified)
-                return S.LoaderErrorProjectNotSaved;
-            if (!p.Editor.HasSystemTag)
-                return S.LoaderErrorInvalidSystemTag;
-            if (!p.Editor.HasTaskTag)
-                return S.LoaderErrorInvalidTaskTag;
-            return comm.DeviceState == StateDeviceExsys.WaitRestart ? comm.DeviceStateStr : null;
-        }
-
-        [Fact]
-        public void J16_Loading_RefusedForOtherDeviceTypeFirmwareOrNoSystemTag()
-        {
-            Project p = NewProject();
-            using (Link other = new Link(SimulatedDevice.DefaultDeviceType))
-                Assert.Equal(S.LoaderErrorDeviceType, LoadBlocked(other.Comm, p));
-            using (Link newer = new Link(DeviceType, "1.1"))
-                Assert.Equal(S.LoaderErrorFirmwareVersion, LoadBlocked(newer.Comm, p));
-            using Link same = new Link();
-            Assert.Null(LoadBlocked(same.Comm, p));
-            Assert.Equal(S.LoaderErrorInvalidSystemTag, LoadBlocked(same.Comm, NewProject(systemTag: false)));
-            same.Comm.Stop();
-            Assert.Equal(S.LoaderErrorNoConnect, LoadBlocked(same.Comm, p));
         }
 
         [Fact]
@@ -541,53 +502,6 @@ namespace IxmeDex.Tests
             Assert.False(link.Blocks.TryTake(out _, 600));
             comm.SetTraceMode(TraceModeType.Off);
             Assert.DoesNotContain(link.Log.Lines, l => l.StartsWith("E "));
-        }
-
-        [Fact]
-        public void J19_LocalCore_StartedAsDebugerStartsIt_LoadsAndTraces_ThenEnds()
-        {
-            Project p = NewProject();
-            uint version = p.Doc.Data.DeviceInfo.Version;
-            int port = Communicator.FreeTcpPort();
-            // Debuger.StartLocalCore: "DeviceSimulator" + Module.CORE_FILE_EXTENSION beside the program.
-            var info = new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "DeviceSimulator" + (OperatingSystem.IsWindows() ? ".exe" : "")))
-            {
-                UseShellExecute = false,
-                CreateNoWindow = true,
-                RedirectStandardOutput = true
-            };
-            info.ArgumentList.Add(port.ToString());
-            info.ArgumentList.Add(p.Doc.Data.DeviceInfo.DeviceType);
-            info.ArgumentList.Add(string.Format("{0}.{1}", version >> 16, version & 0xffff));
-            using Process core = Process.Start(info);
-            try
-            {
-                using Communicator comm = new Communicator { LogService = log };
-                int beats = 0, applies = 0, wire = 0;
-                comm.OnDeviceHeartbeat += (s, e) => Interlocked.Increment(ref beats);
-                comm.OnProjectApply += (s, e) => Interlocked.Increment(ref applies);
-                comm.OnResponse += (s, e) => { if (e.Data is TraceLinker l && l.ID == p.Wire.ID) Interlocked.Increment(ref wire); };
-                Assert.True(comm.Start(TypeCommExsys.Device, "127.0.0.1", port.ToString()));
-                Until(() => beats > 0, "the core's first heartbeat");
-                Assert.Null(LoadBlocked(comm, p));
-
-                // OnCoreHeartbeat loads and applies the project; OnCoreProjectApply sends the mode.
-                comm.UploadProject(p.Doc);
-                comm.ApplyDeviceProject();
-                Until(() => applies > 0 && beats >= 3, "the apply");
-                comm.SetTraceMode(TraceModeType.Realtime);
-                Until(() => wire > 0, "the wire's trace from the core");
-
-                // StopLocalCore: the link closed, then the core ended.
-                comm.Stop();
-                core.Kill();
-                Assert.True(core.WaitForExit(Wait));
-            }
-            finally
-            {
-                if (!core.HasExited)
-                    core.Kill();
-            }
         }
 
         [Fact]

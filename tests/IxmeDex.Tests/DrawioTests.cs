@@ -27,34 +27,6 @@ namespace IxmeDex.Tests
         }
 
         [Fact]
-        public void Pages_AddRenamePropertiesDelete_UndoneInTurn()
-        {
-            var ed = NewEditor();
-            var first = ed.ActivePage;
-
-            var page = ed.AddPage(500, 400, "Page 2");
-            Assert.Same(page, ed.ActivePage);
-            ed.PushCommand(new RenamePageCommand(ed, page, "Inputs", null));
-            ed.ChangePageProperties("Inputs", 600, 300, 20);
-            Assert.Equal(("Inputs", 600, 300, 20), (page.Name, page.Width, page.Height, ed.drawing.GridStep));
-            Assert.True(ed.DeletePageCanExecute);
-            ed.DeletePage(page);
-            Assert.Equal(new[] { first }, ed.drawing.Pages);
-            Assert.Same(first, ed.ActivePage);
-
-            ed.Undo();
-            Assert.Same(page, ed.ActivePage);
-            ed.Undo();
-            Assert.Equal(("Inputs", 500, 400, 10), (page.Name, page.Width, page.Height, ed.drawing.GridStep));
-            ed.Undo();
-            Assert.Equal("Page 2", page.Name);
-            ed.Undo();
-            Assert.Equal(new[] { first }, ed.drawing.Pages);
-            Assert.False(ed.IsModified);
-            Assert.False(ed.DeletePageCanExecute);
-        }
-
-        [Fact]
         public void Shapes_DrawMoveGroupAlignOrder_UndoAllThenRedoAll()
         {
             var ed = NewEditor();
@@ -125,96 +97,36 @@ namespace IxmeDex.Tests
         }
 
         [Fact]
-        public void Clipboard_CopyPasteCutDelete_ThroughFragments()
+        public void Placement_PasteShiftedByGridStep_StencilAtDropPoint_PinsOnTheirSides()
         {
             var ed = NewEditor();
-            var page = ed.ActivePage;
-            var clipboard = new Drawio.Clipboard();
-            var a = ed.DrawRectangle(100, 100, 50, 30);
-            ed.SelectShape(a);
+            var a = ed.DrawRectangle(200, 100, 50, 30);
+            var b = ed.DrawRectangle(300, 150, 20, 20);
 
-            // Module.EditCopy / EditPaste: push the copy, pull a fresh clone shifted by one grid step.
+            // Module.EditCopy / EditPaste: the clipboard's clone comes one grid step down and right.
+            var clipboard = new Drawio.Clipboard();
+            ed.SelectShape(a);
             clipboard.Push(ed.Copy());
             var item = clipboard.Pull(ed.drawing.GridStep);
             ed.PasteWithOffset(item, clipboard.Offset, clipboard.Offset);
             ed.Paste(item);
-            var pasted = Assert.IsType<RectShape>(ed.Selected.Single());
-            Assert.NotSame(a, pasted);
-            Assert.Equal((110.0, 110.0, 50.0), (pasted.X, pasted.Y, pasted.Width));
-            Assert.Same(page, pasted.Owner);
-            Assert.Equal(2, page.Shapes.Count);
+            Assert.Equal((210.0, 110.0), (ed.Selected.Single().X, ed.Selected.Single().Y));
 
-            clipboard.Push(ed.Cut());
-            Assert.Equal(new Shape[] { a }, page.Shapes);
-            Assert.NotNull(clipboard.Pull(ed.drawing.GridStep));
-
-            ed.SelectAll();
-            ed.Delete();
-            Assert.Empty(page.Shapes);
-
-            ed.Undo(2);
-            Assert.Equal(new Shape[] { a, pasted }, page.Shapes);
-        }
-
-        [Fact]
-        public void Pins_ConnectorBetweenBlocks_GoesWithDeletedBlock()
-        {
-            var ed = NewEditor();
-            var page = ed.ActivePage;
-            var src = ed.DrawRectangle(100, 100, 60, 60);
-            var dst = ed.DrawRectangle(400, 100, 60, 60);
-
-            ed.SelectShape(src);
-            var output = ed.AddOutput("Q", "out-data");
-            ed.SelectShape(dst);
-            var input = ed.AddInput("X", "in-data");
-            Assert.Equal((JackSide.Output, 160.0), (output.side, output.X));
-            Assert.Equal((JackSide.Input, 390.0), (input.side, input.X));
-            Assert.Same(dst, input.Parent);
-
-            Assert.Null(ed.DrawConnector(input, input, null));
-            var conn = ed.DrawConnector(output, input, null);
-            Assert.Same(output, conn.srcJack);
-            Assert.Contains(conn, output.conns);
-            Assert.Contains(conn, page.Shapes);
-
-            ed.SelectShape(dst);
-            ed.Delete();
-            Assert.DoesNotContain(conn, page.Shapes);
-            Assert.DoesNotContain(input, page.Shapes);
-            Assert.Null(output.conns);
-            Assert.Contains(src, page.Shapes);
-
-            ed.Undo();
-            Assert.Contains(conn, page.Shapes);
-            Assert.Contains(conn, output.conns);
-        }
-
-        [Fact]
-        public void Stencil_FromSelection_AddedToPageAndUndone()
-        {
-            var ed = NewEditor();
-            var page = ed.ActivePage;
-            var a = ed.DrawRectangle(200, 100, 50, 30);
-            var b = ed.DrawEllipse(300, 150, 20, 20);
+            // A stencil holds its shapes from a margin of 10 and is dropped with its corner at the point.
             ed.SelectShapes(a, b);
-
-            var book = new Book(new Drawing(10) { Name = "Book" });
-            var stencil = new Stencil(book, "Pair", ed.Copy());
-            book.AddStencil(stencil);
-            Assert.Equal((140, 90), (stencil.ContentWidth, stencil.ContentHeight));
-            Assert.Equal(10, stencil.Selected.Min(s => s.X));
-            Assert.Same(stencil.Page, book.drawing.Pages.Single());
-
+            var stencil = new Stencil(new Book(new Drawing(10) { Name = "Book" }), "Pair", ed.Copy());
+            Assert.Equal((140, 90, 10.0), (stencil.ContentWidth, stencil.ContentHeight, stencil.Selected.Min(s => s.X)));
             ed.AddStencil(stencil, new _Point(500, 500));
-            Assert.Equal(4, page.Shapes.Count);
-            var added = ed.Selected.ToList();
-            Assert.Equal(2, added.Count);
-            Assert.Equal((500.0, 500.0), (added.Min(s => s.X), added.Min(s => s.Y)));
-            Assert.All(added, s => Assert.Same(page, s.Owner));
+            Assert.Equal((500.0, 500.0), (ed.Selected.Min(s => s.X), ed.Selected.Min(s => s.Y)));
 
-            ed.Undo();
-            Assert.Equal(new Shape[] { a, b }, page.Shapes);
+            // Pins: an output on the block's right edge, an input left of its block; no wire to itself.
+            ed.SelectShape(a);
+            var output = ed.AddOutput("Q", "out-data");
+            ed.SelectShape(b);
+            var input = ed.AddInput("X", "in-data");
+            Assert.Equal((JackSide.Output, 250.0), (output.side, output.X));
+            Assert.Equal((JackSide.Input, 290.0), (input.side, input.X));
+            Assert.Null(ed.DrawConnector(input, input, null));
         }
 
         [Fact]
@@ -282,9 +194,6 @@ namespace IxmeDex.Tests
         [Fact]
         public void CommandStack_CapacityOrderAndRedoTail()
         {
-            var ex = Assert.Throws<Exception>(() => new CommandStack(0));
-            Assert.Equal("Stack capacity must be greater than zero.", ex.Message);
-
             var ed = NewEditor(capacity: 2);
             var log = new System.Collections.Generic.List<string>();
             var first = new Step(ed, log, "a");

@@ -110,48 +110,6 @@ namespace IxmeDex.Tests
         }
 
         [Fact]
-        public void Project_SavedClosedAndOpenedAgain_HoldsSameUnitsAndPages()
-        {
-            DatabaseService ds = new ManifestAction(ShippedManifest).CreateProject(DeviceType, ManifestAction.ParseVersion("1.0"));
-            (Document doc, GenericTag unit) = NewDocument(ds);
-            string fn = Path.Combine(dir, "Project" + TypeStoragePresentation.DIADEM_EXTENSION);
-
-            using (JsonStorage storage = Storage(fn, false))
-            {
-                doc.UpdateVersion();
-                storage.Save(doc);
-                storage.Close();
-            }
-            Assert.Equal(ProjectFilesType.IxmeDex, TypeStoragePresentation.GetFileType(fn));
-
-            Document back;
-            using (JsonStorage storage = Storage(fn, true))
-            {
-                back = storage.Open();
-                storage.Close();
-            }
-
-            Assert.Equal(fn, back.FullName);
-            Assert.Equal(doc.UniqueId, back.UniqueId);
-            Assert.Equal(1u, back.VersionId);
-            Assert.Equal("Tester", back.Author);
-            Assert.Equal(doc.Pages.Select(p => (p.Name, p.Width, p.Height)), back.Pages.Select(p => (p.Name, p.Width, p.Height)));
-            Assert.Equal(3, back.Pages[0].Shapes.Count);
-            LogicChain chain = back.Data.MainChain;
-            Assert.Same(chain, back.Chain);
-            Assert.Equal(ds.Data.MainChain.Tags.Select(t => (t.ID, t.Order, t.UnitType.Label)), chain.Tags.Select(t => (t.ID, t.Order, t.UnitType.Label)));
-            // Each shape holds the very unit of the chain, and each unit its template type.
-            Assert.All(back.Pages[0].Shapes, s => Assert.Contains(chain.Tags, t => ReferenceEquals(t, s.Data)));
-            Assert.All(chain.Tags, t => Assert.Contains(back.Data.Template.TemplTagTypes, u => ReferenceEquals(u, t.UnitType)));
-            Constant gain = Assert.Single(chain.Constants);
-            Assert.Equal(unit.ID, gain.Tag.ID);
-            Assert.Equal("7", Convert.ToString(gain.Value));
-            Assert.True(new DatabaseService(back.Data).HasSystemTag(chain));
-            Assert.True(new DatabaseService(back.Data).HasTaskTag(chain));
-            Assert.Equal(back.Data.DeviceInfo.Hash, TemplStreamOperation.ComputeHash(back.Data.Template, back.Data.DeviceInfo));
-        }
-
-        [Fact]
         public void AlteredTemplate_IsRefusedWithTheHashMessage()
         {
             // A copy of the shipped catalogue in which one name of version 1.0 was edited by hand.

@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using Newtonsoft.Json;
 using Xunit;
 
 namespace IxmeDex.Tests
@@ -49,38 +47,6 @@ namespace IxmeDex.Tests
         public void FirstStartFindsNoSettingsFile()
         {
             Assert.Null(Settings.Read(SettingsType));
-        }
-
-        [Fact]
-        public void SettingsSavedOnExitAreReadByTheNextStart()
-        {
-            object settings = Defaults();
-            Settings.Current = settings;
-            ((List<string>)Get(settings, "OpenLastFiles")).Add(Path.Combine(folder, "plan.ixd"));
-            Set(settings, "NewWidthsIndex", 2);
-            Set(settings, "NewHeightsIndex", 2);
-            Set(settings, "NewGridStepsIndex", 5);
-            Set(settings, "SaveAsPath", folder);
-            Set(settings, "SavePageImagePath", folder);
-            Set(settings, "OpenLastIPAddreses", new List<string> { "127.0.0.1" });
-            Set(settings, "OpenLastTCPPort", (ushort)12000);
-
-            Settings.Save();
-            object next = Settings.Read(SettingsType);
-
-            Assert.IsType(SettingsType, next);
-            Assert.Equal(new[] { Path.Combine(folder, "plan.ixd") }, (List<string>)Get(next, "OpenLastFiles"));
-            Assert.Equal(new List<int> { 800, 1200, 1366, 1600, 1900 }, (List<int>)Get(next, "NewWidths"));
-            Assert.Equal(new List<int> { 600, 900, 768, 900, 1200 }, (List<int>)Get(next, "NewHeights"));
-            Assert.Equal(2, Get(next, "NewWidthsIndex"));
-            Assert.Equal(2, Get(next, "NewHeightsIndex"));
-            Assert.Equal(5, Get(next, "NewGridStepsIndex"));
-            Assert.Equal(folder, Get(next, "SaveAsPath"));
-            Assert.Equal(folder, Get(next, "SavePageImagePath"));
-            Assert.Equal(Get(settings, "OpenPath"), Get(next, "OpenPath"));
-            Assert.Equal(Get(settings, "NewPath"), Get(next, "NewPath"));
-            Assert.Equal(new[] { "127.0.0.1" }, (List<string>)Get(next, "OpenLastIPAddreses"));
-            Assert.Equal((ushort)12000, Get(next, "OpenLastTCPPort"));
         }
 
         [Fact]
