@@ -12,7 +12,9 @@ namespace IxmeDex.DbAccess
     [DataContract]
     public class ConstantValue : IConvertible, IFormattable, IComparable<ConstantValue>
     {
+        [DataMember]
         private Object data;    // Хранимая константа
+        [DataMember]
         public ConstantTypes ConstType;
 
         // ****************************************************************
@@ -104,9 +106,9 @@ namespace IxmeDex.DbAccess
         public UInt64 ToUInt64(IFormatProvider provider) { return Convert.ToUInt64(data, provider); }
         public String ToString(String format, IFormatProvider formatProvider)
         {
-            // A null format throws here; an empty format falls back to plain "{0}". A format such
+            // A null or empty format falls back to plain "{0}". A format such
             // as "X4" becomes "{0:X4}".
-            if (!format.Equals(String.Empty))
+            if (!String.IsNullOrEmpty(format))
                 format = "{0:" + format + "}";
             else
                 format = "{0}";
@@ -133,16 +135,18 @@ namespace IxmeDex.DbAccess
 
         public override bool Equals(object obj)
         {
-            // A null or non-ConstantValue argument is not handled here: the cast throws for the
-            // wrong type and CompareTo dereferences null.
-            return this.CompareTo((ConstantValue) obj) == 0;
+            // A null or non-ConstantValue argument is never equal.
+            ConstantValue other = obj as ConstantValue;
+            if (other == null)
+                return false;
+            return this.CompareTo(other) == 0;
         }
 
         public override int GetHashCode()
         {
-            // The hash comes from object identity, so two values that Equals reports as equal
-            // usually hash differently.
-            return base.GetHashCode();
+            // The hash comes from the stored value, so two values that Equals reports as equal
+            // hash alike.
+            return data.GetHashCode();
         }
     }// ConstantValue
 }
