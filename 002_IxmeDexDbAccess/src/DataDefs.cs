@@ -15,11 +15,13 @@ namespace IxmeDex.DbAccess
     [DataContract]
     public class DataValue : IConvertible, IFormattable, IComparable<DataValue>
     {
+        [DataMember]
         private Object data;            // Хранимые данные
 
         /// <summary>
         /// Тип хранимых данных
         /// </summary>
+        [DataMember]
         public ValueTypes DataType;
 
 
@@ -91,9 +93,9 @@ namespace IxmeDex.DbAccess
 
         public String ToString(String format, IFormatProvider formatProvider)
         {
-            // A null format throws here; an empty one falls back to "{0}", otherwise the format is
+            // A null or empty format falls back to "{0}", otherwise the format is
             // wrapped, e.g. "F2" becomes "{0:F2}".
-            if (!format.Equals(String.Empty))
+            if (!String.IsNullOrEmpty(format))
                 format = "{0:" + format + "}";
             else
                 format = "{0}";
@@ -121,16 +123,18 @@ namespace IxmeDex.DbAccess
 
         public override bool Equals(object obj)
         {
-            // A null argument throws in CompareTo, and a non-DataValue argument throws on the
-            // cast.
-            return this.CompareTo((DataValue) obj) == 0;
+            // A null or non-DataValue argument is never equal.
+            DataValue other = obj as DataValue;
+            if (other == null)
+                return false;
+            return this.CompareTo(other) == 0;
         }
 
         public override int GetHashCode()
         {
-            // The hash comes from object identity, so two values that Equals reports as equal
-            // usually hash differently.
-            return base.GetHashCode();
+            // The hash comes from the stored value, so two values that Equals reports as equal
+            // hash the same.
+            return data == null ? 0 : data.GetHashCode();
         }
     } // DataValue
 
