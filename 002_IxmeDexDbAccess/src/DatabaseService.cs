@@ -782,6 +782,11 @@ namespace IxmeDex.DbAccess
                 return false;
             }
 
+            if (begin_cp.PointType != ConnectionPointType.Output && end_cp.PointType != ConnectionPointType.Output)
+            {
+                return false;
+            }
+
             ConnectionPoint src = null;
             ConnectionPoint dst = null;
             // After this swap src holds the input end and dst the output end, which is the reverse
