@@ -237,6 +237,22 @@ namespace IxmeDex.DbAccess
         public CommonEntity OwnerTempl;           // шаблон
         private string ctrlString;
         private List<ViewCtrlCmdItem> listCmdCtrl = new List<ViewCtrlCmdItem>(); // Список записей визуального контроля
+        private bool deserializing;
+
+        [OnDeserializing]
+        private void OnDeserializingItem(StreamingContext context)
+        {
+            deserializing = true;
+            listCmdCtrl = new List<ViewCtrlCmdItem>();
+        }
+
+        [OnDeserialized]
+        private void OnDeserializedItem(StreamingContext context)
+        {
+            deserializing = false;
+            if (ctrlString != null)
+                CtrlString = ctrlString;
+        }
 
         // Проверка логической зависимости
         private void RuleCheck(List<ViewCtrlCmdItem> pre_list_ctrl)
@@ -297,6 +313,11 @@ namespace IxmeDex.DbAccess
                 // OwnerTempl must be assigned before this property, because the rule check depends
                 // on the owner's type. Setting it on an item with no owner throws
                 // TemplDatabaseException.
+                if (deserializing)
+                {
+                    ctrlString = value;
+                    return;
+                }
                 if (OwnerTempl == null)
                     throw new TemplDatabaseException(Strings.ViewOwnerError);
                 // The new list is parsed and checked before anything is stored. If the string is
