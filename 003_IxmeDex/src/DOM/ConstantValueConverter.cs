@@ -17,6 +17,8 @@ namespace IxmeDex.DOM
 
         public override ConstantValue ReadJson(JsonReader reader, Type objectType, ConstantValue existingValue, bool hasExistingValue, JsonSerializer serializer)
         {
+            if (reader.Value == null)
+                return null;
             string[] values = ((object)reader.Value).ToString().Split(';');
             // A value containing ';' splits into more than two parts, and any count other than two
             // gives null.
