@@ -54,13 +54,13 @@ namespace IxmeDex.Files
 
         public Type BindToType(string assemblyName, string typeName)
         {
-            // For these assembly names a containing match is used, so the first listed type whose
-            // name occurs in typeName wins; list order matters.
+            // For these assembly names a containing match is used, so the listed type with the
+            // longest name that occurs in typeName wins; list order only breaks ties.
             if (assemblyName == "Drawio" ||
                 assemblyName == "IxmeDex.DbAccess" ||
                 assemblyName == "IxmeDex.Module")
             {
-                var t = Types.FirstOrDefault(t => typeName.Contains(t.Name));
+                var t = Types.Where(t => typeName.Contains(t.Name)).OrderByDescending(t => t.Name.Length).FirstOrDefault();
                 // Only this branch throws on no match; the other branch returns null.
                 if (t == null)
                     throw new System.Exception(Strings.TypeBinderErrorNoType);
