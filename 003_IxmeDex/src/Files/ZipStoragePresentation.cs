@@ -23,7 +23,7 @@ namespace IxmeDex.Files
             string result = string.Empty;
             using (FileStream fileStream = new FileStream(fileName, FileMode.Open))
             using (var archive = new ZipArchive(fileStream, ZipArchiveMode.Read))
-            using (StreamReader reader = new StreamReader((archive.GetEntry(Path.GetFileName(fileName))).Open()))
+            using (StreamReader reader = new StreamReader((archive.GetEntry(Path.GetFileName(fileName)) ?? archive.Entries[0]).Open()))
             {
                 result = reader.ReadToEnd(); 
             }
