@@ -178,19 +178,19 @@ namespace IxmeDex.Hardware
                     (setParameterCommand = new RelayCommand((p) =>
                     {
                         // In trace mode deviceValue is the user's input: text for simple
-                        // parameters, an ItemEnumView for list parameters. Blank input is sent as
-                        // 0.
+                        // parameters, an ItemEnumView for list parameters. Blank or missing input is
+                        // sent as 0.
                         object deviceAcceptvalue = null;
                         if (vmParameter.GetEdititedView() == PropertyEdititedView.Simple)
                         {
-                            if (deviceValue.ToString().Trim().Equals(String.Empty))
+                            if (deviceValue == null || deviceValue.ToString().Trim().Equals(String.Empty))
                                 deviceAcceptvalue = 0;
                             else
                                 deviceAcceptvalue = deviceValue;
                         }
                         if (vmParameter.GetEdititedView() == PropertyEdititedView.List)
                         {
-                            if (((ItemEnumView)deviceValue).enumItem.Value.Equals(String.Empty))
+                            if (deviceValue == null || ((ItemEnumView)deviceValue).enumItem.Value.Equals(String.Empty))
                                 deviceAcceptvalue = 0;
                             else
                                 deviceAcceptvalue = ((ItemEnumView)deviceValue).enumItem.Value;
