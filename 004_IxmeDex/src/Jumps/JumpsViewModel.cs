@@ -149,10 +149,11 @@ namespace IxmeDex.Jumps
                         if (oldSrc != null)
                         {
                             srcNode.IsExpanded = oldSrc.IsExpanded;
-                            // IsSelected only raises OnSelected when the value changes, so
-                            // restoring it can call Node_OnSelected and move the editor or
-                            // debugger selection.
-                            srcNode.IsSelected = oldSrc.IsSelected;
+                            // SetSelect bypasses the IsSelected setter, so restoring the
+                            // highlight does not call Node_OnSelected.
+                            srcNode.SetSelect(oldSrc.IsSelected);
+                            if (oldSrc.IsSelected)
+                                _selectedNode = srcNode;
                         }
 
                         List<JumpDstShape> jumpDsts = new List<JumpDstShape>();
