@@ -1052,12 +1052,13 @@ namespace IxmeDex.Models
         }
 
         /// <summary>
-        /// Only commApp is released. With disposing false, nothing is done.
+        /// The heartbeat timer and commApp are released. With disposing false, nothing is done.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
             if (disposing)
             {
+                hbTimer.Dispose();
                 commApp.Dispose();
             }
         }
