@@ -50,19 +50,24 @@ namespace IxmeDex.ViewModels
 
         public bool IsNotExists { get; }
         /// <summary>
-        /// Arguments are reversed (y before x) to sort in descending order. Convert.ToDateTime
-        /// throws on the not-exists text.
+        /// Arguments are reversed (y before x) to sort in descending order. A missing file
+        /// sorts as the earliest date.
         /// </summary>
         public int Compare(object x, object y)
         {
             var y1 = y as FileViewModel;
             var x1 = x as FileViewModel;
-            return Convert.ToDateTime(y1.LastChange).CompareTo(Convert.ToDateTime(x1.LastChange));
+            return SortDate(y1).CompareTo(SortDate(x1));
+        }
+
+        private static DateTime SortDate(FileViewModel file)
+        {
+            return file.IsNotExists ? DateTime.MinValue : Convert.ToDateTime(file.LastChange);
         }
 
         public int CompareTo(object obj)
         {
-            return Convert.ToDateTime((obj as FileViewModel).LastChange).CompareTo(Convert.ToDateTime(this.LastChange));
+            return SortDate(obj as FileViewModel).CompareTo(SortDate(this));
         }
     }
 }
