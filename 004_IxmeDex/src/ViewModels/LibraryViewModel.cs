@@ -383,17 +383,10 @@ namespace IxmeDex.ViewModels
             {
                 return isBookNameEditing;
             }
-            // The assigned value is ignored: setting the property toggles edit mode, turning it
-            // off if it is on and on otherwise.
+            // Setting the property enters or leaves edit mode as the assigned value asks.
             set
             {
-                if (isBookNameEditing)
-                {
-                    SetBookNameEditMode(false);
-                    return;
-                }
-
-                SetBookNameEditMode(true);
+                SetBookNameEditMode(value);
             }
         }
         public bool IsBookNameFixed => !isBookNameEditing;
