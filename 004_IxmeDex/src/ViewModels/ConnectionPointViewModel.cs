@@ -65,6 +65,8 @@ namespace IxmeDex.ViewModels
             OnPropertyChanged(nameof(Enabled));
         }
 
+        public void Unsubscribe() => commDevice.OnDebugerState -= DoDebugerStateEvent;
+
         public ConnectionPointViewModel(UnitViewModel unitViewModel, Editor editor, Communicator commDevice,
                                                         ConnectionPoint connectionPoint, bool check, bool enabled, EventHandler<CheckStateEventArgs> handler)
         {

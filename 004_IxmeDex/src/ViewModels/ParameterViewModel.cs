@@ -98,10 +98,16 @@ namespace IxmeDex.ViewModels
                     }
                 }
             }
-            // These subscriptions are never removed here, so the communicator keeps each parameter
-            // view-model alive.
+            // Unsubscribe removes these subscriptions when the unit panel drops the row.
             commDevice.OnDeviceHeartbeat += new EventHandler(DoDeviceHeartbeat);
             commDevice.OnCommunicatorEvent += new EventHandler<CommunicatorEventArgs>(DoCommunicatorEvent);
+        }
+
+        public override void Unsubscribe()
+        {
+            base.Unsubscribe();
+            commDevice.OnDeviceHeartbeat -= DoDeviceHeartbeat;
+            commDevice.OnCommunicatorEvent -= DoCommunicatorEvent;
         }
 
         /// <summary>

@@ -117,9 +117,16 @@ namespace IxmeDex.ViewModels
             // Editing starts disabled when the device is already debugging. After that, it follows
             // the debugger state events.
             isValueEdited = !commDevice.IsActiveDebug;
-            // This subscription is never removed here, so the communicator keeps every instance of
-            // this view-model reachable.
+            // Unsubscribe removes this subscription when the unit panel drops the row.
             commDevice.OnDebugerState += DoDebugerStateEvent;
+        }
+
+        /// <summary>
+        /// Отписка от событий коммуникатора, когда строка свойства больше не показывается.
+        /// </summary>
+        public virtual void Unsubscribe()
+        {
+            commDevice.OnDebugerState -= DoDebugerStateEvent;
         }
 
         public bool IsText { get => this.GetEdititedView() == PropertyEdititedView.Simple && !GetControlButtonView(); }

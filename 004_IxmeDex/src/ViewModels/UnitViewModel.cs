@@ -279,6 +279,7 @@ namespace IxmeDex.ViewModels
 
                 private void DoUpdateConstants()
                 {
+                        foreach (PropertyViewModel property in Constants) property.Unsubscribe();
                         Constants.Clear();
 
                         if (selectedUnit != null)
@@ -292,6 +293,7 @@ namespace IxmeDex.ViewModels
 
                 private void DoUpdateCharacters()
                 {
+                        foreach (PropertyViewModel property in Characters) property.Unsubscribe();
                         Characters.Clear();
 
                         if (selectedUnit != null)
@@ -305,6 +307,7 @@ namespace IxmeDex.ViewModels
 
                 private void DoUpdateParameters()
                 {
+                        foreach (PropertyViewModel property in Parameters) property.Unsubscribe();
                         Parameters.Clear();
 
                         if (selectedUnit != null)
@@ -318,6 +321,7 @@ namespace IxmeDex.ViewModels
 
                 private void DoUpdateConnectionPoints()
                 {
+                        foreach (ConnectionPointViewModel point in Inputs.Concat(Outputs)) point.Unsubscribe();
                         Inputs.Clear();
                         Outputs.Clear();
 
