@@ -787,6 +787,8 @@ namespace IxmeDex.ViewModels
                 private void DoDeletedJack(object sender, JackEventArgs e)
                 {
                         ConnectionPoint cp = e.Jack.Data as ConnectionPoint;
+                        if (cp == null)
+                                return;
                         ConnectionPointViewModel cpViewModel = null;
                         if (cp.PointType == ConnectionPointType.Input)
                         {
