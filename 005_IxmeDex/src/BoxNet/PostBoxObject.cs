@@ -33,6 +33,8 @@ public class PostBoxObject
 			unUser,
 			out unErrBox);
 		NativeMethods.FPUCorrect();
+		if (this.Configure.NumBox < 0)
+			throw new InvalidOperationException($"CreatePostBox failed, error {unErrBox}.");
 	}
 
 	~PostBoxObject() => Dispose();
