@@ -39,6 +39,7 @@ namespace IxmeDex.Translator
         /// that request.
         /// </summary>
         private ManualResetEvent waitEvent = new ManualResetEvent(true);
+        private readonly object requestLock = new object();
         /// <summary>
         /// Holds the shared result and state: NoConnectResponse while disconnected, WaitResponse
         /// while a request is outstanding, otherwise the last reply or outcome. Starts in the
@@ -585,7 +586,8 @@ namespace IxmeDex.Translator
 
         /// <summary>
         /// Refuses while disconnected. Otherwise it waits up to twice the operation timeout for a
-        /// request already in flight to finish. If that request does not finish, the caller sends
+        /// request already in flight to finish, and marks the new request as waiting under a lock,
+        /// so two requests never pass together. If that request does not finish, the caller sends
         /// nothing and returns whatever responseObject holds at that moment.
         /// </summary>
         private bool CheckRequestPossibility()
@@ -594,7 +596,15 @@ namespace IxmeDex.Translator
             {
                 return false;
             }
-            return waitEvent.WaitOne(2 * timeoutOperation);
+            lock (requestLock)
+            {
+                if (!waitEvent.WaitOne(2 * timeoutOperation))
+                {
+                    return false;
+                }
+                SetWaitingResponse();
+                return true;
+            }
         }
 
         public ResponseObject GetDeviceInfoSync()
