@@ -146,8 +146,7 @@ namespace IxmeDex.Translator
 					((ProjectInfo)retValue).InfoSize = reader.ReadUInt32();
 					// A Guid is built from 16 bytes in .NET byte order, so the controller must
 					// send it in that layout.
-					DataBlock = new byte[16];
-					reader.Read(DataBlock, 0, DataBlock.Length);
+					DataBlock = reader.ReadBytes(16);
 					((ProjectInfo)retValue).UniqueId = new Guid(DataBlock);
 					((ProjectInfo)retValue).VersionId = reader.ReadUInt32();
 					UInt16 ProjectSize = reader.ReadUInt16();
