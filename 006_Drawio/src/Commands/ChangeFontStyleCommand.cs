@@ -27,7 +27,7 @@ namespace Drawio.Commands
             page = editor.ActivePage;
             args.OldFonts = new Dictionary<Shape, Media.Font>();
             // styleOn records whether each shape already had every bit of the style, for
-            // listeners; undo below does not read it.
+            // listeners and for undo below.
             foreach (TextShape sh in shapes) args.OldFonts.Add(sh, new Media.Font(sh.font) { styleOn = (sh.font.Style & style) == style });
         }
         #endregion
@@ -36,9 +36,8 @@ namespace Drawio.Commands
         {
             executed = false;
             if (editor.ActivePage != page) editor.ActivePage = page;
-            // Undo applies the opposite switch to every shape, so a shape that already had the
-            // style before setting loses it after undo.
-            foreach (var item in args.OldFonts) item.Key.SetupFontStyle(style, !isSet);
+            // Undo puts each shape's style back to the state it had before the change.
+            foreach (var item in args.OldFonts) item.Key.SetupFontStyle(style, item.Value.styleOn);
             args.Executed = executed;
             handler?.Invoke(editor, args);
         }
