@@ -7,8 +7,8 @@ using System.Linq;
 namespace Drawio.Commands
 {
     /// <summary>
-    /// Runs its child commands as one step. Both execute and undo go through them in the same
-    /// forward order.
+    /// Runs its child commands as one step. Execute goes through them in forward order and
+    /// undo in reverse order.
     /// </summary>
     public class CompositeCommand : Command
     {
@@ -30,8 +30,8 @@ namespace Drawio.Commands
 
         protected override void Cancel()
         {
-            foreach (var c in commands)
-                c.PerformCancel();
+            for (int i = commands.Length - 1; i >= 0; i--)
+                commands[i].PerformCancel();
         }
 
         protected override void Execute()
