@@ -68,6 +68,13 @@ namespace Drawio
         {
         }
 
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
+            drawing_version = -1;
+            IsSnapToGrid = true;
+        }
+
         /// <summary>
         /// Construct from editor
         /// </summary>
