@@ -756,11 +756,10 @@ namespace Drawio
 
             int step = Owner.Drawing.IsSnapToGrid ? Owner.Drawing.GridStep : 1;
             int half = step / 2;
-            // A step of 1 gives half 0, so the value is only truncated toward its integer part and
-            // moved to the next integer.
+            // A step of 1 gives half 0, so the value is only truncated toward its integer part.
             int mod = Math.Abs((int)x % step);
 
-            if (mod < half)
+            if (mod < half || mod == 0)
             {
                 if (x < 0)
                     x = (int)x + mod;
