@@ -84,9 +84,9 @@ namespace Drawio.Shapes
 
 		public override Shape Copy(PageFragment frag, IEnumerable<Shape> selected)
 		{
-			// Only a selected destination with an unselected source is refused. Both jacks must
+			// A connector with either jack unselected is refused. Both jacks must
 			// already be copied in this pass, because their ClonedShape is read below.
-			if (!srcJack.IsSelected(selected) && dstJack.IsSelected(selected))
+			if (!srcJack.IsSelected(selected) || !dstJack.IsSelected(selected))
 				throw new Exception("нельзя копировать коннектор если он связан с невыделенной фигурой");
 
 			var clone = new ConnShape
