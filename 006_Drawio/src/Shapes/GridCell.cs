@@ -29,6 +29,8 @@ namespace Drawio.Shapes
 				if (value is JackShape || value is HubShape || value is ConnShape)
 					throw new ArgumentException("av:syserror: в сетку нельзя помещать Jack, Hub, Conn");
 
+				if (content != null)
+					Grid.Owner.Shapes.Remove(content);
 				content = value;
 				// Needs Grid with an owner; the parameterless constructor leaves Grid null.
 				// Content is put on the grid's page.
