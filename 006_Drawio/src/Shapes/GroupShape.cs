@@ -254,9 +254,10 @@ namespace Drawio.Shapes
 
         override public void Rotate(int angle)
         {
-            // Only the angle and the children are rotated; members are not rotated here.
+            // The angle, the children and the members are rotated.
             Angle = NormalizeAngle(Angle + angle);
             Childs?.ForEach(shape => shape.RotateFromParent(angle));
+            items?.ForEach(shape => shape.RotateFromGroup(angle));
         }
 
         override protected internal void RotateFromParent(int angle)
@@ -269,6 +270,7 @@ namespace Drawio.Shapes
         {
             Angle = NormalizeAngle(Angle + angle);
             Childs?.ForEach(shape => shape.RotateFromParent(angle));
+            items?.ForEach(shape => shape.RotateFromGroup(angle));
         }
 
         /// <summary>
