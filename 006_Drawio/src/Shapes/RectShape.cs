@@ -70,7 +70,9 @@ namespace Drawio.Shapes
 				PinHeadX = PinHeadX,
 				PinHeadY = PinHeadY,
 				PinX = PinX,
-				PinY = PinY
+				PinY = PinY,
+				RadiusX = this.RadiusX,
+				RadiusY = this.RadiusY
 			};
 			frag.deepList.Add(ClonedShape);
 			frag.pastList.Add(ClonedShape);
