@@ -191,6 +191,8 @@ namespace Drawio.Shapes
                 Selectable = Selectable,
                 font = font.Clone(),
                 margin = margin,
+                TextAlignment = TextAlignment,
+                TextDecorations = TextDecorations,
                 SavedIndex = Owner == null ? SavedIndex : _index,
                 Data = Data,
                 Angle = Angle,
