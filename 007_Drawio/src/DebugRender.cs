@@ -380,7 +380,10 @@ namespace Drawio
 
                 if (mode == ApplyMode.Restore)
                 {
-                    ellipse.Stroke = shape.DebugInfo.SafeStroke as Brush;
+                    if (shape.DebugInfo.SafeStroke != null)
+                    {
+                        ellipse.Stroke = shape.DebugInfo.SafeStroke as Brush;
+                    }
                 }
             }
 
@@ -428,8 +431,11 @@ namespace Drawio
 
                 if (mode == ApplyMode.Restore)
                 {
-                    ellipse.Stroke = shape.DebugInfo.SafeStroke as Brush;
-                    ellipse.Fill = shape.DebugInfo.SafeFill as Brush;
+                    if (shape.DebugInfo.SafeStroke != null)
+                    {
+                        ellipse.Stroke = shape.DebugInfo.SafeStroke as Brush;
+                        ellipse.Fill = shape.DebugInfo.SafeFill as Brush;
+                    }
                 }
             }
 
@@ -468,7 +474,10 @@ namespace Drawio
 
                 if (mode == ApplyMode.Restore)
                 {
-                    line.Stroke = shape.DebugInfo.SafeStroke as Brush;
+                    if (shape.DebugInfo.SafeStroke != null)
+                    {
+                        line.Stroke = shape.DebugInfo.SafeStroke as Brush;
+                    }
                 }
             } 
 
@@ -503,7 +512,10 @@ namespace Drawio
 
                     if (mode == ApplyMode.Restore)
                     {
-                        polygon.Stroke = shape.DebugInfo.SafeStroke as Brush;
+                        if (shape.DebugInfo.SafeStroke != null)
+                        {
+                            polygon.Stroke = shape.DebugInfo.SafeStroke as Brush;
+                        }
                     }
                 }
                 else
@@ -533,7 +545,10 @@ namespace Drawio
 
                     if (mode == ApplyMode.Restore)
                     {
-                        polyline.Stroke = shape.DebugInfo.SafeStroke as Brush;
+                        if (shape.DebugInfo.SafeStroke != null)
+                        {
+                            polyline.Stroke = shape.DebugInfo.SafeStroke as Brush;
+                        }
                     }
                 }
             }
@@ -565,7 +580,10 @@ namespace Drawio
 
                 if (mode == ApplyMode.Restore)
                 {
-                    rectangle.Stroke = shape.DebugInfo.SafeStroke as Brush;
+                    if (shape.DebugInfo.SafeStroke != null)
+                    {
+                        rectangle.Stroke = shape.DebugInfo.SafeStroke as Brush;
+                    }
                 }
             }
 
@@ -599,7 +617,10 @@ namespace Drawio
 
                 if (mode == ApplyMode.Restore)
                 {
-                    block.Foreground = shape.DebugInfo.SafeForeground as Brush;
+                    if (shape.DebugInfo.SafeForeground != null)
+                    {
+                        block.Foreground = shape.DebugInfo.SafeForeground as Brush;
+                    }
                 }
             }
 
@@ -630,7 +651,10 @@ namespace Drawio
 
                 if (mode == ApplyMode.Restore)
                 {
-                    polygon.Stroke = shape.DebugInfo.SafeStroke as Brush;
+                    if (shape.DebugInfo.SafeStroke != null)
+                    {
+                        polygon.Stroke = shape.DebugInfo.SafeStroke as Brush;
+                    }
                 }
             }
 
@@ -661,7 +685,10 @@ namespace Drawio
 
                 if (mode == ApplyMode.Restore)
                 {
-                    polygon.Stroke = shape.DebugInfo.SafeStroke as Brush;
+                    if (shape.DebugInfo.SafeStroke != null)
+                    {
+                        polygon.Stroke = shape.DebugInfo.SafeStroke as Brush;
+                    }
                 }
             }
 
