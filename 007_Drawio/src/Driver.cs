@@ -977,7 +977,7 @@ namespace Drawio
             // The C# remainder keeps the sign of the dividend, so -23 % 10 is -3; Abs lets both
             // signs share the same threshold test.
             int mod = Math.Abs((int)value % stp);
-            if (mod < stp2)
+            if (mod < stp2 || mod == 0)
             {
                 if (value < 0)
                     value = (int)value + mod;
