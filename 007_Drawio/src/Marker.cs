@@ -565,8 +565,9 @@ namespace Drawio
                             shape.X + shape.PinX,
                             shape.Y + shape.PinY
                         );
-                        // A diagonal segment leaves pos null, and it is then passed on to
-                        // RotatePoint and read for its coordinates.
+                        // A diagonal segment leaves pos null and gets no handle.
+                        if (pos == null)
+                            continue;
                         _Point tmp = pos;
                         if (shape.Angle != 0)
                             tmp = Shape.RotatePoint(tmp, pt, shape.Angle);
@@ -783,10 +784,9 @@ namespace Drawio
                     var p = (Point)list[1];
                     var el = this.marker.FrameFromShape(shape);
                     if (el == null) return;
-                    Canvas.SetLeft(el, shape.X + p.X);
-                    // The vertical offset subtracts half the height, which is not done in Select,
-                    // so a moved line frame can sit above where Select placed it.
-                    Canvas.SetTop(el, shape.Y + p.Y - shape.Height / 2);
+                    // The frame points are absolute, so the frame is offset by the delta alone.
+                    Canvas.SetLeft(el, p.X);
+                    Canvas.SetTop(el, p.Y);
 
                 }
             }
