@@ -170,6 +170,7 @@ namespace Drawio
                             if (i >= 16)
                             {
                                 CustomBrushes.Add(new Rectangle { Fill = new SolidColorBrush(pen.Color.ToSys()) });
+                                customColors.Add(stdBrushString);
                             }
                             customColors[i] = stdBrushString;
                             CustomBrushes[i].Fill = new SolidColorBrush(pen.Color.ToSys());
@@ -178,7 +179,7 @@ namespace Drawio
 
                     }
                     _editor.OnSelected += _editor_OnSelected;
-                    _editor.OnActiveFillChanged += _editor_OnActivePenChange;
+                    _editor.OnActivePenChanged += _editor_OnActivePenChange;
                 }
             }
         }
