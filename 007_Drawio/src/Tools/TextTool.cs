@@ -334,7 +334,8 @@ namespace Drawio.Tools
                 {
                     // The box border is added, so the new text lands where it was shown inside the
                     // box.
-                    editor.DrawText(startX + charact.BorderThickness.Left, startY + charact.BorderThickness.Top, text);
+                    editor.DrawText(Canvas.GetLeft(charact) + charact.BorderThickness.Left,
+                        Canvas.GetTop(charact) + charact.BorderThickness.Top, text);
                 }
             }
             
