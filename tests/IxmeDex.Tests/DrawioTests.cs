@@ -38,6 +38,11 @@ namespace IxmeDex.Tests
             ed.SelectShape(a);
             ed.MoveSelected(10, 20);
             Assert.Equal((110.0, 120.0), (a.X, a.Y));
+            // With snapping off the bottom edge moves by the drag alone.
+            ed.drawing.IsSnapToGrid = false;
+            ed.SizeSelected(5, 0, 7);
+            Assert.Equal(37, a.Height);
+            ed.drawing.IsSnapToGrid = true;
 
             ed.SelectShapes(a, b);
             ed.SetAlignment(Alignment.ToLeft);
@@ -53,6 +58,9 @@ namespace IxmeDex.Tests
             Assert.Contains(group, page.Shapes);
             Assert.Same(group, a.Group);
             Assert.Equal(new Shape[] { group }, ed.Selected);
+            // A turned group turns its members with it.
+            ed.RotateSelected(group, 90);
+            Assert.Equal((90.0, 90.0), (a.Angle, b.Angle));
 
             var order = page.Shapes.ToList();
             int done = ed.CommandStack.Size;
@@ -85,6 +93,14 @@ namespace IxmeDex.Tests
 
             ed.Undo(4);
             Assert.True(before.Eq(text.font));
+            // Undo gives each text back the style it had: one already bold stays bold.
+            var bold = ed.DrawText(300, 100, "Bold");
+            ed.SelectShape(bold);
+            ed.ChangeFontStyle(Drawio.Media.FontStyles.Bold, true);
+            ed.SelectShapes(text, bold);
+            ed.ChangeFontStyle(Drawio.Media.FontStyles.Bold, true);
+            ed.Undo();
+            Assert.Equal((before.Style, Drawio.Media.FontStyles.Bold), (text.font.Style, bold.font.Style));
 
             ed.Unselect();
             int done = ed.CommandStack.Size;
@@ -130,13 +146,17 @@ namespace IxmeDex.Tests
         }
 
         [Fact]
-        public void Copy_GridAndArc_GetTheirOwnParts()
+        public void Copy_GridArcRoundedRectAndText_GetTheirOwnParts()
         {
             var ed = NewEditor();
             var grid = ed.DrawGrid(10, 10, 200, 100, 2, 3);
             grid.Cells[1, 2].Background = Drawio.Media.Colors.Red;
             var arc = ed.DrawArc(300, 10, 50, 50, 300, 35, 350, 35);
-            ed.SelectShapes(grid, arc);
+            var rounded = ed.DrawRectangle(400, 10, 40, 20);
+            rounded.RadiusX = rounded.RadiusY = 5;
+            var label = ed.DrawText(400, 50, "Centre");
+            label.TextAlignment = TextAlignment.Center;
+            ed.SelectShapes(grid, arc, rounded, label);
 
             var frag = ed.Copy();
             var gridCopy = Assert.IsType<GridShape>(frag.selList[0]);
@@ -147,6 +167,8 @@ namespace IxmeDex.Tests
             Assert.Equal(Drawio.Media.Colors.Red, gridCopy.Cells[1, 2].Background);
             Assert.NotSame(arc.EndPoint, arcCopy.EndPoint);
             Assert.Equal((350.0, true), (arcCopy.EndPoint.x, arcCopy.IsLargeArc));
+            var rectCopy = Assert.IsType<RectShape>(frag.selList[2]);
+            Assert.Equal((5.0, 5.0, TextAlignment.Center), (rectCopy.RadiusX, rectCopy.RadiusY, Assert.IsType<TextShape>(frag.selList[3]).TextAlignment));
         }
 
         [Fact]

@@ -329,8 +329,9 @@ namespace IxmeDex.Tests
             units.AssViewModel.QualityMaskCheckList[3].Checked = true;
             Assert.Equal((1, 0x08, "0x01", "0x0008"), (ass.PrepFlags, ass.QualityMask, units.AssViewModel.PrepFlags, units.AssViewModel.QualityMask));
             Assert.True(ed.Document.GetConnectorInversion(wire));
-            // A second wire into the same input is refused.
+            // A second wire into the same input is refused, and so is a wire between two inputs.
             Assert.False(ed.CanConnect(Pin(ed, pid, "Alarm", false), input));
+            Assert.False(ed.DBService.CanJackConnect(chain, ed.GetInputs(pid).Single(c => c.TemplProperty.Label == "In"), (ConnectionPoint)input.Data));
 
             // Tag order typed in the panel; past the last it is clamped with a warning.
             ed.SelectShape(ShapeOf(ed, pid2));
