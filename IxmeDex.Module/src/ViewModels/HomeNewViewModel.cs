@@ -366,5 +366,5 @@ namespace IxmeDex.ViewModels
             }
         }
     }
-    // FileNewOptions: built in 003_IxmeDex/src/Files/FileNewOptions.cs (IxmeDex.Files).
+    // FileNewOptions: built in src/Files/FileNewOptions.cs (IxmeDex.Files).
 }
