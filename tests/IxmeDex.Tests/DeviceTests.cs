@@ -26,7 +26,7 @@ using TS = IxmeDex.Translator.Culture.Strings;
 namespace IxmeDex.Tests
 {
     /// <summary>
-    /// The device jobs (J15-J20) from their view models' calls to the wire: Communicator, and what
+    /// The device jobs from their view models' calls to the wire: Communicator, and what
     /// Debuger rests on, against the stand-in device on a free loopback port. The view models
     /// (internal or WPF-bound) and Debuger (WPF brushes) are read; a test doing their part names it.
     /// </summary>
@@ -218,7 +218,7 @@ namespace IxmeDex.Tests
         }
 
         [Fact]
-        public void J15_Heartbeat_FillsDeviceProjectLicenceStateAndClock_StopEnds()
+        public void Heartbeat_FillsDeviceProjectLicenceStateAndClock_StopEnds()
         {
             Project p = NewProject();
             using Link link = new Link(before: port => Preload(port, p.Doc));
@@ -248,7 +248,7 @@ namespace IxmeDex.Tests
         }
 
         [Fact]
-        public void J15_WrongPort_RefusedOrRetriedUntilTheDeviceListens()
+        public void WrongPort_RefusedOrRetriedUntilTheDeviceListens()
         {
             using Communicator comm = new Communicator { LogService = log };
             int beats = 0;
@@ -287,7 +287,7 @@ namespace IxmeDex.Tests
         }
 
         [Fact]
-        public void J15_ConnectAfterAWrongPortAndDisconnect_ConnectsOnceAndStays()
+        public void ConnectAfterAWrongPortAndDisconnect_ConnectsOnceAndStays()
         {
             using SimulatedDevice device = new SimulatedDevice(DeviceType, 0x00010000);
             device.Start(0);
@@ -308,7 +308,7 @@ namespace IxmeDex.Tests
         }
 
         [Fact]
-        public void J16_UploadUndoApplyRestart_DeviceReportsTheProjectsGuidAndVersion()
+        public void UploadUndoApplyRestart_DeviceReportsTheProjectsGuidAndVersion()
         {
             Project p = NewProject();
             using Link link = new Link();
@@ -336,7 +336,7 @@ namespace IxmeDex.Tests
         }
 
         [Fact]
-        public void J17_DeviceKeyFileWritten_LicenceRefusedAndStateSaysSo()
+        public void DeviceKeyFileWritten_LicenceRefusedAndStateSaysSo()
         {
             using Link link = new Link();
             Communicator comm = link.Comm;
@@ -369,7 +369,7 @@ namespace IxmeDex.Tests
         }
 
         [Fact]
-        public async Task J18_ParameterPrepFlagsAndForcedValue_RoundTrips()
+        public async Task ParameterPrepFlagsAndForcedValue_RoundTrips()
         {
             Project p = NewProject();
             using Link link = new Link();
@@ -411,7 +411,7 @@ namespace IxmeDex.Tests
         };
 
         [Fact]
-        public void J19_Realtime_WiresValueAndQualityReachTraceBufferAndHint_StopEnds()
+        public void Realtime_WiresValueAndQualityReachTraceBufferAndHint_StopEnds()
         {
             Project p = NewProject();
             using Link link = new Link();
@@ -464,7 +464,7 @@ namespace IxmeDex.Tests
         }
 
         [Fact]
-        public async Task J19_StepByTimeAndByTag_PauseAtUnit_PassTo_Step()
+        public async Task StepByTimeAndByTag_PauseAtUnit_PassTo_Step()
         {
             Project p = NewProject();
             using Link link = new Link();
@@ -505,7 +505,7 @@ namespace IxmeDex.Tests
         }
 
         [Fact]
-        public void J20_ConvertToTheCataloguesOtherVersion_SavesItAsANewProject()
+        public void ConvertToTheCataloguesOtherVersion_SavesItAsANewProject()
         {
             Project p = NewProject();
             // VersionConverterViewModel: device and version picked from the manifest, then ConvertCommand.

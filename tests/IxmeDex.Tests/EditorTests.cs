@@ -17,7 +17,7 @@ using S = IxmeDex.Culture.Strings;
 namespace IxmeDex.Tests
 {
     /// <summary>
-    /// Jobs J6, J8, J10-J14 and J4 through Editor, its commands and the non-WPF view models, on
+    /// The editing jobs and saving through Editor, its commands and the non-WPF view models, on
     /// projects made as Module.FileNew makes them; what Module adds (WPF in its statics) is mirrored.
     /// </summary>
     public class EditorTests : IDisposable
@@ -151,7 +151,7 @@ namespace IxmeDex.Tests
         }
 
         [Fact]
-        public void J6_ProjectInfo_AuthorAndComment_AppliedUndoneRedone()
+        public void ProjectInfo_AuthorAndComment_AppliedUndoneRedone()
         {
             Editor ed = NewProject();
             var info = new HomeInfoViewModel();
@@ -174,7 +174,7 @@ namespace IxmeDex.Tests
         }
 
         [Fact]
-        public void J8_Pages_AddRenamePropertiesDelete_Undone()
+        public void Pages_AddRenamePropertiesDelete_Undone()
         {
             Editor ed = NewProject();
             Page first = ed.ActivePage;
@@ -205,7 +205,7 @@ namespace IxmeDex.Tests
         }
 
         [Fact]
-        public void J10_CutCopyPasteBetweenProjects_DeleteSelectAllGroup_UndoRedoSeveral()
+        public void CutCopyPasteBetweenProjects_DeleteSelectAllGroup_UndoRedoSeveral()
         {
             Editor src = NewProject();
             GenericTag task = Unit(src, "Task", 20, 20);
@@ -276,7 +276,7 @@ namespace IxmeDex.Tests
             list.Single(p => p.TemplProperty.Label == label);
 
         [Fact]
-        public void J11_UnitPanel_UnitPropertiesPinsWireOrder_EachUndone()
+        public void UnitPanel_UnitPropertiesPinsWireOrder_EachUndone()
         {
             Editor ed = NewProject();
             LogicChain chain = ed.Document.Chain;
@@ -358,7 +358,7 @@ namespace IxmeDex.Tests
         }
 
         [Fact]
-        public void J12_Jumps_SourceAndDestinationOnTwoPages_Listed()
+        public void Jumps_SourceAndDestinationOnTwoPages_Listed()
         {
             Editor ed = NewProject();
             // The Module constructor builds the jumps panel's view model before any editing.
@@ -396,7 +396,7 @@ namespace IxmeDex.Tests
         }
 
         [Fact]
-        public void J13_Library_BooksAndStencils_ImportFromAnotherProject_Undone()
+        public void Library_BooksAndStencils_ImportFromAnotherProject_Undone()
         {
             Editor ed = NewProject();
             Unit(ed, "Task", 20, 20);
@@ -491,7 +491,7 @@ namespace IxmeDex.Tests
             typeof(Module).GetMethod("ComputePasswordHash", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic));
 
         [Fact]
-        public void J14_MacroTemplate_UsedLockedSavedReopenedImported()
+        public void MacroTemplate_UsedLockedSavedReopenedImported()
         {
             Editor main = NewProject();
             Unit(main, "Task", 20, 20);
@@ -556,7 +556,7 @@ namespace IxmeDex.Tests
         }
 
         [Fact]
-        public void J4_SaveMarksUnmodified_SaveAsGivesNewUniqueId_TheCopyOpens()
+        public void SaveMarksUnmodified_SaveAsGivesNewUniqueId_TheCopyOpens()
         {
             Editor ed = NewProject();
             GenericTag task = Unit(ed, "Task", 20, 20);

@@ -14,8 +14,8 @@ namespace IxmeDex.Tests
 {
     /// <summary>
     /// The shipped device catalogue and the project file, at the level Module calls them:
-    /// ManifestAction.CreateProject (J2), Module.FileNew's Document + JsonStorage.CreateNew(...).Save,
-    /// Module.FileOpen's JsonStorage.CreateExisting(...).Open (J3) and the file lock the storage keeps (J4).
+    /// ManifestAction.CreateProject, Module.FileNew's Document + JsonStorage.CreateNew(...).Save,
+    /// Module.FileOpen's JsonStorage.CreateExisting(...).Open and the file lock the storage keeps.
     /// </summary>
     public class ModuleFilesTests : IDisposable
     {
@@ -33,7 +33,7 @@ namespace IxmeDex.Tests
         /// <summary>As Module.FileNew builds a new project, with one unit drawn on its page as Editor.CreateUnit does.</summary>
         private static (Document doc, GenericTag unit) NewDocument(DatabaseService ds)
         {
-            var doc = new Document(10, ds.Data, ds.Data.MainChain) { Author = "Tester", Comment = "J2" };
+            var doc = new Document(10, ds.Data, ds.Data.MainChain) { Author = "Tester", Comment = "New project" };
             doc.Pages.Add(new Page(doc, 800, 600, string.Format(IxmeDex.Culture.Strings.PageDefaultName, 1)));
             var editor = new DrawingEditor(doc, 10);
             LogicChain chain = ds.Data.MainChain;

@@ -5,8 +5,8 @@ using Xunit;
 namespace IxmeDex.Tests
 {
     /// <summary>
-    /// J1 and J5 through the program's settings file (001 Settings): what one start saves is what
-    /// the next start reads. The module's settings type is internal; the program handles it only as
+    /// The start and the options through the program's settings file (IxmeDex Settings): what one
+    /// start saves is what the next start reads. The module's settings type is internal; the program handles it only as
     /// an object of the type Module.CreateDefaultSettings returns, and so does this test.
     /// </summary>
     public class ProgramSettingsTests : IDisposable
