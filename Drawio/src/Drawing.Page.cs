@@ -122,19 +122,19 @@ namespace Drawio
 				var conns = Shapes.Where(s => s is ConnShape);
 				foreach(var i in invs)
 				{
-					var ii = i as InvShape;
+					var inv = i as InvShape;
 					bool found = false;
 					foreach(var c in conns)
 					{
-						var cc = c as ConnShape;
-						if(cc.inversion == ii)
+						var conn = c as ConnShape;
+						if(conn.inversion == inv)
 						{
 							found = true;
 							break;
 						}
 					}
 					if(!found)
-						invalidInversions.Add(ii);
+						invalidInversions.Add(inv);
 				}
 				if(invalidInversions.Count > 0)
 					invalidInversions.ForEach(i => Shapes.Remove(i));
@@ -352,7 +352,7 @@ namespace Drawio
 				Rect r = list[i].Bound;
 				bound = CombineRect(bound, r);
 			}
-			return new Rect(bound.X, bound.Y, bound.Width, bound.Height);
+			return bound;
 		}
 
 		/// <summary>

@@ -234,7 +234,7 @@ namespace Drawio
             jackTextFont = drawing.GetFont("Segoe UI", 9.0, Colors.Black, Colors.Transparent, FontStyles.Normal, FontWeight.Normal);
 
             // All connectors share this fill.
-            connectorFill = (Fill)drawing.GetFill(Colors.Lime);
+            connectorFill = drawing.GetFill(Colors.Lime);
 
             CommandStack = new CommandStack(cmdStackCapacity);
 
@@ -429,7 +429,6 @@ namespace Drawio
             }
             else
             {
-                var curFill = activeFill;
                 ActiveFill = drawing.GetFill(value);
             }
         }
@@ -702,8 +701,8 @@ namespace Drawio
             // from GetMinimizeBound.
             if (width >= page.Width || height >= page.Height)
             {
-                var excludes = page.GetMinimizeBound();
-                ChangePageProperties(page.Name, (int)excludes.Width, (int)excludes.Height, page.Drawing.GridStep);
+                var contentBound = page.GetMinimizeBound();
+                ChangePageProperties(page.Name, (int)contentBound.Width, (int)contentBound.Height, page.Drawing.GridStep);
             }
 
         }
@@ -793,7 +792,7 @@ namespace Drawio
             {
                 font = jackTextFont!,
                 Pen = activePen,
-                Fill = (Fill)(drawing.GetFill(Colors.Transparent)),
+                Fill = drawing.GetFill(Colors.Transparent),
                 text = title,
                 Selectable = false,
                 bx = RelativeHorzAlignment.RightIn,
@@ -803,16 +802,16 @@ namespace Drawio
             jackSrcNumber.Parent = srcShape;
 
 
-            var x2 = srcShape.X - 10;
+            var x2 = srcShape.X - JackShape.SIZE;
             var off2 = srcShape.Height / 2;
             var dstJack = new JackShape(activePage)
             {
                 X = x2,
                 Y = srcShape.Y + off2,
                 offy = off2,
-                Width = 10,
-                Height = 10,
-                size = 10,
+                Width = JackShape.SIZE,
+                Height = JackShape.SIZE,
+                size = JackShape.SIZE,
                 side = JackSide.Input,
                 Pen = srcShape.Pen,
                 Fill = srcShape.Fill,
@@ -879,7 +878,7 @@ namespace Drawio
             {
                 font = jackTextFont!,
                 Pen = activePen,
-                Fill = (Fill)(drawing.GetFill(Colors.Transparent)),
+                Fill = drawing.GetFill(Colors.Transparent),
                 text = caption,
                 Selectable = false,
                 bx = RelativeHorzAlignment.RightIn,
@@ -895,9 +894,9 @@ namespace Drawio
                 X = x2,
                 Y = dstShape.Y + off2,
                 offy = off2,
-                Width = 10,
-                Height = 10,
-                size = 10,
+                Width = JackShape.SIZE,
+                Height = JackShape.SIZE,
+                size = JackShape.SIZE,
                 side = JackSide.Output,
                 Pen = dstShape.Pen,
                 Fill = dstShape.Fill,
@@ -1512,7 +1511,7 @@ namespace Drawio
             // for spacing.
             int height = (int)TextMeter("Йу", activeFont).Height;
 
-            var x = shape.X - 10;
+            var x = shape.X - JackShape.SIZE;
             // The first grid multiple strictly above the text height, using integer division. With
             // step 10: height 7 gives 10, 16 gives 20, and 20 gives 30. With snapping off,
             // GridStep is 1, so height 16 gives 17.
@@ -1524,9 +1523,9 @@ namespace Drawio
                 X = x,
                 Y = shape.Y + off,
                 offy = off,
-                Width = 10,
-                Height = 10,
-                size = 10,
+                Width = JackShape.SIZE,
+                Height = JackShape.SIZE,
+                size = JackShape.SIZE,
                 side = JackSide.Input,
                 Pen = shape.Pen,
                 Fill = shape.Fill,
@@ -1542,7 +1541,7 @@ namespace Drawio
             {
                 font = jackTextFont!,
                 Pen = activePen,
-                Fill = (Fill)(drawing.GetFill(Colors.Transparent)),
+                Fill = drawing.GetFill(Colors.Transparent),
                 text = text,
                 Selectable = false,
                 bx = RelativeHorzAlignment.RightIn,
@@ -1586,9 +1585,9 @@ namespace Drawio
                 X = x,
                 Y = shape.Y + off,
                 offy = off,
-                Width = 10,
-                Height = 10,
-                size = 10,
+                Width = JackShape.SIZE,
+                Height = JackShape.SIZE,
+                size = JackShape.SIZE,
                 side = JackSide.Output,
                 Pen = shape.Pen,
                 Fill = shape.Fill,
@@ -1604,7 +1603,7 @@ namespace Drawio
             {
                 font = jackTextFont!,
                 Pen = activePen,
-                Fill = (Fill)(drawing.GetFill(Colors.Transparent)),
+                Fill = drawing.GetFill(Colors.Transparent),
                 text = text,
                 Selectable = false,
                 bx = RelativeHorzAlignment.LeftIn,

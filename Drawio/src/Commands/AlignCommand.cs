@@ -11,7 +11,7 @@ namespace Drawio.Commands
     /// </summary>
     internal class AlignCommand : Command
     {
-        private readonly Dictionary<Shape, _Point> dic = new Dictionary<Shape, _Point>();
+        private readonly Dictionary<Shape, _Point> offsets = new Dictionary<Shape, _Point>();
         private readonly EventHandler<ShapesEventArgs> handler;
         private readonly Alignment alignment;
         private readonly Page page;
@@ -69,7 +69,7 @@ namespace Drawio.Commands
             if (executed)
             {
                 if (editor.ActivePage != page) editor.ActivePage = page;
-                foreach (var d in dic)
+                foreach (var d in offsets)
                     d.Key.Move(-d.Value.x, -d.Value.y, shapes);
                 handler?.Invoke(editor, new ShapesEventArgs { Shapes = shapes, Deeps = deepList, ByOne = oneByOne });
                 executed = false;
@@ -80,7 +80,7 @@ namespace Drawio.Commands
         {
             executed = true;
             if (editor.ActivePage != page) editor.ActivePage = page;
-            foreach (var d in dic)
+            foreach (var d in offsets)
                 d.Key.Move(d.Value.x, d.Value.y, shapes);
             handler?.Invoke(editor, new ShapesEventArgs { Shapes = shapes, Deeps = deepList, ByOne = oneByOne });
             editor.IsModified = true;
@@ -95,14 +95,14 @@ namespace Drawio.Commands
             var sh = oneByOne ? shapes[0] : Left;
             var left_x = editor.ActialBoundPosition(sh).X;
             // Example: anchor X 10, shape X 40 gives a horizontal offset of -30.
-            shapes.ForEach(s => dic.Add(s, new _Point(left_x - editor.ActialBoundPosition(s).X, 0)));
+            shapes.ForEach(s => offsets.Add(s, new _Point(left_x - editor.ActialBoundPosition(s).X, 0)));
         }
         private void DoTop()
         {
             var sh = oneByOne ? shapes[0] : Top;
             var bound = editor.ActialBoundPosition(sh);
             var top_y = bound.Y;
-            shapes.ForEach(s => dic.Add(s, new _Point(0, top_y - editor.ActialBoundPosition(s).Y)));
+            shapes.ForEach(s => offsets.Add(s, new _Point(0, top_y - editor.ActialBoundPosition(s).Y)));
         }
         /// <summary>
         /// Centres are aligned on the midpoint between the leftmost left edge and the rightmost
@@ -121,7 +121,7 @@ namespace Drawio.Commands
             shapes.ForEach(s =>
             {
                 var _bound = editor.ActialBoundPosition(s);
-                dic.Add(s, new _Point(middle - (_bound.X + _bound.Width / 2.0), 0));
+                offsets.Add(s, new _Point(middle - (_bound.X + _bound.Width / 2.0), 0));
             });
         }
         private void DoVert()
@@ -135,7 +135,7 @@ namespace Drawio.Commands
             shapes.ForEach(s =>
             {
                 var _bound = editor.ActialBoundPosition(s);
-                dic.Add(s, new _Point(0, middle - (_bound.Y + _bound.Height / 2.0)));
+                offsets.Add(s, new _Point(0, middle - (_bound.Y + _bound.Height / 2.0)));
             });
         }
         /// <summary>
@@ -149,7 +149,7 @@ namespace Drawio.Commands
             shapes.ForEach(s =>
             {
                 var _bound = editor.ActialBoundPosition(s);
-                dic.Add(s, new _Point(rig_bound.X + rig_bound.Width - (_bound.X + _bound.Width), 0));
+                offsets.Add(s, new _Point(rig_bound.X + rig_bound.Width - (_bound.X + _bound.Width), 0));
             });
         }
         private void DoBottom()
@@ -159,7 +159,7 @@ namespace Drawio.Commands
             shapes.ForEach(s =>
             {
                 var _bound = editor.ActialBoundPosition(s);
-                dic.Add(s, new _Point(0, bot_bound.Y + bot_bound.Height - (_bound.Y + _bound.Height)));
+                offsets.Add(s, new _Point(0, bot_bound.Y + bot_bound.Height - (_bound.Y + _bound.Height)));
             });
         }
         #endregion Aligners

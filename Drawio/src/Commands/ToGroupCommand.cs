@@ -16,18 +16,18 @@ namespace Drawio.Commands {
 		/// <summary>
 		/// Page index of each member before grouping, used to restore positions on undo.
 		/// </summary>
-		Dictionary<Shape, int> dic;  // < shape, index >
+		Dictionary<Shape, int> savedIndexes;  // < shape, index >
 		public ToGroupCommand(DrawingEditor editor, Shapes.GroupShape shape, EventHandler<ShapeEventArgs> handler):base(editor) {
 			this.shape = shape ?? throw new ArgumentNullException("shape");
 			this.handler = handler;
 			page = editor.ActivePage;
 			selList = new List<Shape>(editor.selected);
-			dic = new Dictionary<Shape, int>();
+			savedIndexes = new Dictionary<Shape, int>();
 			// The last item is skipped, so it gets no saved index.
 			for (int i = 0; i < shape.items.Count - 1; i++) {
-				var x = shape.items[i];
-				int index = page.Shapes.IndexOf(x);
-				dic.Add(x, index);
+				var member = shape.items[i];
+				int index = page.Shapes.IndexOf(member);
+				savedIndexes.Add(member, index);
 			}
 		}
 
@@ -39,13 +39,13 @@ namespace Drawio.Commands {
 			if (editor.ActivePage != page) {
 				editor.ActivePage = page;
 			}
-			foreach (var item in dic) {
+			foreach (var item in savedIndexes) {
 				item.Key.RiseRemoveFromPage();
 			}
 			// The group shape is removed before members are reinserted at their saved indexes.
 			page.Shapes.Remove(shape);
 
-			foreach (var item in dic) {
+			foreach (var item in savedIndexes) {
 				item.Key.RiseInGroup(item.Value);
 			}
 			shape.items.ForEach(s => { s.Group = null; });
@@ -68,13 +68,13 @@ namespace Drawio.Commands {
 					s.Group = shape;
 				}
 			});
-			foreach (var item in dic) {
+			foreach (var item in savedIndexes) {
 				item.Key.RiseRemoveFromPage();
 			}
 			// The group is inserted where the last member sits, then the other members follow it.
 			int index = page.Shapes.IndexOf(shape.items.Last());
 			page.Shapes.Insert(index++, shape);
-			foreach (var item in dic) {
+			foreach (var item in savedIndexes) {
 				item.Key.RiseInGroup(index++);
 			}
 			editor.selected.Clear();

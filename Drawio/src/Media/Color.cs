@@ -34,13 +34,13 @@ namespace Drawio.Media
         /// </summary>
         public Color(uint value)
         {
-            byte r = (byte)(value >> 24);
-            byte g = (byte)(value >> 16);
-            byte b = (byte)(value >> 08);
-            byte a = (byte)(value);
+            byte a = (byte)(value >> 24);
+            byte r = (byte)(value >> 16);
+            byte g = (byte)(value >> 08);
+            byte b = (byte)(value);
 
 
-            this.Value = r.ToString("X2") + g.ToString("X2") + b.ToString("X2") + a.ToString("X2");
+            this.Value = a.ToString("X2") + r.ToString("X2") + g.ToString("X2") + b.ToString("X2");
         }
 
         /// <summary>

@@ -186,11 +186,11 @@ namespace Drawio.Shapes
 		public override void Size(int id, double dx, double dy) { }
 
 		/// <summary>
-		/// dx and dy are a position, not an offset. The hit tolerance is 4 across a segment.
+		/// x and y are a position, not an offset. The hit tolerance is 4 across a segment.
 		/// Returns the points before the hit plus the hit projected onto the segment. For example,
 		/// line (0,0),(100,0) and position (40,2) give (0,0),(40,0). Returns null on a miss.
 		/// </summary>
-		public TargetConnector FindPosition(double dx, double dy)
+		public TargetConnector FindPosition(double x, double y)
 		{
 			var tc = new TargetConnector();
 
@@ -201,19 +201,19 @@ namespace Drawio.Shapes
 				tc.Points.Add(p1);
 				if (p1.y == p2.y)
 				{
-					if (dx > Math.Min(p1.x, p2.x) && dx < Math.Max(p1.x, p2.x)
-						&& (dy > p1.y - 4 && dy < p2.y + 4))
+					if (x > Math.Min(p1.x, p2.x) && x < Math.Max(p1.x, p2.x)
+						&& (y > p1.y - 4 && y < p2.y + 4))
 					{
-						tc.Points.Add(new _Point(dx, p1.y));
+						tc.Points.Add(new _Point(x, p1.y));
 						return tc;
 					}
 				}
 				else
 				{
-					if (dy > Math.Min(p1.y, p2.y) && dy < Math.Max(p1.y, p2.y)
-						&& (dx > p1.x - 4 && dx < p1.x + 4))
+					if (y > Math.Min(p1.y, p2.y) && y < Math.Max(p1.y, p2.y)
+						&& (x > p1.x - 4 && x < p1.x + 4))
 					{
-						tc.Points.Add(new _Point(p1.x, dy));
+						tc.Points.Add(new _Point(p1.x, y));
 						return tc;
 					}
 				}
@@ -465,8 +465,6 @@ namespace Drawio.Shapes
 			// два соседних вертикальных сегмента не должны слипаться
 			if (pts.Count == 4 && (pts[0].x == pts[1].x) && (pts[0].x == pts[2].x) && pts[2].y > pts[1].y)
 			{
-				var bottom = pts[2].y;
-				var top = pts[0].y;
 				System.Diagnostics.Debug.Assert(true);
 			}
 		}

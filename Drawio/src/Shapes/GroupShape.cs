@@ -173,10 +173,10 @@ namespace Drawio.Shapes
             items?.ForEach(s => s.AddIfCanChangePenStyle(list));
         }
 
-        internal override void FillDeepList(List<Shape> selected, List<Shape> deletedList)
+        internal override void FillDeepList(List<Shape> selected, List<Shape> deepList)
         {
-            base.FillDeepList(selected, deletedList);
-            items?.ForEach(c => c.FillDeepList(selected, deletedList));
+            base.FillDeepList(selected, deepList);
+            items?.ForEach(c => c.FillDeepList(selected, deepList));
         }
         internal override void FillRemovedList(List<Shape> selected, List<Shape> deletedList)
         {
@@ -364,10 +364,10 @@ namespace Drawio.Shapes
         {
             // Each callback overwrites the value, so only the last member and the last child
             // count. With no members or children the group's own index is used.
-            int t = Owner.Shapes.IndexOf(this);
-            int iItem = t;
+            int ownIndex = Owner.Shapes.IndexOf(this);
+            int iItem = ownIndex;
             this.items.ForEach((c) => iItem = c.GetZIndex(order));
-            int iChild = t;
+            int iChild = ownIndex;
             Childs?.ForEach((c) => iChild = c.GetZIndex(order));
             return Math.Max(iItem, iChild);
         }
@@ -392,11 +392,11 @@ namespace Drawio.Shapes
         override internal void OrderCancel(int index)
         {
             Owner.Shapes.Insert(index, this);
-            var share = index;
+            var childIndex = index;
             // Members and then children take the positions directly after the group, one step
             // each. Nested members are counted by their own OrderCancel call, not by this counter.
-            items.ForEach(c => c.OrderCancel(++share));
-            Childs?.ForEach((c) => c.OrderCancel(++share));
+            items.ForEach(c => c.OrderCancel(++childIndex));
+            Childs?.ForEach((c) => c.OrderCancel(++childIndex));
         }
 
         public override bool Contains(Type type)

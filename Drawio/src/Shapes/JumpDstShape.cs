@@ -22,8 +22,8 @@ namespace Drawio.Shapes
 		public JumpDstShape(Page owner, JumpSrcShape src) : base(owner)
 		{			
 			SrcJump = src ?? throw new ArgumentNullException(nameof(src));
-			Width = 20;
-			Height = 10;
+			Width = Drawing.JUMP_WIDTH;
+			Height = Drawing.JUMP_HEIGHT;
 			Captions = new List<string>();
 		}
 		public List<string> Signs => Captions;

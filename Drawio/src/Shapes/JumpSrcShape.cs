@@ -23,8 +23,8 @@ namespace Drawio.Shapes
 
 		public JumpSrcShape(Page owner) : base(owner)
 		{
-			Width = 20;
-			Height = 10;
+			Width = Drawing.JUMP_WIDTH;
+			Height = Drawing.JUMP_HEIGHT;
 		}
 
 		/// <summary>

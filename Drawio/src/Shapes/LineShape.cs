@@ -185,11 +185,11 @@ namespace Drawio.Shapes
 			this.SizeFromBound(bound, id, (bound.Width / this.Width), (bound.Height / this.Height), this.points);
 			// размер внутр. прямоугольника
 			_Point phalf = new _Point(bound.Width / 2, bound.Height / 2);
-			// смещение
-			var offset = Shape.RotatePoint(new _Point(bound.X + phalf.x, bound.Y + phalf.y), new _Point(X + PinX, Y + PinY), Angle);
+			// повёрнутый центр
+			var rotatedCenter = Shape.RotatePoint(new _Point(bound.X + phalf.x, bound.Y + phalf.y), new _Point(X + PinX, Y + PinY), Angle);
 			// The shift is the difference between the rotated bound centre and the unrotated one.
-			var offx = offset.x - (bound.Width / 2) - bound.X;
-			var offy = offset.y - (bound.Height / 2) - bound.Y;
+			var offx = rotatedCenter.x - (bound.Width / 2) - bound.X;
+			var offy = rotatedCenter.y - (bound.Height / 2) - bound.Y;
 			this.points.ForEach(p => p.Offset(offx, offy));
 			Update();
 			bound.X += offx;

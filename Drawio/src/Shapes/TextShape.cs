@@ -64,7 +64,7 @@ namespace Drawio.Shapes
         /// </summary>
         public Rect MarkerBound
         {
-            get { double a = Owner.Drawing.GridStep/2;   return new Rect(this.X-a,this.Y-a, this.Width+a*2,this.Height+a*2);}
+            get { double halfStep = Owner.Drawing.GridStep/2;   return new Rect(this.X-halfStep,this.Y-halfStep, this.Width+halfStep*2,this.Height+halfStep*2);}
         }
 
         internal override void ReplaceResource()

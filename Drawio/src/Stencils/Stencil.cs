@@ -87,7 +87,7 @@ namespace Drawio.Stencils
 				rc = CombineRect(rc, r2);
 			}
 
-			return new Rect(rc.X, rc.Y, rc.Width, rc.Height);
+			return rc;
 		}
 
 		private Rect CombineRect(Rect r1, Rect r2)
