@@ -972,12 +972,12 @@ namespace Drawio
         /// </summary>
         public void Arrange(ref double value)
         {
-            int stp = editor.GridStep;
-            int stp2 = stp / 2;
+            int step = editor.GridStep;
+            int halfStep = step / 2;
             // The C# remainder keeps the sign of the dividend, so -23 % 10 is -3; Abs lets both
             // signs share the same threshold test.
-            int mod = Math.Abs((int)value % stp);
-            if (mod < stp2 || mod == 0)
+            int mod = Math.Abs((int)value % step);
+            if (mod < halfStep || mod == 0)
             {
                 if (value < 0)
                     value = (int)value + mod;
@@ -987,9 +987,9 @@ namespace Drawio
             else
             {
                 if (value < 0)
-                    value = (int)value - (stp - mod);
+                    value = (int)value - (step - mod);
                 else
-                    value = (int)value + (stp - mod);
+                    value = (int)value + (step - mod);
             }
         }
 
@@ -1036,12 +1036,12 @@ namespace Drawio
                 }
                 else
                 {
-                    if (ColorConverter.ConvertFromString("#FFE4E4E4") is Color color0)
+                    if (ColorConverter.ConvertFromString("#FFE4E4E4") is Color minorLineColor)
                     {
-                        var brush0 = new SolidColorBrush(color0);
-                        if (ColorConverter.ConvertFromString("#FFCFCFCF") is Color color1)
+                        var minorLineBrush = new SolidColorBrush(minorLineColor);
+                        if (ColorConverter.ConvertFromString("#FFCFCFCF") is Color majorLineColor)
                         {
-                            var brush1 = new SolidColorBrush(color1);
+                            var majorLineBrush = new SolidColorBrush(majorLineColor);
                             // Every fifth line gets the darker brush; with step 10, the lines at
                             // 50, 100, ... stand out.
                             int step = editor.drawing.GridStep, barstep = 5, cnt = 0;
@@ -1050,7 +1050,7 @@ namespace Drawio
                                 cnt++;
                                 Line l = new System.Windows.Shapes.Line()
                                 {
-                                    Stroke = cnt % barstep == 0 ? brush1 : brush0,
+                                    Stroke = cnt % barstep == 0 ? majorLineBrush : minorLineBrush,
                                     X1 = i + 0.5,
                                     Y1 = 0,
                                     X2 = i + 0.5,
@@ -1067,7 +1067,7 @@ namespace Drawio
                                 cnt++;
                                 Line l = new System.Windows.Shapes.Line()
                                 {
-                                    Stroke = cnt % barstep == 0 ? brush1 : brush0,
+                                    Stroke = cnt % barstep == 0 ? majorLineBrush : minorLineBrush,
                                     X1 = 0,
                                     Y1 = i + 0.5,
                                     X2 = gridCanvas.Width,

@@ -128,7 +128,7 @@ namespace Drawio
                 // popup_Opened sets SelectedBrush to mirror the current fill while this flag is
                 // false. Without the flag, opening the popup would close it again and reapply the
                 // colour.
-                if (isInitOnOpen)
+                if (openInitDone)
                 {
                     popup.IsOpen = false;
                     var color = (selectedBrush.Fill as SolidColorBrush).Color;
@@ -215,12 +215,12 @@ namespace Drawio
             return (uint)(color.A << 24 | color.R << 16 | color.G << 8 | color.B);
         }
 
-        bool isInitOnOpen = false;
+        bool openInitDone = false;
         Fill fill;
 
         private void popup_Opened(object sender, EventArgs e)
         {
-            isInitOnOpen = false;
+            openInitDone = false;
 
             CanChangeColor = _editor.CanChangeFillColor();
 
@@ -231,18 +231,18 @@ namespace Drawio
             uint hex = ColorToUint(fill.Color);
 
             // An alpha of zero counts as transparent, whatever the RGB.
-            IsTransparent = (hex & 0xFF000000) == 0;
+            IsTransparent = (hex & AlfaColorMask) == 0;
 
             // Swatches are opaque, so the fill's alpha is forced to 0xFF before comparing. A
             // semi-transparent red still highlights the red swatch. If no swatch matches, the
             // selection is null.
-            SelectedBrush = Brushes.Where(b => ColorToUint((b.Fill as SolidColorBrush).Color).Equals(hex | 0xFF000000)).FirstOrDefault();
+            SelectedBrush = Brushes.Where(b => ColorToUint((b.Fill as SolidColorBrush).Color).Equals(hex | AlfaColorMask)).FirstOrDefault();
 
             AlphaValue = fill.Color.A;
             // The OK button stays disabled until the slider moves away from this value.
             initialAlpha = AlphaValue;
 
-            isInitOnOpen = true;
+            openInitDone = true;
         }
 
         private void popup_Closed(object sender, EventArgs e)

@@ -13,13 +13,13 @@ namespace Drawio
 		{
 			if( sender is ToolBar toolBar )
 			{
-				if( toolBar.Template.FindName( "OverflowGrid", toolBar ) is System.Windows.FrameworkElement st )
+				if( toolBar.Template.FindName( "OverflowGrid", toolBar ) is System.Windows.FrameworkElement overflowGrid )
 				{
-					st.Visibility = System.Windows.Visibility.Collapsed;
+					overflowGrid.Visibility = System.Windows.Visibility.Collapsed;
 				}
-				if( toolBar.Template.FindName( "MainPanelBorder", toolBar ) is System.Windows.FrameworkElement st2 )
+				if( toolBar.Template.FindName( "MainPanelBorder", toolBar ) is System.Windows.FrameworkElement mainPanelBorder )
 				{
-					st2.Margin = new System.Windows.Thickness( 0 );
+					mainPanelBorder.Margin = new System.Windows.Thickness( 0 );
 				}
 			}
 		}

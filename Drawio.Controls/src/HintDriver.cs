@@ -26,7 +26,7 @@ namespace Drawio
         {
             // Only a different shape instance (compared by reference) restarts the timer; passing
             // the same shape again keeps the earlier callback.
-            if ((object)this.sh != (object)sh)
+            if (this.sh != sh)
             {
                 this.sh = sh;
                 this.updateHint = updateHint;

@@ -214,9 +214,8 @@ namespace Drawio
                 (this.canvas, null,
                 hitTestResult =>
                 {
-                    FrameworkElement rectangle;
-                    var el = rectangle = hitTestResult.VisualHit as FrameworkElement;
-                    if (null != rectangle)
+                    var el = hitTestResult.VisualHit as FrameworkElement;
+                    if (null != el)
                         result = this.frames.Any(frame => Equals(el, frame.Gui));
                     if (result)
                         return HitTestResultBehavior.Stop;
@@ -560,7 +559,7 @@ namespace Drawio
                             pos = new _Point((ptFrom.x + ptTo.x) / 2, ptFrom.y);
                             vertical = true;
                         }
-                        var pt = new _Point
+                        var pivot = new _Point
                         (
                             shape.X + shape.PinX,
                             shape.Y + shape.PinY
@@ -570,7 +569,7 @@ namespace Drawio
                             continue;
                         _Point tmp = pos;
                         if (shape.Angle != 0)
-                            tmp = Shape.RotatePoint(tmp, pt, shape.Angle);
+                            tmp = Shape.RotatePoint(tmp, pivot, shape.Angle);
                         this.marker.AddAnchor(new MarkerAnchor(shape, i - 1, tmp.x, tmp.y,
                             this.marker.anchorSize, vertical ? Cursors.SizeNS : Cursors.SizeWE, MarkerStyle.Rect, MarkerAction.Size));
                     }

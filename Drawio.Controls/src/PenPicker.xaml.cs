@@ -50,8 +50,8 @@ namespace Drawio
                 // Eight swatches per row, 18 px per row, with integer division. For example, 40
                 // colours gives 5 rows and 90, the default height, while 42 colours also gives 5
                 // rows.
-                int hight = stdColors.Length / 8;
-                ColorsPanelHeight = hight * 18;
+                int rows = stdColors.Length / 8;
+                ColorsPanelHeight = rows * 18;
             }
         }
 

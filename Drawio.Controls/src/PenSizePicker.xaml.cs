@@ -25,7 +25,7 @@ namespace Drawio
         /// Widths offered in the drop-down, one row each. A width outside this list, such as 2.5,
         /// matches no row, so opening the popup highlights nothing.
         /// </summary>
-        List<double> styles = new List<double>() { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 };
+        List<double> widths = new List<double>() { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 };
 
         public ObservableCollection<Line> Lines { get; set; } = new ObservableCollection<Line>();
 
@@ -52,7 +52,7 @@ namespace Drawio
 
                 if (_editor != null)
                 {
-                    foreach (var l in styles)
+                    foreach (var l in widths)
                     {
                         this.Lines.Add(new Line() { StrokeThickness = l });
                     }
@@ -121,10 +121,10 @@ namespace Drawio
                 return;
             }
 
-            var style = _editor.selected[0].Pen;
-            if(style != null)
+            var pen = _editor.selected[0].Pen;
+            if(pen != null)
             {
-                var size = style.Thickness;
+                var size = pen.Thickness;
                 this.SelectedLine = this.Lines.Where(b => b.StrokeThickness.Equals(size)).FirstOrDefault();
             }
         }

@@ -13,25 +13,25 @@ namespace Drawio
         /// wrong type throws, so every key must exist in Styles.xaml.
         /// </summary>
         static Resource() {
-            var strs = new ResourceDictionary {
+            var styles = new ResourceDictionary {
                 Source = new Uri("/Drawio.Controls;component/Styles.xaml", UriKind.RelativeOrAbsolute)
             };
 
-            crReadyMove = (Cursor)strs["curReadyMove"];
-            crMove = (Cursor)strs["crMove"];
+            crReadyMove = (Cursor)styles["curReadyMove"];
+            crMove = (Cursor)styles["crMove"];
             crSelect = Cursors.Arrow;
-            crConnect = (Cursor)strs["curConnect"];
-            crRectangle = (Cursor)strs["curRect"];
-            crEllipse = (Cursor)strs["curElli"];
-            crGroup = (Cursor)strs["curGroup"];
-            crText = (Cursor)strs["crText"];
+            crConnect = (Cursor)styles["curConnect"];
+            crRectangle = (Cursor)styles["curRect"];
+            crEllipse = (Cursor)styles["curElli"];
+            crGroup = (Cursor)styles["curGroup"];
+            crText = (Cursor)styles["crText"];
             // Aliases share one cursor instance, so jack and grid follow ready-move and rectangle
             // as set here; later setters do not relink them.
             crJack = crReadyMove;
             crLine = Cursors.Arrow;
             crJumpSrc = Cursors.Arrow;
             crJumpDst = Cursors.Arrow;
-            crRotate = (Cursor)strs["crRotate"];
+            crRotate = (Cursor)styles["crRotate"];
             crGrid = crRectangle;
         }
 

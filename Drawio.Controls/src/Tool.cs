@@ -203,14 +203,12 @@ namespace Drawio
 			if( shape == null )
 				throw new ArgumentNullException( "shape" );
 
-			var a = 0;
-			var ph = shape.PinHeadY;
 			var dx = x - ( shape.X + shape.PinX );
 			var dy = y - ( shape.Y + shape.PinY );
 			// Angle of the cursor measured from the pin head direction, relative to the shape's
 			// current angle. Example: raw 95, current angle 120 gives -25, wrapped to 335, snapped
 			// with Multiple 5 to 335.
-			var ang = (int)Vector.AngleBetween( new Vector( a, ph ), new Vector( dx, dy ) );
+			var ang = (int)Vector.AngleBetween( new Vector( 0, shape.PinHeadY ), new Vector( dx, dy ) );
 			ang = (int)( ang - shape.Angle );
 			if( ang < 0 ) ang = 360 + ang;
 			if( Multiple != 0 )

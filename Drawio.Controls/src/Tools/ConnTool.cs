@@ -218,13 +218,13 @@ namespace Drawio.Tools {
             /* временные поинты до фиксирования перемещения */
 
             if (editor.Selected.Count() > 1 && editor.Selected.Contains(shape)) {
-                Shape a = conn.srcJack.Parent, b = conn.dstJack.Parent;
+                Shape srcOwner = conn.srcJack.Parent, dstOwner = conn.dstJack.Parent;
 
                 switch (state) {
                     case DrawState.Start:
                         // The connector moves only when both of its end shapes are also selected.
                         // Otherwise its ends stay attached to the unmoved shapes.
-                        captured = editor.Selected.Contains(a) && editor.Selected.Contains(b);
+                        captured = editor.Selected.Contains(srcOwner) && editor.Selected.Contains(dstOwner);
                         if (!captured) return;
                         // pts holds the temporary geometry while dragging. points stays untouched
                         // until the move is committed elsewhere.
@@ -319,7 +319,6 @@ namespace Drawio.Tools {
 
             switch (state) {
                 case DrawState.Start:
-                    captured   = false;
                     iSegment = id;
                     // id is the segment index. A negative id means no segment was hit, and the
                     // whole gesture is then ignored.

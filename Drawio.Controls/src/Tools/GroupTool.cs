@@ -142,7 +142,7 @@ namespace Drawio.Tools {
         public override void Rotate(DrawState state, Shape shape, int id, double x, double y) {
             if (shape == null) throw new ArgumentNullException("shape");
 
-            if (!(shape is GroupShape selectShape))
+            if (!(shape is GroupShape group))
                 throw new Exception("GroupTool.Rotate() -> shape as GroupShape");
 
             int ang;
@@ -170,7 +170,7 @@ namespace Drawio.Tools {
                     shape.Childs?.ForEach(child => driver.ToolFor(child).RotateFromParent(state, child, ang));
 
                     /* вращаем все элементы группы в группе */
-                    selectShape.items.ForEach(item => driver.ToolFor(item).RotateFromGroup(state, item, ang));
+                    group.items.ForEach(item => driver.ToolFor(item).RotateFromGroup(state, item, ang));
 
                     render.Rotate(shape, ang);
                         break;
@@ -181,7 +181,7 @@ namespace Drawio.Tools {
                     shape.Childs?.ForEach(child => driver.ToolFor(child).RotateFromParent(state, child, ang));
 
                     /* вращаем все элементы группы в группе */
-                    selectShape.items.ForEach(item => driver.ToolFor(item).RotateFromGroup(state, item, ang));
+                    group.items.ForEach(item => driver.ToolFor(item).RotateFromGroup(state, item, ang));
 
                     // Only Stop commits the rotation through the editor. Resume only re-renders.
                     editor.RotateSelected(shape, ang);

@@ -59,7 +59,7 @@ namespace Drawio.Tools {
                 case DrawState.Resume:
                     base.MoveFromParent(state, shape, dx, dy);
                      js.conns?.ForEach(delegate(ConnShape c) {
-                        if (!editor.Selected.Contains(c as Shape)) {
+                        if (!editor.Selected.Contains(c)) {
                             /* перемещаем только те коннекторы, конец которых в другой схеме */
                             if (js.Parent.Root != c.Root) driver.connTool.JackMoving(state, c, js, dx, dy);
                         } else { /* пропускаем, пока конец не выбран для переноса */

@@ -184,12 +184,12 @@ namespace Drawio.Tools
             _Point center, _Point org)
         {
             var line = (shape as LineShape) ?? throw new ArgumentException("shape");
-            Rect old = bounds[bounds.Count - 1];
-            Rect bound = shape.CalculateSizeFromBound(bounds[bounds.Count - 1], id, oldBound, offset.x, offset.y, true);
+            Rect groupBound = bounds[bounds.Count - 1];
+            Rect bound = shape.CalculateSizeFromBound(groupBound, id, oldBound, offset.x, offset.y, true);
 
             var pts = new List<_Point>();
             line.points.ForEach(p => pts.Add(new _Point(p.x, p.y)));
-            line.PointsFromGroupBound(old, oldBound, id, pts);
+            line.PointsFromGroupBound(groupBound, oldBound, id, pts);
 
             bounds.Add(bound);
             render.LineUpdate(line, pts, bounds);

@@ -60,11 +60,11 @@ namespace Drawio.Tools
                     editor.SelectUpdate(root);
                 else
                 {
-                    var fnd = render.GetShapeFromPoint(x, y, typeof(JackShape));
-                    if (fnd == null)
+                    var jack = render.GetShapeFromPoint(x, y, typeof(JackShape));
+                    if (jack == null)
                         editor.SelectShape(root);
                     else
-                        editor.SelectShape(fnd);
+                        editor.SelectShape(jack);
                 }
 
                 return EditMode.None;
