@@ -19,7 +19,7 @@ namespace IxmeDex.DOM
         {
             if (reader.Value == null)
                 return null;
-            string[] values = ((object)reader.Value).ToString().Split(';');
+            string[] values = reader.Value.ToString().Split(';');
             // A value containing ';' splits into more than two parts, and any count other than two
             // gives null.
             if (values.Count() == 2)

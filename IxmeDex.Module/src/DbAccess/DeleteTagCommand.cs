@@ -84,9 +84,9 @@ namespace IxmeDex.DbAccess
                 }
 
                 // Нумерация задач до удаления метки
-                if (bindingTag.UnitType.Num == 111) // Целевая метка является меткой операции
+                if (bindingTag.UnitType.Num == TemplTagType.TASK_TAG) // Целевая метка является меткой операции
                 {
-                    Constant delCnst = logicChain.Constants.Find(a => a.Tag.Equals(bindingTag) && a.TemplProperty.Num == 1);
+                    Constant delCnst = logicChain.Constants.Find(a => a.Tag.Equals(bindingTag) && a.TemplProperty.Num == TemplTagType.CONSTANT_TASK_NUM);
                     if (delCnst != null)
                     {
                         // Convert.ToByte throws when the value is not a number in 0..255, leaving
@@ -94,7 +94,7 @@ namespace IxmeDex.DbAccess
                         byte delNum = Convert.ToByte(delCnst.Value);
                         // References of non-111 tags to the deleted task are reset to 0, and
                         // references to later tasks shift down, e.g. delNum 2 turns 2→0 and 5→4.
-                        foreach (Constant cnst in logicChain.Constants.FindAll(a => !a.Tag.Equals(bindingTag) && a.Tag.UnitType.Num != 111 && a.TemplProperty.Num == 1))
+                        foreach (Constant cnst in logicChain.Constants.FindAll(a => !a.Tag.Equals(bindingTag) && a.Tag.UnitType.Num != TemplTagType.TASK_TAG && a.TemplProperty.Num == TemplTagType.CONSTANT_TASK_NUM))
                         {
                             byte num = Convert.ToByte(cnst.Value);
                             if (num == delNum)
@@ -126,7 +126,7 @@ namespace IxmeDex.DbAccess
                         }
 
                         // Остальные
-                        foreach (Constant cnst in logicChain.Constants.FindAll(a => !a.Tag.Equals(bindingTag) && a.Tag.UnitType.Num == 111 && a.TemplProperty.Num == 1))
+                        foreach (Constant cnst in logicChain.Constants.FindAll(a => !a.Tag.Equals(bindingTag) && a.Tag.UnitType.Num == TemplTagType.TASK_TAG && a.TemplProperty.Num == TemplTagType.CONSTANT_TASK_NUM))
                         {
                             byte num = Convert.ToByte(cnst.Value);
                             if (num > delNum)

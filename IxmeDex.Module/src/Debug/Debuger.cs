@@ -241,7 +241,7 @@ namespace IxmeDex.Debug
         /// <returns>Возвращает тип макрошаблона или null</returns>
         public TemplMacroTagType MacroTagSelected()
         {
-            if (SelectedShape?.Data is GenericTag tag && tag.UnitType.Num == 103)
+            if (SelectedShape?.Data is GenericTag tag && tag.UnitType.Num == TemplTagType.MACRO_TAG)
             {
                 return tag.UnitType as TemplMacroTagType;
             }

@@ -115,16 +115,16 @@ namespace IxmeDex.Hardware
             {
                 // .NET knows code page 1251 only once the code pages provider is registered.
                 Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-                Encoding encodingForCheck = Encoding.GetEncoding("windows-1251");
-                using (StreamWriter sw = new StreamWriter(log_filename, false, encodingForCheck))
+                Encoding logEncoding = Encoding.GetEncoding("windows-1251");
+                using (StreamWriter sw = new StreamWriter(log_filename, false, logEncoding))
                 {
                     foreach (string str in MessageList)
                     {
                         // Encoding.Default is the system ANSI code page on .NET Framework;
                         // characters it cannot represent are replaced before writing.
                         byte[] utf8 = Encoding.Default.GetBytes(str);
-                        byte[] cp1 = Encoding.Convert(Encoding.Default, encodingForCheck, utf8);
-                        sw.WriteLine(encodingForCheck.GetString(cp1));
+                        byte[] cp1 = Encoding.Convert(Encoding.Default, logEncoding, utf8);
+                        sw.WriteLine(logEncoding.GetString(cp1));
                     }
                     sw.Close();
                 }

@@ -146,8 +146,8 @@ namespace IxmeDex.Jumps
 
             foreach (var node in Nodes)
             {
-                var set = node.Find(obj);
-                if (set != null) return set;
+                var found = node.Find(obj);
+                if (found != null) return found;
             }
             return null;
         }

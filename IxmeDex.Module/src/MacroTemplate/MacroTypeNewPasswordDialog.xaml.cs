@@ -36,7 +36,7 @@ namespace IxmeDex.MacroTemplate
             }
             else
             {
-                (DataContext as MacroTypePasswordViewModel).Password = ((PasswordBox)passBox).Password;
+                (DataContext as MacroTypePasswordViewModel).Password = passBox.Password;
 
                 // Setting DialogResult closes the dialog and makes ShowDialog return true.
                 DialogResult = true;

@@ -64,7 +64,7 @@ namespace IxmeDex.Models
                 new EventHandler(OnAppProtocolLevelNotify));
             // The timer is created disabled. It starts only when the protocol layer reports an
             // open connection.
-            hbTimer = new System.Threading.Timer((a) => { DeviceTimerProc(); }, null, -1, -1);
+            hbTimer = new System.Threading.Timer((a) => { DeviceTimerProc(); }, null, Timeout.Infinite, Timeout.Infinite);
         }
 
         private TraceModeType traceModeType = TraceModeType.Off;
@@ -269,7 +269,7 @@ namespace IxmeDex.Models
             // Cached details are blanked before connecting, so listeners never see values from an
             // earlier device. The state stays Disconnected until the protocol layer reports the
             // connection open, which it does on its own thread as soon as the connect completes.
-            deviceTime = new DateTime(1, 1, 1);
+            deviceTime = DateTime.MinValue;
             commState = StateCommExsys.Disconnected;
             deviceStateStr = string.Empty;
             deviceState = StateDeviceExsys.Unknown;
@@ -359,7 +359,7 @@ namespace IxmeDex.Models
         public string ProjectVersion { get { return projectVersion; } }
         string projectUniqueID = string.Empty;
         public string ProjectUniqueID { get { return projectUniqueID; } }
-        private DateTime deviceTime = new DateTime(1,1,1);
+        private DateTime deviceTime = DateTime.MinValue;
         public DateTime DeviceTime { get { return deviceTime; } }
         StateDeviceExsys deviceState = StateDeviceExsys.Unknown;
         public StateDeviceExsys DeviceState { get { return deviceState; } }
@@ -390,9 +390,9 @@ namespace IxmeDex.Models
 
         private void StopPingTimer()
         {
-            // -1 is Timeout.Infinite for both due time and period, which disables the timer until
+            // Timeout.Infinite for both due time and period disables the timer until
             // StartPingTimer.
-            hbTimer.Change(-1, -1);
+            hbTimer.Change(Timeout.Infinite, Timeout.Infinite);
         }
 
         /// <summary>

@@ -270,10 +270,7 @@ public class Editor : DrawingEditor
     private PageFragment DeepCopyFromActivePage(List<Shape> shapes)
     {
         base.SelectShapes(shapes.ToArray());
-        PageFragment frag = base.CreateCopy();
-        if (frag == null)
-            return null;
-        return frag;
+        return base.CreateCopy();
     }
 
     /// <summary>
@@ -498,7 +495,7 @@ public class Editor : DrawingEditor
     private bool PasteFragment(PageFragment frag)
     {
         List<PackedTag> packTags = new List<PackedTag>();
-        bool generateTask = false;
+        bool pasteRefused = false;
 
         // First pass only validates. Any failure stops the whole paste before a command is built,
         // so a paste never adds only part of a fragment.
@@ -510,10 +507,10 @@ public class Editor : DrawingEditor
 
                 // Only a tag labelled "Task" may be pasted while the chain has no task tag. The
                 // whole paste is refused otherwise.
-                if (!sourceTag.Label.Equals("Task") && !this.HasTaskTag)
+                if (!sourceTag.Label.Equals(TemplTagType.TASK_LABEL) && !this.HasTaskTag)
                 {
                     dialogService.ShowMessage(Culture.Strings.MessageErrorTaskNotFind, Core.ShowBoxButton.OK, Core.ShowBoxImage.Error);
-                    generateTask = true;
+                    pasteRefused = true;
                     break;
                 }
 
@@ -525,7 +522,7 @@ public class Editor : DrawingEditor
                 {
                     this.logService.Error(this, $"{string.Format(Culture.Strings.InvalidUntypeError, sourceTag.UnitType.Label)} " +
                         $"{string.Format(Culture.Strings.TagNotTransferError, sourceTag.UnitType.Label, sourceTag.Tag.ID)}");
-                    generateTask = true;
+                    pasteRefused = true;
                     break;
                 }
 
@@ -536,13 +533,13 @@ public class Editor : DrawingEditor
                 {
                     if (!string.IsNullOrEmpty(reason.Message))
                         logService.Error(this, reason.Message);
-                    generateTask = true;
+                    pasteRefused = true;
                     break;
                 }
             }
         }
 
-        if (generateTask)
+        if (pasteRefused)
         {
             logService.Warning(this, Culture.Strings.MessageWarningPasteCancel);
             return false;
@@ -593,7 +590,7 @@ public class Editor : DrawingEditor
                                 // For unit type 111, constant 1 is not copied but given a fresh
                                 // value from DBService.NewTaskNumber. The same rule applies in
                                 // CreateUnit.
-                                if (templ_cnst.UnitType.Num == 111 && templ_cnst.Num == 1)
+                                if (templ_cnst.UnitType.Num == TemplTagType.TASK_TAG && templ_cnst.Num == TemplTagType.CONSTANT_TASK_NUM)
                                     val = new ConstantValue(DBService.NewTaskNumber(logicChain), templ_cnst.ConstantType.ConstantType);
                                 else
                                     val = new ConstantValue(cnst.StringValue, cnst.ValueType);
@@ -914,7 +911,7 @@ public class Editor : DrawingEditor
     /// </summary>
     public void CreateUnit(TemplTagType tagType)
     {
-        if (tagType.Num != 111 && !HasTaskTag)
+        if (tagType.Num != TemplTagType.TASK_TAG && !HasTaskTag)
         {
             dialogService.ShowMessage(Culture.Strings.MessageErrorTaskNotFind, Core.ShowBoxButton.OK, Core.ShowBoxImage.Error);
             return;
@@ -934,9 +931,9 @@ public class Editor : DrawingEditor
             // Default properties are added right after the tag in the same composite, so undo
             // removes them together.
             cmds.AddRange(DatabaseCmdCreator.SetDefaultsForTag(this, logicChain, string.Empty, cmd_crtTag.CurrentTag));
-            if (tagType.Num == 111)
+            if (tagType.Num == TemplTagType.TASK_TAG)
             {
-                TemplConstant templ_cnst_number = tagType.TemplConstants.Find(a => a.Num == 1);
+                TemplConstant templ_cnst_number = tagType.TemplConstants.Find(a => a.Num == TemplTagType.CONSTANT_TASK_NUM);
                 if (templ_cnst_number != null)
                     cmds.Add(DatabaseCmdCreator.CreateConstant(this, logicChain, string.Empty, cmd_crtTag.CurrentTag,
                         templ_cnst_number, new ConstantValue(DBService.NewTaskNumber(logicChain), templ_cnst_number.ConstantType.ConstantType)));
@@ -1119,7 +1116,7 @@ public class Editor : DrawingEditor
                         {
                             // If any of the shapes is a task tag that DBService does not allow to
                             // be deleted, the whole delete is cancelled and no command is pushed.
-                            if ((item.Data as GenericTag).UnitType.Num == 111 &&
+                            if ((item.Data as GenericTag).UnitType.Num == TemplTagType.TASK_TAG &&
                                 !this.DBService.CanDeleteTaskTag(logicChain, item.Data as GenericTag))
                             {
                                 this.logService.Error(this, Culture.Strings.MessageErrorCannotDeleteTask);
@@ -1225,7 +1222,7 @@ public class Editor : DrawingEditor
                     // user must confirm before they are converted.
                     List<object> depended_props = this.DBService.GetConstantRefType(logicChain, tag, (TemplConstant)templProperty);
 
-                    Command accusativeCmd = DatabaseCmdCreator.CreateConstant(this, logicChain,
+                    Command constantCmd = DatabaseCmdCreator.CreateConstant(this, logicChain,
                             string.Format(this.IsPreDefConstant((TemplConstant)templProperty) ? Culture.Strings.CmdChangeConstant : Culture.Strings.CmdCreateConstant, templProperty.Label, tag.UnitType.Label, tag.ID, this.DBService.PropertyToString(templProperty, val)),
                             tag, (TemplConstant)templProperty, val, OnWorkedCmdProperty);
 
@@ -1240,7 +1237,7 @@ public class Editor : DrawingEditor
                         }
                         List<Command> builder = new List<Command>
                         {
-                            accusativeCmd
+                            constantCmd
                         };
                         foreach (object property in depended_props)
                         {
@@ -1275,7 +1272,7 @@ public class Editor : DrawingEditor
                             builder.ToArray());
                     }
                     else
-                        cmd = accusativeCmd;
+                        cmd = constantCmd;
                 }
             }
 
@@ -1321,9 +1318,9 @@ public class Editor : DrawingEditor
 
             // No command is pushed if the checked value equals the current one, so repeated edits
             // do not fill the undo stack.
-            if (val != null && !((object)(property as Constant).Value).Equals(val))
+            if (val != null && !(property as Constant).Value.Equals(val))
             {
-                Command accusativeCmd = DatabaseCmdCreator.UpdateConstant(this, logicChain, string.Format(Culture.Strings.CmdChangeConstant,
+                Command constantCmd = DatabaseCmdCreator.UpdateConstant(this, logicChain, string.Format(Culture.Strings.CmdChangeConstant,
                     templProperty.Label, (property as Constant).Tag.UnitType.Label, (property as Constant).Tag.ID, this.DBService.PropertyToString(templProperty, val)),
                     property as Constant, val, OnWorkedCmdProperty);
                 List<object> depended_props = this.DBService.GetConstantRefType(logicChain, (property as Constant).Tag, (TemplConstant)templProperty);
@@ -1336,7 +1333,7 @@ public class Editor : DrawingEditor
                     }
                     List<Command> builder = new List<Command>
                     {
-                        accusativeCmd
+                        constantCmd
                     };
                     foreach (object ptr in depended_props)
                     {
@@ -1367,7 +1364,7 @@ public class Editor : DrawingEditor
                         builder.ToArray());
                 }
                 else
-                    cmd = accusativeCmd;
+                    cmd = constantCmd;
             }
         }
 
@@ -1382,7 +1379,7 @@ public class Editor : DrawingEditor
                 {
                     logService.Error(this, Culture.Strings.ParameterTypeNoMatchError);
                 }
-                else if (!((object)(property as Parameter).Value).Equals(val))
+                else if (!(property as Parameter).Value.Equals(val))
                 {
                     cmd = DatabaseCmdCreator.UpdateParameter(this, logicChain, string.Format(Culture.Strings.CmdChangeParameter,
                         templProperty.Label, (property as Parameter).Tag.UnitType.Label, (property as Parameter).Tag.ID, this.DBService.PropertyToString(templProperty, val)),
@@ -1414,7 +1411,7 @@ public class Editor : DrawingEditor
                 string preview_descr = this.IsPreDefConstant((TemplConstant)templProperty)
                         ? string.Format(Culture.Strings.CmdChangeConstant, templProperty.Label, (property as Constant).Tag.UnitType.Label, (property as Constant).Tag.ID, ConstantValue.ConvertToType(0, (templProperty as TemplConstant).ConstantType.ConstantType))
                         : string.Format(Culture.Strings.CmdDelConstant, templProperty.Label, (property as Constant).Tag.UnitType.Label, (property as Constant).Tag.ID);
-                Command accusativeCmd = DatabaseCmdCreator.DeleteConstant(this, logicChain, preview_descr,
+                Command constantCmd = DatabaseCmdCreator.DeleteConstant(this, logicChain, preview_descr,
                     property as Constant, OnWorkedCmdProperty);
 
                 List<object> depended_props = this.DBService.GetConstantRefType(logicChain, (property as Constant).Tag, (TemplConstant)templProperty);
@@ -1428,7 +1425,7 @@ public class Editor : DrawingEditor
                     }
                     List<Command> builder = new List<Command>
                     {
-                        accusativeCmd
+                        constantCmd
                     };
                     foreach (object ptr in depended_props)
                     {
@@ -1458,7 +1455,7 @@ public class Editor : DrawingEditor
                     cmd = new DatabaseCompositeCommand(this, preview_descr, builder.ToArray());
                 }
                 else
-                    cmd = accusativeCmd;
+                    cmd = constantCmd;
             }
         }
 
@@ -1499,14 +1496,14 @@ public class Editor : DrawingEditor
 
         // An existing parameter that this input excludes must be removed first, inside the same
         // composite, so undo restores it. Declining the prompt cancels the connection.
-        object templProperty = GetExcludedProperty(dst_cp.Tag, dst_cp.TemplProperty);
-        if (templProperty != null && templProperty is Parameter)
+        object excludedProperty = GetExcludedProperty(dst_cp.Tag, dst_cp.TemplProperty);
+        if (excludedProperty != null && excludedProperty is Parameter)
         {
             if (dialogService.ShowMessage(string.Format(Culture.Strings.MessageWarningDelParameter,
-                dst_cp.TemplProperty.Label, ((Parameter)templProperty).TemplProperty.Label), Core.ShowBoxButton.YesNo, Core.ShowBoxImage.Warning) == Core.ShowMessageResult.No)
+                dst_cp.TemplProperty.Label, ((Parameter)excludedProperty).TemplProperty.Label), Core.ShowBoxButton.YesNo, Core.ShowBoxImage.Warning) == Core.ShowMessageResult.No)
                 return null;
 
-            cmds.Add(DatabaseCmdCreator.DeleteParameter(this, logicChain, string.Empty, (Parameter)templProperty));
+            cmds.Add(DatabaseCmdCreator.DeleteParameter(this, logicChain, string.Empty, (Parameter)excludedProperty));
         }
 
         CreateAssociationCommand cmd_crtAss;
@@ -1869,7 +1866,7 @@ public class Editor : DrawingEditor
     {
         // Unit type 103 is the one whose UnitType is returned as a TemplMacroTagType.
         if (this.Selected.Count() == 1 && this.Selected.First() != null)
-            if (this.Selected.First().Data is GenericTag && (this.Selected.First().Data as GenericTag).UnitType.Num == 103)
+            if (this.Selected.First().Data is GenericTag && (this.Selected.First().Data as GenericTag).UnitType.Num == TemplTagType.MACRO_TAG)
                 return (this.Selected.First().Data as GenericTag).UnitType as TemplMacroTagType;
 
         return null;
@@ -2016,7 +2013,7 @@ public class Editor : DrawingEditor
         // Lists the values of constant 1 on all unit type 111 tags in the chain as choices for
         // ownerProperty.
         List<EnumItem> lstTasksEnum = this.logicChain.Constants.Where(item =>
-        item.Tag.UnitType.Num == 111 && item.TemplProperty.Num == 1).Select(item => new EnumItem
+        item.Tag.UnitType.Num == TemplTagType.TASK_TAG && item.TemplProperty.Num == TemplTagType.CONSTANT_TASK_NUM).Select(item => new EnumItem
         {
             OwnerTempl = ownerProperty,
             Value = Convert.ToString(item.Value),

@@ -74,14 +74,12 @@ namespace IxmeDex.Models
         /// <param name="editor">Редактор</param>
         /// <param name="cmdTittle">Заголовок команды</param>
         /// <param name="vmBook">Удаляемая книга трафаретов</param>
-        /// <param name="stencilIndex">Позиция удаляемой книги трафаретов</param>
+        /// <param name="bookIndex">Позиция удаляемой книги трафаретов</param>
         /// <param name="handler">Обработчик, вызываемый после выполнения команды</param>
         /// <returns>Командa "Удалить книгу трафаретов из библиотеки"</returns>
-        public static DelBookCommand DelLibraryBook(Editor editor, string cmdTittle, BookViewModel vmBook, int stencilIndex, EventHandler<CommandDelBookEventArgs> handler)
+        public static DelBookCommand DelLibraryBook(Editor editor, string cmdTittle, BookViewModel vmBook, int bookIndex, EventHandler<CommandDelBookEventArgs> handler)
         {
-            // The parameter is named stencilIndex, but it carries the position of the book being
-            // removed.
-            return new DelBookCommand(editor, cmdTittle, vmBook, stencilIndex, handler);
+            return new DelBookCommand(editor, cmdTittle, vmBook, bookIndex, handler);
         }
 
         /// <summary>Создать команду "Переименовать книгу"</summary>

@@ -68,15 +68,13 @@ namespace IxmeDex.Models
         /// </summary>
         /// <param name="mainModule">Главный модуль диаграммы порождения</param>
         /// <param name="macroTagType">Модифицируемый тип тегов</param>
-        /// <param name="newLabel">Новое значение назначения типа</param>
+        /// <param name="newName">Новое значение назначения типа</param>
         /// <param name="cmdTittle">Название команды</param>
         /// <param name="handler">Обработчик, вызываемый после модификации назначения типа</param>
         /// <returns>Создать команду "Изменить назначение типа макросов"</returns>
-        public static ChangeNameMacroTemplCommand ChangeNameMacroType(Module mainModule, TemplMacroTagType macroTagType, string newLabel, string cmdTittle, EventHandler<MacroTypeNameEventArgs> handler)
+        public static ChangeNameMacroTemplCommand ChangeNameMacroType(Module mainModule, TemplMacroTagType macroTagType, string newName, string cmdTittle, EventHandler<MacroTypeNameEventArgs> handler)
         {
-            // The argument is named newLabel, but this command treats it as the new name of the
-            // type.
-            return new ChangeNameMacroTemplCommand(mainModule, macroTagType, newLabel, cmdTittle, handler);
+            return new ChangeNameMacroTemplCommand(mainModule, macroTagType, newName, cmdTittle, handler);
         }
     }
 }

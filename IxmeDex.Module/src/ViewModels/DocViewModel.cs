@@ -194,8 +194,6 @@ namespace IxmeDex.ViewModels
         /// <param name="p"></param>
         private void MakePageViewModel(Page p)
         {
-            // The index is computed but unused; view models are always appended at the end.
-            var index = editor.drawing.Pages.IndexOf(p);
             Pages.Add(new PageViewModel() { Page = p, PageSummary = p.Name });
         }
         private void OnPagePropertiesChanged(object sender, PageEventArgs e)

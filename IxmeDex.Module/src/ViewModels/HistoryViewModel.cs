@@ -59,26 +59,26 @@ namespace IxmeDex.ViewModels
             for (int i = stack.Current; i >= 0; i--)
             {
                 var command = stack.Commands[i];
-                var index = new CommandView(command)
+                var view = new CommandView(command)
                 {
                     Number = i,
                     Title = command.Title
                 };
-                UndoCommands.Add(index);
+                UndoCommands.Add(view);
             }
 
             RedoCommands.Clear();
             for (int i = stack.Size - 1; i > stack.Current; i--)
             {
                 var command = stack.Commands[i];
-                var index = new CommandView(command)
+                var view = new CommandView(command)
                 {
                     Number = i,
                     Title = command.Title
                 };
                 // Walking down from the top and inserting at 0 puts the command just above Current
                 // first in the redo list.
-                RedoCommands.Insert(0, index);
+                RedoCommands.Insert(0, view);
             }
 
         }

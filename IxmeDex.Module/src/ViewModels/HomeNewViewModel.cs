@@ -299,8 +299,8 @@ namespace IxmeDex.ViewModels
 
                       // Page sizes must be within 100..5000 inclusive. For example, 99 or 5001
                       // disables creation.
-                      if (currentWidth < 100 || currentWidth > 5000) return false;
-                      if (currentHeight < 100 || currentHeight > 5000) return false;
+                      if (currentWidth < IxmeDex.Settings.MIN_PAGE_WIDTH || currentWidth > IxmeDex.Settings.MAX_PAGE_WIDTH) return false;
+                      if (currentHeight < IxmeDex.Settings.MIN_PAGE_HEIGHT || currentHeight > IxmeDex.Settings.MAX_PAGE_HEIGHT) return false;
                       if (string.IsNullOrEmpty(currentDevice)) return false;
                       if (selectedDeviceVesrion == 0) return false;
                       

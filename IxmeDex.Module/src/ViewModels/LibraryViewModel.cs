@@ -67,10 +67,10 @@ namespace IxmeDex.ViewModels
             {
                 if (cur_book != null)
                 {
-                    var bk_no_update = Books.FirstOrDefault(a => a.Book.Equals(cur_book));
-                    if (bk_no_update != null)
+                    var previousBook = Books.FirstOrDefault(a => a.Book.Equals(cur_book));
+                    if (previousBook != null)
                     {
-                        SelectedBook = bk_no_update;
+                        SelectedBook = previousBook;
                     } else
                     {
                         SelectedBook = Books[0];
@@ -190,16 +190,16 @@ namespace IxmeDex.ViewModels
                     // Any rename in progress is cancelled before a command changes the book list;
                     // the other commands do the same.
                     SetBookNameEditMode(false);
-                    var nn = bookNameDialog.Invoke();
+                    var bookName = bookNameDialog.Invoke();
                     // A cancelled dialog or an empty name adds nothing and pushes no command.
-                    if (string.IsNullOrEmpty(nn))
+                    if (string.IsNullOrEmpty(bookName))
                     {
                         return;
                     }
 
                     AddBookCommand cmd = LibraryCmdCreator.AddLibraryBook(ownerModule.Editor, 
-                        string.Format(Culture.Strings.CmdAddBook, nn), 
-                        nn, 
+                        string.Format(Culture.Strings.CmdAddBook, bookName), 
+                        bookName, 
                         OnAddLibraryBook);
 
                     // Pushing the command runs it; OnAddLibraryBook then updates Books for both
@@ -432,21 +432,21 @@ namespace IxmeDex.ViewModels
         {
             // The name is trimmed first, so whitespace alone counts as empty and is logged instead
             // of renamed.
-            var nn = NewBookName.Trim();
-            if (string.IsNullOrEmpty(nn))
+            var bookName = NewBookName.Trim();
+            if (string.IsNullOrEmpty(bookName))
             {
                 logService.Error(this, Culture.Strings.BookRenameEmptyError, null);
                 return;
             }
 
             // An unchanged name pushes no command, so it leaves no empty undo step.
-            if (SelectedBook.Title.Equals(nn))
+            if (SelectedBook.Title.Equals(bookName))
             {
                 return;
             }
 
-            var cmd = LibraryCmdCreator.RenameBook(ownerModule.Editor, string.Format(Culture.Strings.CmdRenameBook, SelectedBook.Title, nn), 
-                SelectedBook, nn, OnRenameBook);
+            var cmd = LibraryCmdCreator.RenameBook(ownerModule.Editor, string.Format(Culture.Strings.CmdRenameBook, SelectedBook.Title, bookName), 
+                SelectedBook, bookName, OnRenameBook);
 
             ownerModule.Editor.PushCommand(cmd);
         }

@@ -143,7 +143,7 @@ namespace IxmeDex.ViewModels
         private void DoSelectedUnit(object sender, Models.SelectedUnitEventArgs e)
         {
             // Если выбранный юнит - тип макрошаблона, открываем в журнале
-            if (e.SelectedTag != null && e.SelectedTag.UnitType.Num == 103)
+            if (e.SelectedTag != null && e.SelectedTag.UnitType.Num == TemplTagType.MACRO_TAG)
             {
                 ShowMacroType(e.SelectedTag.UnitType as TemplMacroTagType);
             }
@@ -155,7 +155,7 @@ namespace IxmeDex.ViewModels
             if (editor.Selected.Count() == 1 && editor.Selected.First() != null)
             {
                 object data = editor.Selected.First().Data;
-                if (data is GenericTag && (data as GenericTag).UnitType.Num == 103)
+                if (data is GenericTag && (data as GenericTag).UnitType.Num == TemplTagType.MACRO_TAG)
                 {
                     ShowMacroType((data as GenericTag).UnitType as TemplMacroTagType);
                 }
