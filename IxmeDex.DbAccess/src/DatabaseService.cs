@@ -27,7 +27,7 @@ namespace IxmeDex.DbAccess
         /// This equals ushort.MaxValue. The CheckGenerate* methods compare against it so that
         /// incrementing an ID counter cannot wrap to 0.
         /// </summary>
-        private const ushort MAX_DB_OBJECT_ID = 65535;
+        private const ushort MAX_DB_OBJECT_ID = ushort.MaxValue;
 
         #endregion Template Database Field
 
@@ -347,7 +347,7 @@ namespace IxmeDex.DbAccess
             // Data.MacroGroups, because the result of Find is used directly. Type 103 marks macro
             // blocks, so this walks the macros nested inside the inserted macro.
             var macrotags = Data.MacroGroups.Find(a => a.MacroTagType.Equals(macroTag))
-                                .Tags.FindAll(a => a.UnitType.Num == 103);
+                                .Tags.FindAll(a => a.UnitType.Num == TemplTagType.MACRO_TAG);
             foreach (var tag in macrotags)
             {
                 if (CheckMarcoLoop(tag.UnitType, logicChain, messageFailure))
@@ -439,7 +439,7 @@ namespace IxmeDex.DbAccess
             //----------------------------------------------------------------------------------------------
             // Проверяем наличие в макрошаблоне вспомогательных констант к входу/выходу
             //101 - Макрошаблон [Вход], 102 - Макрошаблонн [Выход]
-            if (tag.UnitType.Num == 101)
+            if (tag.UnitType.Num == TemplTagType.MACRO_INPUT)
             {
                 // On a macro input block, constant 10 holds the input number. These blocks only
                 // exist in macro chains, so MacroTagType is set here.
@@ -502,7 +502,7 @@ namespace IxmeDex.DbAccess
 
             // This mirrors the input case: constant 10 holds the output number, and links leaving
             // that output on any instance block deletion.
-            if (tag.UnitType.Num == 102)
+            if (tag.UnitType.Num == TemplTagType.MACRO_OUTPUT)
             {
                 var num_out = logicChain.Constants.Find(a => a.Tag.Equals(tag) && a.TemplProperty.Num == 10);
                 if (num_out != null)
@@ -583,7 +583,7 @@ namespace IxmeDex.DbAccess
         {
             // Macro input (101), macro output (102) and type 121 blocks are never offered in the
             // main chain.
-            return tagType.Num != 101 && tagType.Num != 102 && tagType.Num != 121;
+            return tagType.Num != TemplTagType.MACRO_INPUT && tagType.Num != TemplTagType.MACRO_OUTPUT && tagType.Num != TemplTagType.MACRO_TAKT;
         }
 
         public bool CheckForMacroChain(TemplTagType tagType, LogicChain logicChain,
@@ -591,7 +591,7 @@ namespace IxmeDex.DbAccess
         {
            // Macro blocks (103) are allowed only when they create no loop. Every type must also
            // pass IsAllowMacroUsed.
-           return (tagType.Num != 103 || (tagType.Num == 103
+           return (tagType.Num != TemplTagType.MACRO_TAG || (tagType.Num == TemplTagType.MACRO_TAG
                                           && !CheckMarcoLoop(tagType, logicChain, messageFailure))) && IsAllowMacroUsed(tagType);
         }
         
@@ -628,7 +628,7 @@ namespace IxmeDex.DbAccess
         {
             // The 'as' cast yields null for any type 103 entry that is not a TemplMacroTagType.
             return Data.Template.TemplTagTypes
-                       .Where(item => item.Num == 103).Select(item => item as TemplMacroTagType).ToList();
+                       .Where(item => item.Num == TemplTagType.MACRO_TAG).Select(item => item as TemplMacroTagType).ToList();
         }
 
         #endregion Methods Availible
@@ -639,14 +639,14 @@ namespace IxmeDex.DbAccess
         public System.Collections.Generic.List<PropertyKeyPair> GetConstants(LogicChain logicChain, GenericTag tag)
         {
             var templ_constants = tag.UnitType.TemplConstants;
-            var template_tags = logicChain.Constants.FindAll(a => a.Tag.Equals(tag));
+            var tagConstants = logicChain.Constants.FindAll(a => a.Tag.Equals(tag));
             var prop_pairs = new System.Collections.Generic.List<PropertyKeyPair>();
             // One pair is produced per template property, in template order. ConnProperty is null
             // when the tag stores no value for that property. The same holds for characters and
             // parameters below.
             foreach (var item in templ_constants)
             {
-                var tag_item = template_tags.Find(a => a.TemplProperty.Equals(item));
+                var tag_item = tagConstants.Find(a => a.TemplProperty.Equals(item));
                 prop_pairs.Add(new PropertyKeyPair { TemplProperty = item, ConnProperty = tag_item});
             }
 
@@ -656,11 +656,11 @@ namespace IxmeDex.DbAccess
         public System.Collections.Generic.List<PropertyKeyPair> GetCharacters(LogicChain logicChain, GenericTag tag)
         {
             var templ_characters = tag.UnitType.TemplCharacters;
-            var template_tags = logicChain.Characters.FindAll(a => a.Tag.Equals(tag));
+            var tagCharacters = logicChain.Characters.FindAll(a => a.Tag.Equals(tag));
             var prop_pairs = new System.Collections.Generic.List<PropertyKeyPair>();
             foreach (var item in templ_characters)
             {
-                var tag_item = template_tags.Find(a => a.TemplProperty.Equals(item));
+                var tag_item = tagCharacters.Find(a => a.TemplProperty.Equals(item));
                 prop_pairs.Add(new PropertyKeyPair { TemplProperty = item, ConnProperty = tag_item});
             }
 
@@ -670,11 +670,11 @@ namespace IxmeDex.DbAccess
         public System.Collections.Generic.List<PropertyKeyPair> GetParameters(LogicChain logicChain, GenericTag tag)
         {
             var templ_parameters = tag.UnitType.TemplParams;
-            var template_tags = logicChain.Parameters.FindAll(a => a.Tag.Equals(tag));
+            var tagParameters = logicChain.Parameters.FindAll(a => a.Tag.Equals(tag));
             var prop_pairs = new System.Collections.Generic.List<PropertyKeyPair>();
             foreach (var item in templ_parameters)
             {
-                var tag_item = template_tags.Find(a => a.TemplProperty.Equals(item));
+                var tag_item = tagParameters.Find(a => a.TemplProperty.Equals(item));
                 prop_pairs.Add(new PropertyKeyPair { TemplProperty = item, ConnProperty = tag_item});
             }
 
@@ -992,7 +992,7 @@ namespace IxmeDex.DbAccess
         {
             // Links leaving macro input blocks and links entering macro output blocks are hidden
             // on the panel.
-            return association.Destination.UnitType.Num != 102 && association.Source.UnitType.Num != 101;
+            return association.Destination.UnitType.Num != TemplTagType.MACRO_OUTPUT && association.Source.UnitType.Num != TemplTagType.MACRO_INPUT;
         }
 
         public System.Collections.Generic.List<object> GetConstantRefType(LogicChain logicChain, GenericTag tag, TemplConstant templConststant)
@@ -1117,14 +1117,14 @@ namespace IxmeDex.DbAccess
             // Constant 10 on macro input (101) and output (102) blocks is the point number. It
             // must be unique among those constants in the chain and must lie in 1..16, the range
             // BuildMacroTemplateInputs and BuildMacroTemplateOutputs create.
-            if (templConstant.UnitType.Num == 101 && templConstant.Num == 10 ||
-                templConstant.UnitType.Num == 102 && templConstant.Num == 10)
+            if (templConstant.UnitType.Num == TemplTagType.MACRO_INPUT && templConstant.Num == 10 ||
+                templConstant.UnitType.Num == TemplTagType.MACRO_OUTPUT && templConstant.Num == 10)
             {
                 // The uniqueness test runs before the range test, so a duplicate is reported as a
                 // duplicate even when it is out of range.
                 if (logicChain.Constants.Any(a => a.TemplProperty.Equals(templConstant) && a.Value.Equals(cnstValue)))
                 {
-                    if (templConstant.UnitType.Num == 101)
+                    if (templConstant.UnitType.Num == TemplTagType.MACRO_INPUT)
                     {
                         LogOrException(String.Format(Strings.MacroInExistsError, Convert.ToString(cnstValue)), log);
                     }
@@ -1136,12 +1136,12 @@ namespace IxmeDex.DbAccess
                     return false;
                 }
 
-                if (Convert.ToByte(cnstValue) < 1 ||
-                    Convert.ToByte(cnstValue) > 16)
+                if (Convert.ToByte(cnstValue) < TemplTagType.MACRO_POINT_MIN ||
+                    Convert.ToByte(cnstValue) > TemplTagType.MACRO_POINT_MAX)
                 {
                     LogOrException(string.Format(Strings.MacroPointsError,
-                                                 (byte) 1,
-                                                 (byte) 16),
+                                                 TemplTagType.MACRO_POINT_MIN,
+                                                 TemplTagType.MACRO_POINT_MAX),
                                    log);
                     return false;
                 }
@@ -1238,12 +1238,12 @@ namespace IxmeDex.DbAccess
 
         public bool HasSystemTag(LogicChain logicChain)
         {
-            return logicChain.Tags.Any(a => a.UnitType.Num.Equals(100));
+            return logicChain.Tags.Any(a => a.UnitType.Num.Equals(TemplTagType.SYSTEM_TAG));
         }
 
         public bool HasTaskTag(LogicChain logicChain)
         {
-            return logicChain.Tags.Any(a => a.UnitType.Num.Equals(111));
+            return logicChain.Tags.Any(a => a.UnitType.Num.Equals(TemplTagType.TASK_TAG));
         }
 
         public bool CanDeleteTaskTag(LogicChain logicChain, GenericTag taskTag)
@@ -1251,10 +1251,10 @@ namespace IxmeDex.DbAccess
             // Another task block remains, so deleting this one is allowed. The last task may go
             // only when it is the only block left. For example, a chain holding just that task may
             // delete it, but a chain with the task plus any other block may not.
-            if (!logicChain.Tags.Any(a => a.UnitType.Num == 111 && !a.Equals(taskTag)))
+            if (!logicChain.Tags.Any(a => a.UnitType.Num == TemplTagType.TASK_TAG && !a.Equals(taskTag)))
             {
                 //Попытка удалить задачу, и она единственная
-                if (!logicChain.Tags.Any(a => a.UnitType.Num != 111))
+                if (!logicChain.Tags.Any(a => a.UnitType.Num != TemplTagType.TASK_TAG))
                 {
                     return true;
                 }
@@ -1330,7 +1330,7 @@ namespace IxmeDex.DbAccess
             // Points are numbered 1..16, matching the range checked in
             // ValidMacroTemplateConstantValue. They are Variant, so their type is not fixed by the
             // template.
-            for (int i = 1; i <= 16; i++)
+            for (int i = TemplTagType.MACRO_POINT_MIN; i <= TemplTagType.MACRO_POINT_MAX; i++)
             {
                 var templ_inp = templDBSrvc.BuildTemplInput(t_type, (ushort) i,
                                                             String.Format(Strings.MacroInputLabel, i),
@@ -1346,7 +1346,7 @@ namespace IxmeDex.DbAccess
         {
             System.Collections.Generic.List<TemplOutput> result = new System.Collections.Generic.List<TemplOutput>();
 
-            for (int i = 1; i <= 16; i++)
+            for (int i = TemplTagType.MACRO_POINT_MIN; i <= TemplTagType.MACRO_POINT_MAX; i++)
             {
                 var templ_out = templDBSrvc.BuildTemplOutput(t_type, (ushort) i,
                                                              String.Format(Strings.MacroOutputLabel, i),
@@ -1378,7 +1378,7 @@ namespace IxmeDex.DbAccess
 
         public byte NewTaskNumber(LogicChain logicChain)
         {
-            var unit_tasks = logicChain.Constants.FindAll(a => a.TemplProperty.UnitType.Num == 111
+            var unit_tasks = logicChain.Constants.FindAll(a => a.TemplProperty.UnitType.Num == TemplTagType.TASK_TAG
                                                                && a.TemplProperty.Num == 1);
             if (unit_tasks.Count > 0)
             {

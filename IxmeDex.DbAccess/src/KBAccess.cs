@@ -215,7 +215,7 @@ namespace IxmeDex.DbAccess
     }
 
     // Список значений
-    public class ListEntities<CommonEntity> : List<CommonEntity>
+    public class ListEntities<T> : List<T>
     {
         public string EntityName { get { return GetEntityName(); } }
         protected virtual string GetEntityName() { return ""; }
@@ -358,7 +358,7 @@ namespace IxmeDex.DbAccess
             // Tokens are separated by '|' and trimmed. An empty string gives one empty token,
             // which matches nothing, so the result is an empty list. A null string throws. Unknown
             // tokens are dropped without an error, so a misspelt rule simply disappears.
-            foreach (string ctrl in new List<string>(CtrlString.Split('|')).Select((a) => a = a.Trim()))
+            foreach (string ctrl in CtrlString.Split('|').Select(a => a.Trim()))
             {
                 // Exact-match tokens are tested first. "I" only matches on its own, so "IMax:[5]"
                 // falls through to the regex chain below.

@@ -8,7 +8,7 @@ namespace IxmeDex.DbAccess
     /// Свойство тэга на логической схеме
     /// </summary>
     [DataContract]
-    public class Property<CustomTemplProperty>
+    public class Property<TTemplProperty>
     {
         /// <summary>
         /// IDs are UInt16, so each property list can address at most 65536 distinct items.
@@ -16,7 +16,7 @@ namespace IxmeDex.DbAccess
         [DataMember]
         public UInt16 ID;                               // Внутренний идентификатор
         [DataMember]
-        public CustomTemplProperty  TemplProperty;      // Шаблонное значение
+        public TTemplProperty  TemplProperty;      // Шаблонное значение
         /// <summary>
         /// This is a reference back to the owning tag, so serialized properties point back at tags
         /// stored in the chain.

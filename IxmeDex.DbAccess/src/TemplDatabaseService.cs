@@ -118,7 +118,7 @@ namespace IxmeDex.DbAccess
                 throw new TemplDatabaseException(IxmeDex.DbAccess.Culture.Strings.TemplateRepositoryError);
             // Every macro type shares Num 103, so macro types are told apart by UserType. A second
             // macro with the same UserType is rejected.
-            if (TemplData.TemplTagTypes.Find(a => (a is TemplMacroTagType) && a.Num == 103 && 
+            if (TemplData.TemplTagTypes.Find(a => (a is TemplMacroTagType) && a.Num == TemplTagType.MACRO_TAG && 
                 (a as TemplMacroTagType).UserType == UserType) != null)
                 throw new TemplDatabaseException(
                     string.Format(IxmeDex.DbAccess.Culture.Strings.MacroTypeExistsError, UserType));
@@ -132,7 +132,7 @@ namespace IxmeDex.DbAccess
             // at 103 for every macro type.
             TemplMacroTagType newTagType = new TemplMacroTagType
             {
-                Num = 103,
+                Num = TemplTagType.MACRO_TAG,
                 UserType = UserType,
                 Label = LabelType,
                 Name = NameType,
@@ -449,7 +449,7 @@ namespace IxmeDex.DbAccess
         public TemplConstantType GetConstantType(ushort constantType)
         {
             // The result is never null: a missing number throws instead.
-            return Predefined.ConstantTypes.Find(a => a.Num == (ushort)constantType) ??
+            return Predefined.ConstantTypes.Find(a => a.Num == constantType) ??
                 throw new TemplDatabaseException(string.Format(IxmeDex.DbAccess.Culture.Strings.ConstantTypeInvalidError, constantType));
         }
 
@@ -462,7 +462,7 @@ namespace IxmeDex.DbAccess
         public TemplValueType GetValueType(ushort valueType)
         {
             // The result is never null: a missing number throws instead.
-            return Predefined.ValueTypes.Find(a => a.Num == (ushort)valueType) ??
+            return Predefined.ValueTypes.Find(a => a.Num == valueType) ??
                 throw new TemplDatabaseException(string.Format(IxmeDex.DbAccess.Culture.Strings.ValueTypeInvalidError, valueType));
         }
 

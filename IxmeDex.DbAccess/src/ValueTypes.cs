@@ -77,8 +77,8 @@ namespace IxmeDex.DbAccess
         public TemplDiscretVal()
         {
             // Value type numbers start at 0, while constant type numbers start at 1. These numbers
-            // are set by hand here and do not come from an enum in this file.
-            this.Num = 0;
+            // come from the ValueTypes enum in this file.
+            this.Num = (ushort)ValueTypes.Discret;
             this.Label = "discret";
             this.Description = Strings.ValueDiscret;
         }
@@ -95,7 +95,7 @@ namespace IxmeDex.DbAccess
         /// </summary>
         public TemplFloatVal()
         {
-            this.Num = 1;
+            this.Num = (ushort)ValueTypes.Float;
             this.Label = "float";
             this.Description = Strings.ValueFloat;
         }
@@ -112,7 +112,7 @@ namespace IxmeDex.DbAccess
         /// </summary>
         public TemplIntegerVal()
         {
-            this.Num = 2;
+            this.Num = (ushort)ValueTypes.Integer;
             this.Label = "integer";
             this.Description = Strings.ValueInteger;
         }
@@ -129,7 +129,7 @@ namespace IxmeDex.DbAccess
         /// </summary>
         public TemplUnsignedVal()
         {
-            this.Num = 3;
+            this.Num = (ushort)ValueTypes.Unsigned;
             this.Label = "unsigned";
             this.Description = Strings.ValueUnsigned;
         }
@@ -146,7 +146,7 @@ namespace IxmeDex.DbAccess
         /// </summary>
         public TemplVariantVal()
         {
-            this.Num = 4;
+            this.Num = (ushort)ValueTypes.Variant;
             this.Label = "variant";
             this.Description = Strings.ValueVariant;
         }

@@ -148,7 +148,7 @@ namespace IxmeDex.Translator
                     // A decode failure is reported as an error message and also releases any
                     // waiter. The caller then gets IncorrectResponse instead of sitting out the
                     // timeout.
-                    OnNotifyOperation?.Invoke(this, new MessageEventArgs(MessageCategory.mcError, 131073u, ex.Message));
+                    OnNotifyOperation?.Invoke(this, new MessageEventArgs(MessageCategory.mcError, InformConsts.APPLICATION_DECODE_EXCEPTION, ex.Message));
                     responseObject = new IncorrectResponse();
                     waitEvent.Set();
                 }
@@ -187,10 +187,10 @@ namespace IxmeDex.Translator
             {
                 switch (messageArgs.Code)
                 {
-                    case 65537:
+                    case InformConsts.SESSION_CONNECTION_COMPLETE:
                         DoConnect();
                         break;
-                    case 65538:
+                    case InformConsts.SESSION_CONNECTION_CLOSE:
                         DoDisconnect();
                         break;
                 }

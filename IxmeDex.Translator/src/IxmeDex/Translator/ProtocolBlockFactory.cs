@@ -24,7 +24,6 @@ namespace IxmeDex.Translator
 			ResponseObject retValue = null;
 
 			//Декодируем в зависимоти от кода операции
-			byte[] DataBlock = null;
 			// Every case must read fields in exactly the controller's wire order, since the reader
 			// has no framing. One missing or extra read shifts every later field.
 			switch (code)
@@ -117,10 +116,9 @@ namespace IxmeDex.Translator
 					((DeviceInfo)retValue).DeviceType = string.Empty;
 					if (Size > 0)
 					{
-						// The array is allocated only to be replaced by the one ReadChars returns.
-						char[] bytes = new char[Size];
-						bytes = reader.ReadChars(Size);
-						((DeviceInfo)retValue).DeviceType = new String(bytes);
+						// ReadChars allocates and returns the array itself.
+						char[] chars = reader.ReadChars(Size);
+						((DeviceInfo)retValue).DeviceType = new String(chars);
 					}
 					break;
 
@@ -129,7 +127,7 @@ namespace IxmeDex.Translator
 					((TagParameterInfo)retValue).RequestID = reader.ReadByte();
 					((TagParameterInfo)retValue).TagID = reader.ReadUInt16();
 					((TagParameterInfo)retValue).ParamNum = reader.ReadByte();
-					((TagParameterInfo)retValue).ParamValue = ProcessValueFactory.CreateProcessValue((ValueTypes)(int)reader.ReadByte());
+					((TagParameterInfo)retValue).ParamValue = ProcessValueFactory.CreateProcessValue((ValueTypes)reader.ReadByte());
 					((TagParameterInfo)retValue).ParamValue.SourceValue = reader.ReadUInt32();
 					break;
 
@@ -146,8 +144,7 @@ namespace IxmeDex.Translator
 					((ProjectInfo)retValue).InfoSize = reader.ReadUInt32();
 					// A Guid is built from 16 bytes in .NET byte order, so the controller must
 					// send it in that layout.
-					DataBlock = reader.ReadBytes(16);
-					((ProjectInfo)retValue).UniqueId = new Guid(DataBlock);
+					((ProjectInfo)retValue).UniqueId = new Guid(reader.ReadBytes(16));
 					((ProjectInfo)retValue).VersionId = reader.ReadUInt32();
 					UInt16 ProjectSize = reader.ReadUInt16();
 					((ProjectInfo)retValue).ProjectName = string.Empty;
@@ -156,9 +153,8 @@ namespace IxmeDex.Translator
 						// The declared length counts the name and its terminator: the name is read
 						// as one character fewer, then the terminator is read and dropped.
 						ProjectSize--;
-						char[] bytes = new char[ProjectSize];
-						bytes = reader.ReadChars(ProjectSize);
-						((ProjectInfo)retValue).ProjectName = new String(bytes);
+						char[] chars = reader.ReadChars(ProjectSize);
+						((ProjectInfo)retValue).ProjectName = new String(chars);
 						reader.ReadChar();
 					}
 					break;
@@ -186,7 +182,7 @@ namespace IxmeDex.Translator
 					retValue = new LinkForcedInfo();
 					((LinkForcedInfo)retValue).RequestID = reader.ReadByte();
 					((LinkForcedInfo)retValue).LinkID = reader.ReadUInt16();
-					((LinkForcedInfo)retValue).ParamValue = ProcessValueFactory.CreateProcessValue((ValueTypes)(int)reader.ReadByte());
+					((LinkForcedInfo)retValue).ParamValue = ProcessValueFactory.CreateProcessValue((ValueTypes)reader.ReadByte());
 					((LinkForcedInfo)retValue).ParamValue.SourceValue = reader.ReadUInt32();
 					((LinkForcedInfo)retValue).SetFlag = reader.ReadByte() != 0;
 					break;
@@ -207,7 +203,6 @@ namespace IxmeDex.Translator
 
 				// Unknown codes always throw, so callers never receive a response object for them.
 				default:
-					retValue = new NullResponse();
 					throw new ExSysApplicationException(string.Format(Strings.UnknownCode, code));
 			}
 

@@ -19,7 +19,7 @@ namespace IxmeDex.Translator.ExSysStruct
             ushort res = 3; //Тип типа, тип экземпляра, размер типа
             // Tags of unit type 103 carry an extra user-type byte written at the end of
             // CommonPartBinWrite.
-            if (tag.UnitType.Num == 103) res++;
+            if (tag.UnitType.Num == TemplTagType.MACRO_TAG) res++;
             // Sorting by constant size only affects this sum; the writer re-sorts by property
             // number before writing, so the size and the write order may differ without changing
             // the total.
@@ -165,7 +165,7 @@ namespace IxmeDex.Translator.ExSysStruct
                 bw.Write(Convert.ToUInt16(MaxInstanceCount.Value));
             else
                 bw.Write((ushort)0);
-            if (tag.UnitType.Num == 103)
+            if (tag.UnitType.Num == TemplTagType.MACRO_TAG)
             {
                 bw.Write((tag.UnitType as TemplMacroTagType).UserType);
             }
@@ -188,9 +188,9 @@ namespace IxmeDex.Translator.ExSysStruct
                     {
                         case ConstantTypes.Byte: if (cnst != null) bw.Write(Convert.ToByte(cnst.Value)); else bw.Write((byte)0); break;
                         case ConstantTypes.Float: if (cnst != null) bw.Write(Convert.ToSingle(cnst.Value)); else bw.Write((float)0); break;
-                        case ConstantTypes.Int32:   if (cnst != null) bw.Write(Convert.ToInt32(cnst.Value)); else bw.Write((int)0); break;
+                        case ConstantTypes.Int32:   if (cnst != null) bw.Write(Convert.ToInt32(cnst.Value)); else bw.Write(0); break;
                         // A missing uint32 writes an int zero, which has the same four-byte width.
-                        case ConstantTypes.UInt32:  if (cnst != null) bw.Write(Convert.ToUInt32(cnst.Value)); else bw.Write((int)0); break;
+                        case ConstantTypes.UInt32:  if (cnst != null) bw.Write(Convert.ToUInt32(cnst.Value)); else bw.Write(0); break;
                         case ConstantTypes.UInt16:  if (cnst != null) bw.Write(Convert.ToUInt16(cnst.Value)); else bw.Write((ushort)0); break;
                         case ConstantTypes.Int16:   if (cnst != null) bw.Write(Convert.ToInt16(cnst.Value)); else bw.Write((short)0); break;
                         case ConstantTypes.ValueType: if (cnst != null) bw.Write(Convert.ToByte(cnst.Value)); else bw.Write((byte)0); break;
