@@ -67,8 +67,8 @@ namespace IxmeDex.Tests
         }
 
         /// <summary>
-        /// Two units of one type (constants 1 structure number, 2 instance count, 3 float gain; a
-        /// parameter 4) and a link from unit 1 to unit 2.
+        /// Two units of one type (constants 1 structure number, 2 instance count, 3 float gain, 7 an
+        /// empty text; a parameter 4) and a link from unit 1 to unit 2.
         /// </summary>
         private static DataRepository SmallProject()
         {
@@ -80,11 +80,12 @@ namespace IxmeDex.Tests
                 TemplConstants = new List<TemplConstant>(), TemplParams = new List<TemplParam>(),
                 TemplInputs = new List<TemplInput>(), TemplOutputs = new List<TemplOutput>(), TemplCharacters = new List<TemplCharacter>()
             };
-            repo.Template = new TemplDataRepository { TemplTagTypes = new List<TemplTagType> { unit } };
+            repo.Template = new TemplDataRepository { TemplTagTypes = new List<TemplTagType> { unit }, ViewCtrls = new List<ViewCtrlItem>() };
             TemplConstant structNum = new TemplConstant { Num = 1, UnitType = unit, ConstantType = new TemplByteConst() };
             TemplConstant instances = new TemplConstant { Num = 2, UnitType = unit, ConstantType = new TemplUInt16Const() };
             TemplConstant gain = new TemplConstant { Num = 3, UnitType = unit, ConstantType = new TemplFloatConst() };
-            unit.TemplConstants.AddRange(new[] { gain, structNum, instances });
+            TemplConstant text = new TemplConstant { Num = 7, UnitType = unit, ConstantType = new TemplStringConst() };
+            unit.TemplConstants.AddRange(new[] { gain, structNum, instances, text });
             TemplParam param = new TemplParam { Num = 4, UnitType = unit, ParamType = new TemplFloatVal() };
             TemplOutput output = new TemplOutput { Num = 5, UnitType = unit, OutputType = new TemplFloatVal() };
             TemplInput input = new TemplInput { Num = 6, UnitType = unit, InputType = new TemplFloatVal() };
@@ -100,6 +101,7 @@ namespace IxmeDex.Tests
             {
                 chain.Constants.Add(new Constant { ID = id++, Tag = t, TemplProperty = structNum, Value = new ConstantValue(7, ConstantTypes.Byte) });
                 chain.Constants.Add(new Constant { ID = id++, Tag = t, TemplProperty = gain, Value = new ConstantValue(0.5f, ConstantTypes.Float) });
+                chain.Constants.Add(new Constant { ID = id++, Tag = t, TemplProperty = text, Value = new ConstantValue(string.Empty, ConstantTypes.String) });
             }
             chain.Parameters.Add(new Parameter { ID = 1, Tag = t1, TemplProperty = param, Value = new DataValue(1.5f, ValueTypes.Float) });
             chain.Parameters.Add(new Parameter { ID = 2, Tag = t2, TemplProperty = param, Value = new DataValue(-3, ValueTypes.Integer) });
@@ -119,7 +121,7 @@ namespace IxmeDex.Tests
         }
 
         [Fact]
-        public void EmptyProjectName_HeaderSizeHasNoTerminator()
+        public void EmptyStrings_SizedWithoutTerminator()
         {
             byte[] image = Image(string.Empty);
             int expected = 16 + 4 + 2 + 4 + 2 + DeviceType.Length + 1;
@@ -131,6 +133,38 @@ namespace IxmeDex.Tests
             using Client client = new Client(device.Port);
             Assert.IsType<CompleteOperation>(client.App.UploadFileSync((ushort)FileID.ProjectFile, new MemoryStream(image)));
             Assert.Equal(string.Empty, Assert.IsType<ProjectInfo>(client.App.GetProjectInfoSync()).ProjectName);
+        }
+
+        [Fact]
+        public void PeerReset_Reconnects_DisposedSessionDoesNot()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            try
+            {
+                using (new Client(port))
+                {
+                    Socket first = listener.AcceptSocket();
+                    first.LingerState = new LingerOption(true, 0);
+                    first.Close();
+                    Assert.True(listener.Server.Poll(5000000, SelectMode.SelectRead), "not reconnected");
+                }
+                // The port refuses while the session retries once a second; a session disposed
+                // meanwhile makes no further attempt.
+                listener.Stop();
+                ExSysApplication app = new ExSysApplication(500, null);
+                app.ConnectByAddess("127.0.0.1", port);
+                Thread.Sleep(300);
+                app.Dispose();
+                listener = new TcpListener(IPAddress.Loopback, port);
+                listener.Start();
+                Assert.False(listener.Server.Poll(2500000, SelectMode.SelectRead), "reconnected after disposal");
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
 
         /// <summary>

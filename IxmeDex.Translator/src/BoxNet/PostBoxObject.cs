@@ -66,7 +66,10 @@ public class PostBoxObject
 		return NativeMethods.RecvBlockEx(Configure.NumBox, pBlock, dwLen, out pdwAddr, out pdwPort, out uint unErrBox);
 	}
 
-	public void SendBlock(IntPtr pBlock, uint dwLen, uint dwAddr, uint dwPort)
+	/// <summary>
+	/// False when the library reports a failed send by a negative result, as CreatePostBox does.
+	/// </summary>
+	public bool SendBlock(IntPtr pBlock, uint dwLen, uint dwAddr, uint dwPort)
 	{
 		// Only BYTE packing gets its header written here; other pack types are sent unchanged.
 		switch (Configure.TypePack)
@@ -88,7 +91,7 @@ public class PostBoxObject
 				}
 				break;
 		}
-		NativeMethods.SendBlockEx(Configure.NumBox, pBlock, dwLen, dwAddr, dwPort, out uint unErrBox);
+		return NativeMethods.SendBlockEx(Configure.NumBox, pBlock, dwLen, dwAddr, dwPort, out uint unErrBox) >= 0;
 	}
 
 	public static int SizeHeader() => NativeMethods.SizeHeader();

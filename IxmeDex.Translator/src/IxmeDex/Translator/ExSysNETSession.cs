@@ -78,7 +78,8 @@ namespace IxmeDex.Translator
                     try { client.EndConnect(ar); } catch (SocketException) { }
                     // Failed attempt: retry after one second, off the lock, and only while a
                     // connection is still wanted and this client is still the session's; Disconnect
-                    // clears reqConnect and a new connect replaces the client, either ends the loop.
+                    // and Dispose clear reqConnect and a new connect replaces the client, any of them
+                    // ends the loop.
                     Task.Factory.StartNew(() =>
                     {
                         Thread.Sleep(1000);
@@ -101,8 +102,14 @@ namespace IxmeDex.Translator
 
                 try
                 {
+                    // A reset from the peer ends the read with the client already marked not
+                    // connected; the link is then reconnected while a connection is still wanted.
                     if(!client.Connected)
+                    {
+                        if(reqConnect)
+                            DoReconnect();
                         return;
+                    }
 
                     NetworkStream stm = client.GetStream();
 
@@ -297,6 +304,8 @@ namespace IxmeDex.Translator
                 if(!disposing)
                     return;
 
+                // A retry still pending sees that no connection is wanted any more.
+                reqConnect = false;
                 rcTimer.Enabled = false;
                 tcpClient.Close();
                 tcpClient.Dispose();

@@ -126,9 +126,9 @@ namespace IxmeDex.Translator
                 memStream.Position = 0;
             }
             Marshal.Copy(memStream.ToArray(), 0, unmanagedBytes, iSize);
-            postBoxObject.SendBlock(unmanagedBytes, (uint)iSize, 0, 0);
+            bool sent = postBoxObject.SendBlock(unmanagedBytes, (uint)iSize, 0, 0);
             Marshal.FreeHGlobal(unmanagedBytes);
-            return true;
+            return sent;
         }
 
         protected override void Dispose(bool disposing)

@@ -56,9 +56,10 @@ namespace IxmeDex.Translator.ExSysStruct
                             {
                                 char[] str = Convert.ToString(c.Value).ToCharArray();
                                 // One extra byte for the zero terminator written after the UTF-8
-                                // bytes. For "ab" this gives 3, plus the 2-byte length below, 5 in
-                                // total.
-                                strLen = Encoding.UTF8.GetByteCount(str) + 1;
+                                // bytes; an empty string is written with no terminator. For "ab"
+                                // this gives 3, plus the 2-byte length below, 5 in total.
+                                strLen = Encoding.UTF8.GetByteCount(str);
+                                if (strLen != 0) strLen++;
                             }
                             // Limits one string to 32767 bytes so it fits the ushort length
                             // written before it; the sum into the ushort result can still wrap if
