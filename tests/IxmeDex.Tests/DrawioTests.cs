@@ -50,8 +50,11 @@ namespace IxmeDex.Tests
 
             ed.SelectShape(b);
             Assert.True(ed.SetOrderCanExecute(ZOrder.ToBack));
+            bool? ordered = null;
+            ed.OnShapeOrdered += (s, e) => ordered = e.Executed;
             ed.SetOrder(ZOrder.ToBack);
             Assert.Equal(new Shape[] { b, a }, page.Shapes);
+            Assert.True(ordered);
 
             ed.SelectShapes(a, b);
             var group = ed.GroupSelected();
@@ -67,6 +70,8 @@ namespace IxmeDex.Tests
             ed.Undo(done);
             Assert.Empty(page.Shapes);
             Assert.False(ed.IsModified);
+            // The order handler is told of the undo as such.
+            Assert.False(ordered);
 
             ed.Redo(done);
             Assert.Equal((110.0, 120.0, 110.0), (a.X, a.Y, b.X));

@@ -51,8 +51,8 @@ namespace Drawio.Commands {
 				shape.RiseRemoveFromPage();
 				shape.OrderCancel(index);
 				editor.selected.Clear();
-				handler?.Invoke(editor, new ShapeEventArgs(shape, null, executed));
 				executed = false;
+				handler?.Invoke(editor, new ShapeEventArgs(shape, null, executed));
 			}
 		}
 		protected override void Execute() {
