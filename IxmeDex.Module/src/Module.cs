@@ -565,7 +565,10 @@ namespace IxmeDex
         {
             StartDebuging(type, mode, timeStep);
             // Templates are started after the main module and use the type the main debugger
-            // actually got.
+            // actually got; when the main debugger failed to start it is closed already, and they
+            // are not started.
+            if (DocDebuger == null)
+                return;
             foreach (Module module in ChildModules)
             {
                 module.StartDebuging(DocDebuger.Type, mode, timeStep);
@@ -965,10 +968,9 @@ namespace IxmeDex
                     // остановка обмена, отладки и закрытие всех макрошаблонов
                     CommDevice.Stop();
                     StopDebuging();
-                    storage.Close();
-                    // Templates close from the last one back. If any of them refuses (the user
-                    // pressed Cancel), closing stops with the main module still registered, but
-                    // its storage is already closed.
+                    // Templates close from the last one back, before the storage they save into.
+                    // If any of them refuses (the user pressed Cancel), closing stops with the
+                    // main module still registered and its storage open.
                     while (ChildModules.Count > 0)
                     {
                         Module nextModule = ChildModules[ChildModules.Count - 1];
@@ -984,6 +986,7 @@ namespace IxmeDex
                             return false;
                         }
                     }
+                    storage.Close();
                     modules.Remove(this);
                 }
             }
@@ -1089,9 +1092,9 @@ namespace IxmeDex
             // project keeps using its own storage.
             using (JsonStorage storage = JsonStorage.CreateNew(fileName, null, IxmeDex.Files.TypeStoragePresentation.GetStoragePresentation(fileName)))
             {
-                // Save As writes a copy with an empty UniqueId and a new version. Afterwards the
-                // identity and VersionId of the open document are put back, so the open project
-                // stays linked to its original file.
+                // Save As writes a copy with an empty UniqueId and a new version. Afterwards, also
+                // when the write fails, the identity and VersionId of the open document are put
+                // back, so the open project stays linked to its original file.
                 Guid uniqueId = document.UniqueId;
                 document.UniqueId = Guid.Empty;
                 uint verionId = document.VersionId;
@@ -1105,8 +1108,11 @@ namespace IxmeDex
                     Shell.DialogService.ShowMessage(ex.Message, ShowBoxButton.OK, ShowBoxImage.Error);
                     return false;
                 }
-                document.UniqueId = uniqueId;
-                document.VersionId = verionId;
+                finally
+                {
+                    document.UniqueId = uniqueId;
+                    document.VersionId = verionId;
+                }
                 LogService.Info(this, string.Format(Culture.Strings.ProjectSuccessSave, fileName));
             }
             return true;

@@ -446,7 +446,10 @@ namespace IxmeDex.Tests
             // LibraryViewModel.ImportBookCommand: the saved project opened, its book imported into
             // a project of the other template version.
             Document opened = Open(Save(ed, "Library"));
+            // Right after a save the import still marks the project modified.
             Editor other = NewProject("1.1");
+            Unit(other, "Task", 20, 20);
+            other.Save();
             other.ImportBookLibrary(opened, Assert.Single(other.GetBooksImportLibrary(opened)));
             Assert.True(other.IsModified);
             MacroBook copy = Assert.IsType<MacroBook>(Assert.Single(other.GetLibraryBooks()));
@@ -622,10 +625,15 @@ namespace IxmeDex.Tests
             Assert.False(ed.CreateUnit_CanExecute(Type(ed, "SystemCnfg"), h => hint = h));
             Assert.Equal(string.Format(DS.TagSingletonError, "SystemCnfg"), hint);
 
-            // A wired unit deleted alone asks first: No keeps it, Yes takes its wire too.
+            // A wired unit deleted alone asks first: No keeps it, Yes takes its wire too. The wire's
+            // input excludes the unit's setpoint, which comes back with its default.
             GenericTag a = Unit(ed, "Pid", 20, 200);
             GenericTag b = Unit(ed, "Pid", 200, 200);
+            TemplParam set = Param(ed, b, "Set").TemplProperty as TemplParam;
+            TemplInput input = Type(ed, "Pid").TemplInputs.Single(i => i.Label == "In");
+            ed.Document.Data.Template.ViewCtrls.Single(v => v.OwnerTempl == input).CtrlString += "|X:[P:" + set.Num + "]";
             ConnShape wire = ed.DrawConnector(Pin(ed, a, "Out", false), Pin(ed, b, "In", true), null);
+            Assert.DoesNotContain(ed.Document.Chain.Parameters, p => p.Tag == b && p.TemplProperty == set);
             ed.SelectShape(ShapeOf(ed, a));
             dialogs.Answers.Enqueue(ShowMessageResult.No);
             ed.Delete();
@@ -634,6 +642,7 @@ namespace IxmeDex.Tests
             ed.Delete();
             Assert.Equal(S.MessageWarningOperation, dialogs.Shown.Last());
             Assert.Equal((false, 0, false), (ed.Document.Chain.Tags.Contains(a), ed.Document.Chain.Associations.Count, ed.ActivePage.Shapes.Contains(wire)));
+            Assert.Equal("50", Text(Param(ed, b, "Set").Value));
             ed.Undo();
             Assert.Same(wire.Data, Assert.Single(ed.Document.Chain.Associations));
 

@@ -116,9 +116,6 @@ namespace IxmeDex.Jumps
         /// </summary>
         public void Collapse()
         {
-            // Collapsing also collapses all ancestors, which hides the node's whole branch up to
-            // the root.
-            if (Parent != null) Parent.Collapse();
             IsExpanded = false;
         }
 

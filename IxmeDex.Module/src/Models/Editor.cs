@@ -1140,7 +1140,7 @@ public class Editor : DrawingEditor
                             object templProperty = GetExcludedTemplProperty(((Association)item.Data).Destination, ((Association)item.Data).DstIn);
                             if (IsMainDoc && templProperty != null && templProperty is TemplParam)
                             {
-                                DefaultItem property = Document.Data.Template.Defaults.Find(a => a.OwnerTempl.Equals(item));
+                                DefaultItem property = Document.Data.Template.Defaults.Find(a => a.OwnerTempl.Equals(templProperty));
                                 DataValue v = DBService.CheckDataValue(property != null ? property.Value : "0", logicChain,
                                     ((Association)item.Data).Destination, (TemplParam)templProperty);
                                 cmds.Add(DatabaseCmdCreator.CreateParameter(this, logicChain, string.Empty,
@@ -1768,7 +1768,9 @@ public class Editor : DrawingEditor
 
         converter.ImportLibrary();
         // A library import always marks the document as modified. A book import marks it only if
-        // the import reports a change.
+        // the import reports a change. An import is not on the command stack, so the saved step no
+        // longer matches the document.
+        this.lastSaveCommand = null;
         this.IsModified = true;
     }
 
@@ -1783,7 +1785,10 @@ public class Editor : DrawingEditor
         Converter converter = new Converter(srcDocument, this.Document, this.dialogService, this.logService);
         converter.OnMacroDocumentDel += this.OnMacroDocumentDel;
 
-        this.IsModified |= converter.ImportBook(book);
+        bool imported = converter.ImportBook(book);
+        if (imported)
+            this.lastSaveCommand = null;
+        this.IsModified |= imported;
     }
 
     public event EventHandler<Drawio.PageEventArgs> OnPageRenamed;
