@@ -520,11 +520,13 @@ namespace IxmeDex.Tests
             Assert.Same(type, main.MacroTagSelected());
             Assert.Equal((true, false), (tmpl.CheckReadOnlyProperty(type.TemplConstants[0]), main.CheckReadOnlyProperty(type.TemplConstants[0])));
 
-            // Module.SetLockPassword on the template's module: only the hash is kept, and no step.
+            // Module.SetLockPassword on the template's module, right after a save: only the hash is
+            // kept, and no step; the project is marked modified.
             // SHA-256 of the length-prefixed UTF-8 (0x06 "s3cret"), hex pairs joined by '-'.
             string hash = PasswordHash("s3cret");
             Assert.Equal("24-1A-B3-A7-AB-C4-A0-2D-E0-8E-1D-D7-A4-0E-06-C5-D6-51-13-5F-59-7D-50-0C-89-CA-7D-AB-74-95-DA-B8", hash);
             int steps = tmpl.CommandStack.Size;
+            tmpl.Save();
             tmpl.SetDocumentLockPassword(hash);
             Assert.Equal((true, steps), (tmpl.IsModified, tmpl.CommandStack.Size));
 

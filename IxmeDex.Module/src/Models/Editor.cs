@@ -2042,8 +2042,9 @@ public class Editor : DrawingEditor
     public void SetDocumentLockPassword(string lockPassword)
     {
         // Set directly, without a command, so this change cannot be undone and only sets the
-        // modified flag.
+        // modified flag; the saved step no longer matches the document.
         Document.LockPassword = lockPassword;
+        lastSaveCommand = null;
         IsModified = true;
     }
 
